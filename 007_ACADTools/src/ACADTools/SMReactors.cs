@@ -1,0 +1,44 @@
+using System;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.ApplicationServices.Core;
+using Autodesk.AutoCAD.ApplicationServices.Events;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.Windows;
+
+using Autodesk.AutoCAD.DatabaseServices;
+
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+
+namespace VellaVo.ACADTools
+{
+    public class SMReactors
+    {
+        public static void LorreZoReactors()
+        {
+            Application.BeginQuit += Application_BeginQuit;
+        }
+
+        public static void LorreZoReactorRemove()
+        {
+            ComponentManager.UIElementActivated -= ApplicationMenu_Opening;
+        }
+
+        // Remove the ribbon items when quitting with no open documents
+        private static void Application_BeginQuit(object sender, EventArgs e)
+        {
+            var acDocMgr = Application.DocumentManager;
+
+            var count = acDocMgr.Count;
+            if (count == 0)
+            {
+                LorreZo.SMCUI.smRemoveTab(new ResultBuffer());
+            }
+        }
+
+        private static void ApplicationMenu_Opening(object sender, System.EventArgs e)
+        {
+            LorreZoReactorRemove();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Teigha.DatabaseServices;
+using Teigha.Runtime;
+
+namespace VellaVo.BCTools
+{
+    public class SMSetup
+    {
+        [LispFunction("smGetAssemblies")]
+        public static ResultBuffer GetLoadedAssemblies(ResultBuffer rb)
+        {
+            Assembly[] assemblys = System.AppDomain.CurrentDomain.GetAssemblies();
+            ResultBuffer list = new ResultBuffer();
+            foreach (Assembly pluginAssembly in assemblys)
+            {
+                string mname = pluginAssembly.ManifestModule.Name;
+                string fname = pluginAssembly.FullName;
+                if (fname.Contains("Version="))
+                {
+                    fname = fname.Substring(fname.IndexOf("Version=") + "Version=".Length);
+                    fname = fname.Remove(fname.IndexOf(','));
+                }
+                else fname = "";
+                list.Add(new TypedValue((int)LispDataType.ListBegin));
+                list.Add(new TypedValue((int)LispDataType.Text, mname));
+                list.Add(new TypedValue((int)LispDataType.Text, fname));
+                list.Add(new TypedValue((int)LispDataType.DottedPair));
+            }
+            return list;
+        }
+        public static List<string> GetLoadedAssemblies()
+        {
+            Assembly[] assemblys = System.AppDomain.CurrentDomain.GetAssemblies();
+            List<string> list = new List<string>();
+            foreach (Assembly pluginAssembly in assemblys)
+            {
+                string mname = pluginAssembly.ManifestModule.Name;
+                string fname = pluginAssembly.FullName;
+                if (fname.Contains("Version="))
+                {
+                    fname = fname.Substring(fname.IndexOf("Version=") + "Version=".Length);
+                    fname = fname.Remove(fname.IndexOf(','));
+                }
+                else fname = "";
+                list.Add(mname.ToUpper());
+            }
+            return list;
+        }
+        [LispFunction("smListAssemblies")]
+        public List<string> smListAssemblies(ResultBuffer resBuf)
+        {
+            List<string> list = GetLoadedAssemblies();
+            return list;
+        }
+    }
+}
