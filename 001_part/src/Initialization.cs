@@ -7,6 +7,8 @@ using Autodesk.AutoCAD.Runtime;
 using LorreZo.Standard;
 using System;
 
+[assembly: ExtensionApplication(typeof(LorreZo.Initialization))]
+
 namespace LorreZo
 {
     public class Initialization : IExtensionApplication

@@ -48,11 +48,11 @@ namespace LorreZo
                     {
                                             fileName = Path.GetFileName(cuiFilePath);
                 
-                        if (File.Exists(cuiFilePath) && fileName.Contains("LORREZOAPP", StringComparison.CurrentCultureIgnoreCase))
+                        if (File.Exists(cuiFilePath) && fileName.IndexOf("LORREZOAPP", StringComparison.CurrentCultureIgnoreCase) >= 0)
                         {
                             cuiFileListToRemove.Add(cuiFilePath);
                         }
-                        if (File.Exists(cuiFilePath) && fileName.Contains("SMARTSETUP", StringComparison.CurrentCultureIgnoreCase))
+                        if (File.Exists(cuiFilePath) && fileName.IndexOf("SMARTSETUP", StringComparison.CurrentCultureIgnoreCase) >= 0)
                         {
                             cuiFileListToRemove.Add(cuiFilePath);
                         }

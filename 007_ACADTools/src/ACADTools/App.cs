@@ -10,9 +10,9 @@ namespace ManagedApplication
         // Init process 
         public void Initialize()
         {
-            double ver = VellaVo.ACADTools.SMSetup.AutoCADVersion();
+            double ver = VellaVo.ACADTools.SMTools.AutoCADVersion();
 
-            if (ver < 24.1 && 24.3 < ver)
+            if (ver < 24.1 || 24.3 < ver)
             {
                 VellaVo.ACADTools.EditorUtils.Write("\nWarning: Cannot load SmartSMRMV26.dll. It was written for AutoCAD 2022 to 2024. ");
                 throw new System.Exception();

@@ -32,7 +32,7 @@ namespace VellaVo.ACADTools
             var count = acDocMgr.Count;
             if (count == 0)
             {
-                LorreZo.SMCUI.smRemoveTab(new ResultBuffer());
+                LorreZo.SMCUI.SmRemoveTab(new ResultBuffer());
             }
         }
 

@@ -197,7 +197,7 @@ namespace VellaVo.ACADTools
                 if (directoryEntries.Length > 0)
                 {
                     resBufNames.Add(new TypedValue((int)LispDataType.ListBegin));
-                    if (!path.EndsWith('\\'))
+                    if (!path.EndsWith("\\"))
                     {
                         path = path + "\\";
                     }

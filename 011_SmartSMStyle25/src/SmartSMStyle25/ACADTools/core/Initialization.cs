@@ -5,7 +5,7 @@ namespace VellaVo.ACADTools
     {
         void Autodesk.AutoCAD.Runtime.IExtensionApplication.Initialize()
         {
-            double acVersion = SMSetup.AutoCADVersion();
+            double acVersion = SMTools.AutoCADVersion();
             if (acVersion < 24.1 || 24.3 < acVersion)
             {
                 EditorUtils.Write("\nWarning: Cannot load SmartSMStyle26.dll It was written for AutoCAD 2022 to 2024. ");

@@ -17,7 +17,7 @@ namespace VellaVo.ACADTools
         {
             get { return "FixedProfile\\LorreZo"; }
         }
-        public static string dictioaryKeyName
+        public static string DictioaryKeyName
         {
             get { return "LorreZo_Setup"; }
         }
