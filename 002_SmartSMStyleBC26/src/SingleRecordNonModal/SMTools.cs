@@ -880,7 +880,7 @@ namespace VellaVo.CADTool
 
             short getMVIEW = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("CVPORT");
 
-            bool sType_An = styleAn(sType);
+            bool sType_An = styleAn(txtName);
 
             if (getTILEMODE == 0 && getMVIEW == 1 && sType_An == false)
 
@@ -1135,7 +1135,7 @@ namespace VellaVo.CADTool
                 else
                 {
                     //If it exist and it is closed again show it
-                    if (prgDialog != null || prgDialog.Loaded)
+                    if (prgDialog != null && prgDialog.Loaded)
                     {
                         if (prgDialog.WindowState == FormWindowState.Minimized)
                         {
