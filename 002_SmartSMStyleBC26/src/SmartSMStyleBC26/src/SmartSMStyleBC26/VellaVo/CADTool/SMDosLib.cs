@@ -1065,6 +1065,7 @@ namespace VellaVo.CADTool
             {
                 string file = Convert.ToString(resBufArr.GetValue(0).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(0), null));
                 FileInfo auditFile = new FileInfo(file);
+                if (!auditFile.Exists) return false;
                 fs = auditFile.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             }
             catch (IOException)
@@ -1804,6 +1805,7 @@ namespace VellaVo.CADTool
                     // Sort the list of files
                     Array.Sort(sFiles);
                     int nCntr = sFiles.Length;
+                    bSuccess = true;
                     // Delete the files
                     for (int i = 0; i < nCntr; i++)
                     {
@@ -1813,7 +1815,6 @@ namespace VellaVo.CADTool
                         {
                             // Delete the file
                             File.Delete(strFile);
-                            bSuccess = true;
                         }
                         // File sessions could be stale and now allow you to delete the file
                         catch
