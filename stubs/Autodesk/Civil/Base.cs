@@ -24,6 +24,8 @@ namespace Autodesk.Civil.ApplicationServices
         internal ObjectIdCollection IdsOf<T>() where T : DBObject =>
             new ObjectIdCollection(Db.Objects.Values.Where(o => o is T && !o.IsErased).OrderBy(o => o.H).Select(o => o.ObjectId).ToArray());
         internal IEnumerable<T> All<T>() where T : DBObject => Db.Objects.Values.OfType<T>().Where(o => !o.IsErased).OrderBy(o => o.H);
+        /// <summary>The drawing's one object of type T (settings, point groups), made when the drawing has none.</summary>
+        internal T Single<T>() where T : DBObject, new() => All<T>().FirstOrDefault() ?? (T)Db.AddObject(new T(), ObjectId.Null);
     }
 }
 

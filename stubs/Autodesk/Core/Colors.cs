@@ -13,6 +13,10 @@ namespace Autodesk.AutoCAD.Colors
         public short ColorIndex { get; }
         public static Color FromColorIndex(ColorMethod method, short index) => new Color(index);
         public override string ToString() => ColorIndex.ToString();
+        /// <summary>The nearest of the first seven colour indexes (red, yellow, green, cyan, blue, magenta, white).</summary>
+        public static Color FromRgb(byte red, byte green, byte blue) =>
+            new Color((short)(1 + System.Array.IndexOf(Rgb7, System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(Rgb7, c => System.Math.Abs(c[0] - red) + System.Math.Abs(c[1] - green) + System.Math.Abs(c[2] - blue))))));
+        private static readonly int[][] Rgb7 = { new[] { 255, 0, 0 }, new[] { 255, 255, 0 }, new[] { 0, 255, 0 }, new[] { 0, 255, 255 }, new[] { 0, 0, 255 }, new[] { 255, 0, 255 }, new[] { 255, 255, 255 } };
     }
 }
 

@@ -4,11 +4,14 @@ using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
 
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 
 using VellaVo.ACADTools;
+
+[assembly: ExtensionApplication(typeof(VellaVo.C3DTools.MyPlugin))]
 
 namespace VellaVo.C3DTools
 {
@@ -22,7 +25,7 @@ namespace VellaVo.C3DTools
             if (!c3d || aver < 25.0 || 26.0 < aver)
             {
                 EditorUtils.Write("\nWarning: Cannot load SmartSMCivil3D26-8.dll. It was written for Civil 3D 2025 to 2027. ");
-                throw new Exception();
+                throw new System.Exception();
             }
 
             EditorUtils.Write("\nInitializing - SmartSMCivil3D26-8.dll ");
