@@ -241,7 +241,7 @@ namespace VellaVo.C3DTools
                                         pointA = pointLst[i];
                                         pointB = pointLst[i + 1];
                                         Line line = new Line(pointA, pointB);
-                                        ObjectId idLine = ACADTools.SMTools.addEntityToCurrentDatabase(line);
+                                        ObjectId idLine = ACADTools.SMTools.AddEntityToCurrentDatabase(line);
                                         pointCollection = surface.SampleElevations(idLine);
                                         line.Erase(true);
                                         for (int j = 0, count = pointCollection.Count; j < count; j++)
@@ -275,7 +275,7 @@ namespace VellaVo.C3DTools
                                         pointA = pointLst[i];
                                         pointB = pointLst[i + 1];
                                         Line line = new Line(pointA, pointB);
-                                        ObjectId idLine = ACADTools.SMTools.addEntityToCurrentDatabase(line);
+                                        ObjectId idLine = ACADTools.SMTools.AddEntityToCurrentDatabase(line);
                                         pointCollection = surface.SampleElevations(idLine);
                                         line.Erase(true);
                                         for (int j = 0, count = pointCollection.Count; j < count; j++)

@@ -183,7 +183,7 @@ namespace VellaVo.C3DTools
 
                     foreach (ObjectId surfaceId in surfaceIds)
                     {
-                        var surface = surfaceId.GetObject(OpenMode.ForRead) as Surface;
+                        var surface = surfaceId.GetObject(OpenMode.ForWrite) as Surface;
                         if (surface.Name == surfName)
                         {
                             ObjectIdCollection idPolyLst = new ObjectIdCollection();
@@ -256,7 +256,7 @@ namespace VellaVo.C3DTools
                     return bSuccess;
                 }
             }
-            if (len-1 < indSS)
+            if (indSS != len - 1)
             {
                 ACADTools.EditorUtils.Write("\n; error too many arguments: surfaceName, contour handles list ");
                 return bSuccess;

@@ -117,6 +117,8 @@ namespace Autodesk.Civil.DatabaseServices
     public partial class Alignment : Entity
     {
         public ObjectId SiteId { get; set; }
+        /// <summary>The name of the alignment's site; "" when it is siteless.</summary>
+        public string SiteName => SiteId.IsNull ? "" : ((Site)Db.Resolve(SiteId)).Name;
         public double StartingStation { get; set; }
         /// <summary>The lines and arcs, in the order they follow each other along the alignment.</summary>
         public List<AlignmentEntity> Geometry { get; set; } = new List<AlignmentEntity>();
@@ -222,7 +224,7 @@ namespace Autodesk.Civil.DatabaseServices
         public string GetStationStringWithEquations(double rawStation)
         {
             double s = WithEquations(rawStation, Equations.OrderBy(q => q.RawStationBack));
-            Settings.SettingsAmbient.SettingsStation fmt = Settings.SettingsAlignment.Of(Db).Station;
+            Settings.SettingsAmbient.SettingsStation fmt = ApplicationServices.CivilApplication.GetCivilDocument(Db).Settings.GetSettings<Settings.SettingsAlignment>().Station;
             int prec = Math.Max(0, fmt.Precision.Value);
             if (fmt.Format.Value == StationFormatType.Decimal) return s.ToString("F" + prec, CultureInfo.CurrentCulture);
             double a = Math.Abs(s);
@@ -498,11 +500,28 @@ namespace Autodesk.Civil.Settings
         public SettingsStation Station { get; } = new SettingsStation();
     }
 
-    /// <summary>The alignment settings of a drawing (one per drawing while it is open).</summary>
-    public partial class SettingsAlignment : SettingsAmbient
+    /// <summary>The alignment settings of a drawing.</summary>
+    public partial class SettingsAlignment : SettingsAmbient { }
+}
+
+namespace Autodesk.Civil.DatabaseServices.Styles
+{
+    public partial class StylesRoot
     {
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Database, SettingsAlignment> perDrawing =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<Database, SettingsAlignment>();
-        internal static SettingsAlignment Of(Database db) => perDrawing.GetValue(db, d => new SettingsAlignment());
+        public ProfileStyleCollection ProfileStyles => new ProfileStyleCollection(Doc);
+        public LabelSetStylesRoot LabelSetStyles => new LabelSetStylesRoot(Doc);
     }
+
+    public partial class ProfileStyle : StyleBase { }
+    public partial class ProfileStyleCollection : StyleCollectionBase<ProfileStyle> { internal ProfileStyleCollection(ApplicationServices.CivilDocument doc) : base(doc) { } }
+
+    public partial class LabelSetStylesRoot
+    {
+        internal LabelSetStylesRoot(ApplicationServices.CivilDocument doc) { Doc = doc; }
+        internal readonly ApplicationServices.CivilDocument Doc;
+        public ProfileLabelSetStyleCollection ProfileLabelSetStyles => new ProfileLabelSetStyleCollection(Doc);
+    }
+
+    public partial class ProfileLabelSetStyle : StyleBase { }
+    public partial class ProfileLabelSetStyleCollection : StyleCollectionBase<ProfileLabelSetStyle> { internal ProfileLabelSetStyleCollection(ApplicationServices.CivilDocument doc) : base(doc) { } }
 }

@@ -230,9 +230,11 @@ namespace VellaVo.C3DTools
                     //Start get list of corridor baselines 
                     Autodesk.Civil.DatabaseServices.Corridor civObj = (Autodesk.Civil.DatabaseServices.Corridor)tr.GetObject(extObjId, OpenMode.ForWrite);
                     BaselineCollection baselines = civObj.Baselines;
+                    int nameCnt = 1;
                     foreach (Baseline baseline in baselines)
                     {
                         string baselineName = baseline.Name;
+                        if (baselineName == "") baselineName = "No Name " + (nameCnt++).ToString();
                         if (desiredBaselineName == baselineName)
                         {
                             ObjectId algnObjId = baseline.AlignmentId;
@@ -682,6 +684,11 @@ namespace VellaVo.C3DTools
             }//End else
 
             //BEGIN - including feature line
+            if (arr.Length <= cnt)
+            {
+                Write("\n; error: too few arguments ");
+                return (null);
+            }
             if (pr[cnt].TypeCode == (int)LispDataType.ListBegin)
             {
                 cnt = cnt + 1;
@@ -763,9 +770,11 @@ namespace VellaVo.C3DTools
                     //Start get list of corridor baselines 
                     Autodesk.Civil.DatabaseServices.Corridor civObj = (Autodesk.Civil.DatabaseServices.Corridor)tr.GetObject(extObjId, OpenMode.ForWrite);
                     BaselineCollection baselines = civObj.Baselines;
+                    int nameCnt = 1;
                     foreach (Baseline baseline in baselines)
                     {
                         string baselineName = baseline.Name;
+                        if (baselineName == "") baselineName = "No Name " + (nameCnt++).ToString();
                         if (desiredBaselineName == baselineName)
                         {
                             ObjectId algnObjId = baseline.AlignmentId;
@@ -793,7 +802,7 @@ namespace VellaVo.C3DTools
                                     //Get SOE for link points
                                     if (0 < lnkLst.Count)
                                     {
-                                        SOECLst = LnkSOE(lnkLst, lnkCol, elvAt_Sta, algnObj, ref SOELst);
+                                        SOECLst.AddRange(LnkSOE(lnkLst, lnkCol, elvAt_Sta, algnObj, ref SOELst));
                                     }//End if
 
                                     //BEGIN - including feature line

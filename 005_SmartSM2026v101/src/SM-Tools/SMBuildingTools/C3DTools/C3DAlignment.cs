@@ -120,7 +120,7 @@ namespace VellaVo.C3DTools
                             try
                             {
                                 Alignment algn = (Alignment)trans.GetObject(objId, OpenMode.ForRead);
-                                if (algn.SiteName != "")
+                                if (algn.SiteName == siteName)
                                 {
                                     rtnVal.Add(algn.Name);
                                 }
@@ -475,7 +475,7 @@ namespace VellaVo.C3DTools
                         }
                         catch
                         {
-                            bearing = SMMath.smAngle(closePnt, point);
+                            bearing = SMMath.SmAngle(closePnt, point);
                             bearing = SMMath.LATR(bearing);
                         }
 
@@ -783,6 +783,7 @@ namespace VellaVo.C3DTools
                             return x.station.CompareTo(y.station);
                         });
                         SMAlgnStaData bSta = new SMAlgnStaData();
+                        staval = algn.EndingStation;
                         bSta.station = staval;
                         stSta = SMGetStationEquation(algnId, staval);
                         bSta.stationEquation = stSta;

@@ -168,7 +168,7 @@ namespace VellaVo.C3DTools
                         if (0 < profLst.Count)
                         {
                             string sitestr = algn.SiteName;
-                            if (!rtnVal.Contains(sitestr))
+                            if (sitestr != "" && !rtnVal.Contains(sitestr))
                             {
                                 rtnVal.Add(algn.SiteName);
                             }
