@@ -37,6 +37,16 @@ namespace Autodesk.Civil.DatabaseServices
         internal static ObjectIdCollection Ids(IEnumerable<DBObject> objs) => new ObjectIdCollection(objs.Select(o => o.ObjectId).ToArray());
     }
 
+    /// <summary>A read-only view on a list of items, as the API's collections give them.</summary>
+    public abstract class CivilItems<T> : IEnumerable
+    {
+        internal readonly List<T> Items;
+        internal CivilItems(List<T> items) { Items = items; }
+        public int Count => Items.Count;
+        public T this[int i] => Items[i];
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
     public enum AlignmentEntityType { Line = 257, Arc = 258, Spiral = 259 }
 
     /// <summary>One piece of an alignment; its stations come from its place in the alignment.</summary>
@@ -85,12 +95,9 @@ namespace Autodesk.Civil.DatabaseServices
     }
 
     /// <summary>The entities of an alignment, enumerated by entity id (creation order), not by station.</summary>
-    public class AlignmentEntityCollection : IEnumerable
+    public class AlignmentEntityCollection : CivilItems<AlignmentEntity>
     {
-        private readonly List<AlignmentEntity> items;
-        internal AlignmentEntityCollection(List<AlignmentEntity> items) { this.items = items.OrderBy(e => e.EntityId).ToList(); }
-        public int Count => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal AlignmentEntityCollection(List<AlignmentEntity> items) : base(items.OrderBy(e => e.EntityId).ToList()) { }
     }
 
     public enum StationEquationType { Increasing = 0, Decreasing = 1 }
@@ -105,14 +112,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double StationBack => Back;
     }
 
-    public class StationEquationCollection : IEnumerable
-    {
-        private readonly List<StationEquation> items;
-        internal StationEquationCollection(List<StationEquation> items) { this.items = items; }
-        public int Count => items.Count;
-        public StationEquation this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class StationEquationCollection : CivilItems<StationEquation> { internal StationEquationCollection(List<StationEquation> items) : base(items) { } }
 
     public partial class Alignment : Entity
     {
@@ -348,14 +348,7 @@ namespace Autodesk.Civil.DatabaseServices
         public double AdjustedDatum { get; set; }
     }
 
-    public class ProfileViewSplitDataCollection : IEnumerable
-    {
-        private readonly List<ProfileViewSplitData> items;
-        internal ProfileViewSplitDataCollection(List<ProfileViewSplitData> items) { this.items = items; }
-        public int Count => items.Count;
-        public ProfileViewSplitData this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class ProfileViewSplitDataCollection : CivilItems<ProfileViewSplitData> { internal ProfileViewSplitDataCollection(List<ProfileViewSplitData> items) : base(items) { } }
 
     /// <summary>A profile view: station runs along X from Location (at StationStart), elevation up Y from the datum of
     /// the segment the station falls in (ElevationMin, or the adjusted datum of a split), times the vertical exaggeration.</summary>

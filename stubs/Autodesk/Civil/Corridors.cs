@@ -20,14 +20,7 @@ namespace Autodesk.Civil.DatabaseServices
         public BaselineCollection Baselines => new BaselineCollection(BaselineList);
     }
 
-    public class BaselineCollection : IEnumerable
-    {
-        private readonly List<Baseline> items;
-        internal BaselineCollection(List<Baseline> items) { this.items = items; }
-        public int Count => items.Count;
-        public Baseline this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class BaselineCollection : CivilItems<Baseline> { internal BaselineCollection(List<Baseline> items) : base(items) { } }
 
     /// <summary>A baseline a subassembly can hook to: an alignment along which station / offset / elevation is measured.</summary>
     public abstract class BaseBaseline
@@ -90,14 +83,7 @@ namespace Autodesk.Civil.DatabaseServices
         public AppliedAssemblyCollection AppliedAssemblies => new AppliedAssemblyCollection(Assemblies);
     }
 
-    public class BaselineRegionCollection : IEnumerable
-    {
-        private readonly List<BaselineRegion> items;
-        internal BaselineRegionCollection(List<BaselineRegion> items) { this.items = items; }
-        public int Count => items.Count;
-        public BaselineRegion this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class BaselineRegionCollection : CivilItems<BaselineRegion> { internal BaselineRegionCollection(List<BaselineRegion> items) : base(items) { } }
 
     /// <summary>The assembly applied at one station of a region.</summary>
     public class AppliedAssembly
@@ -107,15 +93,12 @@ namespace Autodesk.Civil.DatabaseServices
         public CalculatedLinkCollection Links => new CalculatedLinkCollection(LinkList);
     }
 
-    public class AppliedAssemblyCollection : IEnumerable
+    public class AppliedAssemblyCollection : CivilItems<AppliedAssembly>
     {
-        private readonly List<AppliedAssembly> items;
-        internal AppliedAssemblyCollection(List<AppliedAssembly> items) { this.items = items; }
-        public int Count => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal AppliedAssemblyCollection(List<AppliedAssembly> items) : base(items) { }
         /// <summary>The assembly applied at that station; throws when none is.</summary>
         public AppliedAssembly GetItemAt(double station) =>
-            items.FirstOrDefault(a => Math.Abs(a.Station - station) < 1e-5) ?? throw new ArgumentException("No assembly is applied at station " + station + ".");
+            Items.FirstOrDefault(a => Math.Abs(a.Station - station) < 1e-5) ?? throw new ArgumentException("No assembly is applied at station " + station + ".");
     }
 
     public class CalculatedLink
@@ -126,13 +109,7 @@ namespace Autodesk.Civil.DatabaseServices
         public CorridorCodeCollection CorridorCodes => new CorridorCodeCollection(Codes);
     }
 
-    public class CalculatedLinkCollection : IEnumerable
-    {
-        private readonly List<CalculatedLink> items;
-        internal CalculatedLinkCollection(List<CalculatedLink> items) { this.items = items; }
-        public int Count => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class CalculatedLinkCollection : CivilItems<CalculatedLink> { internal CalculatedLinkCollection(List<CalculatedLink> items) : base(items) { } }
 
     public class CalculatedPoint
     {
@@ -146,23 +123,9 @@ namespace Autodesk.Civil.DatabaseServices
             new AppliedSubassembly(HookedTo == "" ? (BaseBaseline)Main : Main.OffsetBaselines.FirstOrDefault(o => o.Name == HookedTo) ?? throw new ArgumentException("No offset baseline " + HookedTo + "."));
     }
 
-    public class CalculatedPointCollection : IEnumerable
-    {
-        private readonly List<CalculatedPoint> items;
-        internal CalculatedPointCollection(List<CalculatedPoint> items) { this.items = items; }
-        public int Count => items.Count;
-        public CalculatedPoint this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class CalculatedPointCollection : CivilItems<CalculatedPoint> { internal CalculatedPointCollection(List<CalculatedPoint> items) : base(items) { } }
 
-    public class CorridorCodeCollection : IEnumerable
-    {
-        private readonly List<string> items;
-        internal CorridorCodeCollection(List<string> items) { this.items = items; }
-        public int Count => items.Count;
-        public string this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class CorridorCodeCollection : CivilItems<string> { internal CorridorCodeCollection(List<string> items) : base(items) { } }
 
     public class AppliedSubassembly
     {
@@ -176,14 +139,7 @@ namespace Autodesk.Civil.DatabaseServices
         public Point3d XYZ { get; set; }
     }
 
-    public class FeatureLinePointCollection : IEnumerable
-    {
-        private readonly List<FeatureLinePoint> items;
-        internal FeatureLinePointCollection(List<FeatureLinePoint> items) { this.items = items; }
-        public int Count => items.Count;
-        public FeatureLinePoint this[int i] => items[i];
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class FeatureLinePointCollection : CivilItems<FeatureLinePoint> { internal FeatureLinePointCollection(List<FeatureLinePoint> items) : base(items) { } }
 
     public class CorridorFeatureLine
     {
@@ -194,21 +150,12 @@ namespace Autodesk.Civil.DatabaseServices
     }
 
     /// <summary>The feature lines of one code.</summary>
-    public class FeatureLineCollection : IEnumerable
-    {
-        private readonly List<CorridorFeatureLine> items;
-        internal FeatureLineCollection(List<CorridorFeatureLine> items) { this.items = items; }
-        public int Count => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
+    public class FeatureLineCollection : CivilItems<CorridorFeatureLine> { internal FeatureLineCollection(List<CorridorFeatureLine> items) : base(items) { } }
 
     /// <summary>The feature lines of a baseline grouped by code.</summary>
-    public class FeatureLineCollectionMap : IEnumerable
+    public class FeatureLineCollectionMap : CivilItems<FeatureLineCollection>
     {
-        private readonly List<FeatureLineCollection> items;
-        internal FeatureLineCollectionMap(IEnumerable<CorridorFeatureLine> lines) { items = lines.GroupBy(l => l.CodeName).Select(g => new FeatureLineCollection(g.ToList())).ToList(); }
-        public int Count => items.Count;
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal FeatureLineCollectionMap(IEnumerable<CorridorFeatureLine> lines) : base(lines.GroupBy(l => l.CodeName).Select(g => new FeatureLineCollection(g.ToList())).ToList()) { }
     }
 
     public class BaselineFeatureLines
@@ -219,12 +166,9 @@ namespace Autodesk.Civil.DatabaseServices
         public FeatureLineCollectionMap FeatureLineCollectionMap => new FeatureLineCollectionMap(lines);
     }
 
-    public class BaselineFeatureLinesCollection : IEnumerable
+    public class BaselineFeatureLinesCollection : CivilItems<BaselineFeatureLines>
     {
-        private readonly List<BaselineFeatureLines> items;
-        internal BaselineFeatureLinesCollection(List<BaselineFeatureLines> items) { this.items = items; }
-        public int Count => items.Count;
-        public string[] CodeNames() => items.SelectMany(i => i.CodeNames()).Distinct().ToArray();
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
+        internal BaselineFeatureLinesCollection(List<BaselineFeatureLines> items) : base(items) { }
+        public string[] CodeNames() => Items.SelectMany(i => i.CodeNames()).Distinct().ToArray();
     }
 }

@@ -46,13 +46,9 @@ namespace Autodesk.Civil.DatabaseServices
         }
     }
 
-    public class SurfaceDefinitionBoundaries : IEnumerable
+    public class SurfaceDefinitionBoundaries : CivilItems<SurfaceBoundary>
     {
-        private readonly Surface surface;
-        internal SurfaceDefinitionBoundaries(Surface surface) { this.surface = surface; }
-        public int Count => surface.Boundaries.Count;
-        public SurfaceBoundary this[int i] => surface.Boundaries[i];
-        public IEnumerator GetEnumerator() => surface.Boundaries.GetEnumerator();
+        internal SurfaceDefinitionBoundaries(List<SurfaceBoundary> items) : base(items) { }
 
         /// <summary>Adds each curve (polyline, 3D polyline, line, arc …) as a boundary; arcs are cut into chords
         /// no farther than midOrdinateDistance from the arc.</summary>
@@ -61,7 +57,7 @@ namespace Autodesk.Civil.DatabaseServices
             foreach (ObjectId id in boundaryEntities)
             {
                 if (!(id.Db?.Resolve(id) is Curve c)) throw new ArgumentException("A boundary must be a curve.");
-                surface.Boundaries.Add(new SurfaceBoundary
+                Items.Add(new SurfaceBoundary
                 {
                     BoundaryType = boundaryType, MidOrdinateDistance = midOrdinateDistance, NonDestructiveBreakline = useNonDestructiveBreakline,
                     SourceId = id, Vertices = Surface.Vertices(c, midOrdinateDistance, 0)
@@ -81,13 +77,9 @@ namespace Autodesk.Civil.DatabaseServices
         public List<Point3d> Vertices { get; set; } = new List<Point3d>();
     }
 
-    public class SurfaceDefinitionContours : IEnumerable
+    public class SurfaceDefinitionContours : CivilItems<SurfaceContour>
     {
-        private readonly TinSurface surface;
-        internal SurfaceDefinitionContours(TinSurface surface) { this.surface = surface; }
-        public int Count => surface.Contours.Count;
-        public SurfaceContour this[int i] => surface.Contours[i];
-        public IEnumerator GetEnumerator() => surface.Contours.GetEnumerator();
+        internal SurfaceDefinitionContours(List<SurfaceContour> items) : base(items) { }
 
         /// <summary>Adds each curve as contour data: its vertices (arcs cut by the mid-ordinate distance, long
         /// segments supplemented every <paramref name="distance"/>) become points of the TIN.</summary>
@@ -96,7 +88,7 @@ namespace Autodesk.Civil.DatabaseServices
             foreach (ObjectId id in contourEntities)
             {
                 if (!(id.Db?.Resolve(id) is Curve c)) throw new ArgumentException("A contour must be a curve.");
-                surface.Contours.Add(new SurfaceContour
+                Items.Add(new SurfaceContour
                 {
                     SourceId = id, WeedingDistance = weedingDistance, WeedingAngle = weedingAngle, SupplementingDistance = distance,
                     MidOrdinateDistance = midOrdinateDistance, Vertices = Surface.Vertices(c, midOrdinateDistance, distance)
@@ -109,7 +101,7 @@ namespace Autodesk.Civil.DatabaseServices
     {
         public List<SurfaceBoundary> Boundaries { get; set; } = new List<SurfaceBoundary>();
         public abstract bool IsVolumeSurface { get; }
-        public SurfaceDefinitionBoundaries BoundariesDefinition => new SurfaceDefinitionBoundaries(this);
+        public SurfaceDefinitionBoundaries BoundariesDefinition => new SurfaceDefinitionBoundaries(Boundaries);
 
         /// <summary>Elevation of the surface data at a plan point, NaN where there is none.</summary>
         internal abstract double DataAt(double x, double y);
@@ -194,7 +186,7 @@ namespace Autodesk.Civil.DatabaseServices
         public List<Point3d> Points { get; set; } = new List<Point3d>();
         public List<SurfaceContour> Contours { get; set; } = new List<SurfaceContour>();
         public override bool IsVolumeSurface => false;
-        public SurfaceDefinitionContours ContoursDefinition => new SurfaceDefinitionContours(this);
+        public SurfaceDefinitionContours ContoursDefinition => new SurfaceDefinitionContours(Contours);
 
         /// <summary>The triangles (Delaunay, in plan) of the points and the contour vertices.</summary>
         public List<Point3d[]> Triangles
