@@ -81,30 +81,42 @@ namespace VellaVo.ACADTools
             var note = Convert.ToString(((TypedValue)resBufArray.GetValue(2)).Value);
             try
             {
-                FrmConstructionNoteAddEdit frm_construction_note_add = new FrmConstructionNoteAddEdit();
-                frm_construction_note_add.header = header;
-                frm_construction_note_add.tag = tag;
-                frm_construction_note_add.note = note;
-                frm_construction_note_add.tag_lst = tag_lst;
-                Application.ShowModalDialog(frm_construction_note_add);
-                if (!frm_construction_note_add.canceled)
-                {
-                    tag = frm_construction_note_add.tag;
-                    note = frm_construction_note_add.note;
-                    returnNote.Add(new TypedValue((int)LispDataType.ListBegin));
-                    returnNote.Add(new TypedValue((int)LispDataType.Text, tag));
-                    returnNote.Add(new TypedValue((int)LispDataType.Text, note));
-                    returnNote.Add(new TypedValue((int)LispDataType.ListEnd));
-                }
-                else
-                { 
-                   returnNote = null;
-                }
+                returnNote = ShowNoteDialog(header, tag, note, tag_lst);
             }
             catch (System.Exception ermsg)
             {
                 returnNote = null;
                 EditorUtils.Write("\nException Message is  : " + ermsg.Message.ToString());
+            }
+            return returnNote;
+        }
+
+        /// <summary>
+        /// The dialog in a method of its own: the form holds WPF fields, so a runtime without WPF (Mono)
+        /// fails here, inside the caller's try, and still runs the caller's argument checks.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static ResultBuffer ShowNoteDialog(string header, string tag, string note, List<string> tag_lst)
+        {
+            ResultBuffer returnNote = new ResultBuffer();
+            FrmConstructionNoteAddEdit frm_construction_note_add = new FrmConstructionNoteAddEdit();
+            frm_construction_note_add.header = header;
+            frm_construction_note_add.tag = tag;
+            frm_construction_note_add.note = note;
+            frm_construction_note_add.tag_lst = tag_lst;
+            Application.ShowModalDialog(frm_construction_note_add);
+            if (!frm_construction_note_add.canceled)
+            {
+                tag = frm_construction_note_add.tag;
+                note = frm_construction_note_add.note;
+                returnNote.Add(new TypedValue((int)LispDataType.ListBegin));
+                returnNote.Add(new TypedValue((int)LispDataType.Text, tag));
+                returnNote.Add(new TypedValue((int)LispDataType.Text, note));
+                returnNote.Add(new TypedValue((int)LispDataType.ListEnd));
+            }
+            else
+            { 
+               returnNote = null;
             }
             return returnNote;
         }

@@ -18,7 +18,7 @@ namespace VellaVo.ACADTools
         public string tag = "";
         public string note = "";
         public string header = "Add a Construction Note";
-        public bool canceled = false;
+        public bool canceled = true;
         public List<string> tag_lst = new List<string>();
 
         public FrmConstructionNoteAddEdit()

@@ -1029,6 +1029,7 @@ namespace VellaVo.ACADTools
             {
                 String path2Directory = "" + Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                 FileInfo file = new FileInfo(path2Directory);
+                if (!file.Exists) return false;
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
             catch (IOException)
@@ -1747,6 +1748,7 @@ namespace VellaVo.ACADTools
                  {
                      Array.Sort(fileEntries);
                      int cntFileEntries = fileEntries.Length;
+                     res = true;
                      for (int i = 0; i < cntFileEntries; i++)
                      {
                          string fname = fileEntries[i];
@@ -1754,7 +1756,6 @@ namespace VellaVo.ACADTools
                          try
                          {
                              File.Delete(fname);
-                             res = true;
                          }
                          catch
                          {
@@ -1878,7 +1879,7 @@ namespace VellaVo.ACADTools
             if (argsx[2].TypeCode != (int)LispDataType.Int16)
             {
                 string str1 = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
-                EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
+                EditorUtils.Write("\n; error: bad argument type: fixnump " + str1 + " ");
                 return -1;
             }
             string strModeBtn = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
