@@ -218,7 +218,7 @@ namespace VellaVo.ACADTools
 
             if (AngPrec == 0)
             {
-                return ((30 <= mAng) ? (dgSys + 1.0) : dgSys);
+                return DTR((30 <= mAng) ? dgSys + 1.0 : dgSys);
             }
             else if (AngPrec > 2)
             {
