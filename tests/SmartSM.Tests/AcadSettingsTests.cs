@@ -42,7 +42,7 @@ namespace SmartSM.Tests
         [Fact]
         public void A3_MakesTheStyleFromStoredSettings()
         {
-            string dwg = Drawing("HorizScale", "(40 . 48.0)", "UnitType", "(1 . \"Feet\")", Small, SmallRecord);
+            string dwg = CadHost.Copy("setup.dwg");
             Assert.Equal("\"S125\"", Style(dwg, "(SMStyle \"StyleSmall\")"));
             Assert.Equal("*S125 ROMANS 6.0 0.75 0.523599 True", Styles(dwg));
             Assert.Equal("HorizScale (40 . 48.0)\nUnitType (1 . \"Feet\")\nStyleSmall " + SmallRecord + "\nAnnotativeStyles (90 . 0)", Setup(dwg));
