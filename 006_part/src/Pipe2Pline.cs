@@ -49,10 +49,10 @@ namespace VellaVo.SMPipe2Pline
                 case "Top":
                     vertPos = VerticalPosition.Top;
                     break;
-                case "CRown":
+                case "Crown":
                     vertPos = VerticalPosition.Crown;
                     break;
-                case "CEnter":
+                case "Center":
                     vertPos = VerticalPosition.Center;
                     break;
                 case "Invert":
@@ -115,7 +115,7 @@ namespace VellaVo.SMPipe2Pline
                     else if (kWord == "Elevation")
                     {
                         PromptKeywordOptions keyope = new PromptKeywordOptions("\nPipe elevation to use [Top/CRown/CEnter/Invert/Bottom]",
-                            "Top CRown CEnter Invert Bottom");
+                            "Top Crown Center Invert Bottom");
                         keyope.Keywords.Default = elevType;
                         PromptResult pr = ed.GetKeywords(keyope);
                         if (pr.Status == PromptStatus.Cancel)
@@ -131,10 +131,10 @@ namespace VellaVo.SMPipe2Pline
                                 case "Top":
                                     vertPos = VerticalPosition.Top;
                                     break;
-                                case "CRown":
+                                case "Crown":
                                     vertPos = VerticalPosition.Crown;
                                     break;
-                                case "CEnter":
+                                case "Center":
                                     vertPos = VerticalPosition.Center;
                                     break;
                                 case "Invert":
@@ -382,7 +382,7 @@ namespace VellaVo.SMPipe2Pline
                     if (0 < count)
                     {
                         Point3d lastPnt = retVal[count - 1];
-                        if (!lastPnt.X.SmEqual(newStart.X) || !lastPnt.Y.SmEqual(newStart.Y) || !lastPnt.Z.SmEqual(newStart.Z))
+                        if (!SMMath.SmEqual(lastPnt.X, newStart.X, 1e-6) || !SMMath.SmEqual(lastPnt.Y, newStart.Y, 1e-6) || !SMMath.SmEqual(lastPnt.Z, newStart.Z, 1e-6))
                         {
                             retVal.Add(newStart);
                         }
@@ -413,9 +413,9 @@ namespace VellaVo.SMPipe2Pline
                     Point3d pnt2 = a3p.edPnt;  //end on the arc
                     Point3d pnt0 = a3p.radPnt;  //center of the arc
 
-                    double lengthStart = pnt0.Angle(pnt1);
-                    double lengthEnd = pnt0.Angle(pnt2);
-                    double fromEdges = lengthStart.AATR(lengthEnd);
+                    double lengthStart = SMPoints.Angle(pnt0, pnt1);
+                    double lengthEnd = SMPoints.Angle(pnt0, pnt2);
+                    double fromEdges = SMMath.AATR(lengthStart, lengthEnd);
 
                     double arcLength = fromEdges * radius;
 
@@ -430,7 +430,7 @@ namespace VellaVo.SMPipe2Pline
                     SMMath.Arc2Bulge a2b = SMMath.SmArc2Bulge(lengthStart, lengthEnd, pnt0, radius);
                     double bulge = a2b.bulge;
 
-                    if (!newEnd.X.SmEqual(pnt2.X) || !newEnd.Y.SmEqual(pnt2.Y))
+                    if (!SMMath.SmEqual(newEnd.X, pnt2.X, 1e-6) || !SMMath.SmEqual(newEnd.Y, pnt2.Y, 1e-6))
                     {
                         bulge = bulge * -1;
                     }
@@ -454,12 +454,12 @@ namespace VellaVo.SMPipe2Pline
                         double newElev = startElev + (elevStep * prevLength);
                         prevLength += chordLength;
                         startAngle += deltaAngle;
-                        pnt2 = pnt0.Polar(startAngle, radius);
+                        pnt2 = SMPoints.Polar(pnt0, startAngle, radius);
                         pnt2 = new Point3d(pnt2.X, pnt2.Y, newElev);
                         retVal.Add(pnt2);
                     }
 
-                    if (!newEnd.X.SmEqual(pnt2.X) || !newEnd.Y.SmEqual(pnt2.Y))
+                    if (!SMMath.SmEqual(newEnd.X, pnt2.X, 1e-6) || !SMMath.SmEqual(newEnd.Y, pnt2.Y, 1e-6))
                     {
                         retVal.Add(newEnd);
                     }
@@ -594,7 +594,7 @@ namespace VellaVo.SMPipe2Pline
                             }
                             if (counter != 0)
                             {
-                                ed.WriteMessage("\nCreated " + counter.ToString() + " 3D Polylines. ");
+                                ed.WriteMessage("\nCreated " + objIds.Count.ToString() + " 3D Polylines. ");
                             }
                         }
                         catch

@@ -145,6 +145,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void SetDatabaseDefaults() { }
         public void SetDatabaseDefaults(Database db) { }
         public virtual void TransformBy(Matrix3d m) { }
+        public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
+        /// <summary>An entity that has no pieces of its own cannot be exploded.</summary>
+        public virtual void Explode(DBObjectCollection entitySet) => throw new Runtime.Exception(ErrorStatus.NotApplicable, "eNotApplicable");
+        public virtual Extents3d GeometricExtents => throw new Runtime.Exception(ErrorStatus.InvalidInput, "eInvalidExtents");
     }
 
     /// <summary>A curve made of line and arc pieces in plan, with Z taken along each piece.</summary>
@@ -219,6 +223,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return (GetPointAtParameter(b) - GetPointAtParameter(a)) * (1.0 / (b - a));
         }
         public Vector3d GetFirstDerivative(Point3d p) => GetFirstDerivative(GetParameterAtPoint(p));
+        /// <summary>The box around the curve's pieces (each sampled at its ends and in between).</summary>
+        public override Extents3d GeometricExtents
+        {
+            get
+            {
+                var pts = Pieces().SelectMany(p => Enumerable.Range(0, 33).Select(i => p.At(i / 32.0))).ToList();
+                return new Extents3d(new Point3d(pts.Min(q => q.X), pts.Min(q => q.Y), pts.Min(q => q.Z)), new Point3d(pts.Max(q => q.X), pts.Max(q => q.Y), pts.Max(q => q.Z)));
+            }
+        }
     }
 
     public class Line : Curve
@@ -616,5 +629,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void CloseInput(bool closeInput) { }
         public void SaveAs(string fileName, DwgVersion version) { StubHost.DrawingFile.Write(this, fileName); Filename = System.IO.Path.GetFullPath(fileName); }
         public void Dispose() { }
+    }
+
+    public enum LineWeight { ByLayer = -1, ByBlock = -2, ByLineWeightDefault = -3 }
+
+    public class DBObjectCollection : List<DBObject>
+    {
+        public DBObjectCollection() { }
+    }
+
+    public struct Extents3d
+    {
+        public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
+        public Point3d MinPoint { get; }
+        public Point3d MaxPoint { get; }
     }
 }

@@ -70,6 +70,7 @@ namespace Autodesk.AutoCAD.Runtime
     public class RXObject : IDisposable
     {
         public virtual void Dispose() { }
+        public static RXClass GetClass(Type type) => RXClass.GetClass(type);
     }
 
     public class RXClass
@@ -78,6 +79,11 @@ namespace Autodesk.AutoCAD.Runtime
         public string Name { get; }
         public string DxfName { get; }
         public static RXClass GetClass(Type t) => new RXClass(t);
+        /// <summary>Two descriptions of one class are equal (an id's ObjectClass against GetClass(typeof(...))).</summary>
+        public static bool operator ==(RXClass a, RXClass b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && !ReferenceEquals(b, null) && a.Name == b.Name && a.DxfName == b.DxfName);
+        public static bool operator !=(RXClass a, RXClass b) => !(a == b);
+        public override bool Equals(object o) => o is RXClass c && c == this;
+        public override int GetHashCode() => Name.GetHashCode();
     }
 
     public class DynamicLinker

@@ -426,13 +426,13 @@ namespace VellaVo.C3DTools
             }
             if (res[1].TypeCode != (int)LispDataType.Double)
             {
-                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                 EditorUtils.Write("\n; error: bad argument type: numberp: \n" + res1 + "\" ");
                 return null;
             }
             if (res[2].TypeCode != (int)LispDataType.Double)
             {
-                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(2)).Value);
                 EditorUtils.Write("\n; error: bad argument type: numberp: \n" + res1 + "\" ");
                 return null;
             }
@@ -568,7 +568,7 @@ namespace VellaVo.C3DTools
             {
                 if (typedVal[1].TypeCode != (int)LispDataType.Point2d)
                 {
-                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                     EditorUtils.Write("\n; error: bad argument type: listp \"" + res1 + "\" ");
                     return null;
                 }
@@ -714,7 +714,7 @@ namespace VellaVo.C3DTools
             {
                 if (typedVal[1].TypeCode != (int)LispDataType.Point2d)
                 {
-                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                     EditorUtils.Write("\n; error: bad argument type: listp \"" + res1 + "\" ");
                     return null;
                 }
@@ -804,13 +804,13 @@ namespace VellaVo.C3DTools
             }
             if (res[1].TypeCode != (int)LispDataType.Double)
             {
-                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(1)).Value);
                 EditorUtils.Write("\n; error: bad argument type: numberp \"" + res1 + "\" ");
                 return false;
             }
             if (res[2].TypeCode != (int)LispDataType.Double)
             {
-                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                string res1 = Convert.ToString(((TypedValue)resArray.GetValue(2)).Value);
                 EditorUtils.Write("\n; error: bad argument type: numberp \"" + res1 + "\" ");
                 return false;
             }
@@ -1140,12 +1140,12 @@ namespace VellaVo.C3DTools
                 return false;
             }
             TypedValue[] res = resBuf.AsArray();
-            int num = numArgs - 2;
+            int num = numArgs - 1;
             for (int idx = 1; idx < num; ++idx)
             {
                 if (res[idx].TypeCode != (int)LispDataType.Text)
                 {
-                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(0)).Value);
+                    string res1 = Convert.ToString(((TypedValue)resArray.GetValue(idx)).Value);
                     EditorUtils.Write("\n; error: bad argument type: stringp " + res1 + " ");
                     return false;
                 }
