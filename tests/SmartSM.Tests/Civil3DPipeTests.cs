@@ -9,7 +9,9 @@ namespace SmartSM.Tests
 {
     /// <summary>Pipes: pipes.dwg holds the network Storm (MH-1 20, MH-2 21, MH-3 22; straight pipe P-1 23 and
     /// curved pipe P-2 24), a lone structure MH-9 25 of Sanitary, and the pressure network Water (fittings 30, 31;
-    /// straight pipe W-1 32, curved pipe W-2 33; W-1 shown in a profile view by 34).</summary>
+    /// straight pipe W-1 32, curved pipe W-2 33; W-1 shown in a profile view by 34); the alignment Storm CL 40
+    /// (reference of MH-1 and P-1) with the profile views PV-Storm 41 (showing P-1 by 43, P-2 by 44, MH-2 by 45)
+    /// and PV-Storm-2 42 (P-1 by 46), both from elevation 90 at 10 times, 200 and 400 below the plan.</summary>
     public class Civil3DPipeTests
     {
         static string Run(string input, string drawing = null) => CadHost.Acad(input, "SmartSMStyle26.dll", "SmartSMCivil3D26.dll", drawing ?? CadHost.Data("pipes.dwg"));
@@ -106,6 +108,63 @@ namespace SmartSM.Tests
             Assert.Contains("Created 2 3D Polylines. ", output);
             Assert.Contains("Settings: Chord Length = 40.00, Elevation Type: Center", output); // SM_P23DP reads what the dialog stored
             Assert.Equal(new[] { "0.0,0.0,95.0;50.0,0.0,94.5", "50.0,0.0,94.5;85.86780454497611,15.16466453264173,94.092563345684752;100.0,50.0,93.7", "0.0,0.0,95.0;50.0,0.0,94.5" }, Polylines(dwg));
+        }
+    
+        [Fact]
+        public void C5_PipeAndStructureData()
+        {
+            string output = Run("(smGetPipeData \"23\")\n(smGetPipeData \"24\")\n(smGetPipeElevAt \"24\" 85.0 15.0)\n(smGetStructureData \"21\")\n" +
+                "(smGetNetworkName \"20\")\n(smGetNetworkName \"24\")\n(smGetNetworkName \"45\")\n(smSetPipeElev \"23\" 96.0 94.0)\n(smPipeStructureUpdate \"23\")\n(smGetStructureData \"20\")\n");
+            Assert.Equal("(\"P-1\" \"Straight\" \"Storm\" \"600 mm\" \"PVC\" 0.6 -99999.0 -99999.0 60.0 -2.0 0.05 50.0 50.002499937503124 48.8 48.802439939003044 -0.01 " +
+                "(0.0 0.0) (50.0 0.0) (0.0 0.0) 95.35 95.0 94.7 94.85 94.5 94.2 0.0 0.0 0.0 \"MH-1\" \"20\" \"MH-2\" \"21\")", CadHost.Result(output, 1));
+            Assert.Equal("(\"P-2\" \"Curved\" \"Storm\" \"600 mm\" \"PVC\" 0.6 -99999.0 -99999.0 -99999.0 -99999.0 0.05 78.539816339744846 78.543890600611647 77.189816339744851 " +
+                "77.193820569225963 -0.010185916357881263 (50.0 0.0) (100.0 50.0) (49.999999999999993 50.000000000000014) 94.85 94.5 94.2 94.05 93.7 93.4 50.0 4.71238898038469 " +
+                "6.2831853071795862 \"MH-2\" \"21\" \"MH-3\" \"22\")", CadHost.Result(output, 2));
+            Assert.Equal("(94.449981844656634 94.399984438277116 94.100000000000009 93.8000155617229 93.750018155343383)", CadHost.Result(output, 3)); // halfway along the arc
+            Assert.Equal("(\"MH-2\" \"\" \"Storm\" \"1200 dia\" \"Concrete\" 1.2 -99999.0 -99999.0 100.5 93.5 0.15 0.1 (50.0 0.0) " +
+                "((\"P-1\" \"23\" 94.2 0.05 (50.0 0.0)) (\"P-2\" \"24\" 94.2 0.05 (50.0 0.0))) 1.2 0.0 \"Cylinder\")", CadHost.Result(output, 4));
+            Assert.Equal(new[] { "\"Storm\"", "\"Storm\"", "\"Storm\"", "T", "T" }, Enumerable.Range(5, 5).Select(i => CadHost.Result(output, i)));
+            // P-1 raised to 96 at MH-1: its sump follows, 0.5 below the new invert 95.7
+            Assert.Equal("(\"MH-1\" \"Inlet\" \"Storm\" \"1200 dia\" \"Concrete\" 1.2 10.0 -2.0 100.0 95.2 0.15 0.1 (0.0 0.0) ((\"P-1\" \"23\" 95.7 0.05 (0.0 0.0))) 1.2 0.25 \"Cylinder\")", CadHost.Result(output, 10));
+        }
+
+        [Fact]
+        public void C5_PipeArgumentErrors()
+        {
+            string output = Run("(smGetPipeData)\n(smGetStructureData \"21\" 1)\n(smGetNetworkName 21)\n(smGetPipeElevAt \"23\" 1.0 2)\n(smSetPipeElev \"23\" 7 1.0)\n" +
+                "(smGetPipeNear \"23\" 5.0)\n(smGetPipeData \"20\")\n(smGetNetworkName \"32\")\n");
+            Assert.Contains("; error: too few arguments ", output);
+            Assert.Contains("; error: too many arguments ", output);
+            Assert.Contains("; error: bad argument type: stringp 21 ", output);
+            Assert.Contains("; error: bad argument type: numberp: \n2\" ", output); // the value of the bad argument, not of the first
+            Assert.Contains("; error: bad argument type: numberp \"7\" ", output);
+            Assert.Contains("; error: bad argument type: listp \"5\" ", output);
+            Assert.Contains("Exception Message is  : ", output); // a structure is no pipe
+            Assert.Equal("\"\"", CadHost.Result(output, 8)); // a pressure pipe is no gravity part
+        }
+
+        [Fact]
+        public void C6_PipesInProfileViews()
+        {
+            string output = Run("(smGetPipeNear \"23\" (45.0 1.0))\n(smGetPipeNear \"43\" (12.0 -151.0))\n(smGetPipeNear \"43\" '(58.0 -150.0 0.0))\n(smGetPipeNear \"43\" (500.0 0.0))\n" +
+                "(smGetPartProfielViewName \"43\" (12.0 -151.0))\n(smGetPartProfielViewName \"43\" (12.0 -351.0))\n(smGetPartProfielViewName \"43\" (12.0 -10.0))\n(smGetPartProfielViewName \"23\" (12.0 -151.0))\n");
+            Assert.Equal(new[] { "\"end\"", "\"start\"", "\"end\"", "nil", "\"PV-Storm\"", "\"PV-Storm-2\"", "nil", "nil" }, Enumerable.Range(1, 8).Select(i => CadHost.Result(output, i)));
+        }
+
+        [Fact]
+        public void C3_PointGroupDrawOrder()
+        {
+            string output = CadHost.Acad("(smGetPointGroups)\n(smSetPointGroups '(\"G2\" \"G1\"))\n(smGetPointGroups)\n(smSetPointGroups '(\"G1\"))\n(smGetPointGroups)\n" +
+                "(smSetPointGroups '(\"Gx\" \"G2\"))\n(smGetPointGroups)\n(smSetPointGroups '(\"G2\" 5))\n(smSetPointGroups)\n(smGetPointGroups 1)\n",
+                "SmartSMStyle26.dll", "SmartSMCivil3D26.dll", CadHost.Data("civil.dwg"));
+            Assert.Equal("(\"_All Points\" \"G1\" \"G2\")", CadHost.Result(output, 1));
+            Assert.Equal("(\"G2\" \"G1\" \"_All Points\")", CadHost.Result(output, 3));
+            Assert.Equal("(\"G1\" \"G2\" \"_All Points\")", CadHost.Result(output, 5)); // a one-name list moves that group
+            Assert.Contains("Point Group <Gx> not found. ", output);
+            Assert.Equal("(\"G2\" \"G1\" \"_All Points\")", CadHost.Result(output, 7));
+            Assert.Contains("; error: bad argument type: stringp 5 ", output);
+            Assert.Contains("; error: too few arguments ", output);
+            Assert.Equal("nil", CadHost.Result(output, 10));
         }
     }
 }

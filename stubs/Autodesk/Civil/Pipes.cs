@@ -116,7 +116,7 @@ namespace Autodesk.Civil.DatabaseServices
         {
             if (!RefAlignmentId.IsValid) throw new InvalidOperationException("The part has no reference alignment.");
             station = offset = 0.0;
-            throw new NotImplementedException();
+            ((Alignment)RefAlignmentId.GetObject(OpenMode.ForRead)).StationOffset(p.X, p.Y, ref station, ref offset);
         }
     }
 
@@ -192,5 +192,21 @@ namespace Autodesk.Civil.DatabaseServices
     {
         public ObjectId ModelPartId { get; set; }
         public ObjectId ProfileViewId { get; set; }
+
+        /// <summary>A pipe is drawn from its start to its end by station on the view's alignment and elevation.</summary>
+        protected internal override List<Piece> Pieces()
+        {
+            if (!(ModelPartId.IsValid && ModelPartId.GetObject(OpenMode.ForRead) is Pipe pipe && ProfileViewId.IsValid)) return base.Pieces();
+            var view = (ProfileView)ProfileViewId.GetObject(OpenMode.ForRead);
+            var alignment = (Alignment)view.AlignmentId.GetObject(OpenMode.ForRead);
+            Point3d InView(Point3d p)
+            {
+                double station = 0, offset = 0, x = 0, y = 0;
+                alignment.StationOffset(p.X, p.Y, ref station, ref offset);
+                view.FindXYAtStationAndElevation(station, p.Z, ref x, ref y);
+                return new Point3d(x, y, 0);
+            }
+            return new List<Piece> { Piece.Line(InView(pipe.StartPoint), InView(pipe.EndPoint)) };
+        }
     }
 }
