@@ -4,6 +4,7 @@ using Bricscad.EditorInput;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+[assembly: ExtensionApplication(typeof(VellaVo.BCTools.MyPlugin))]
 namespace VellaVo.BCTools
 {
     public class MyPlugin : IExtensionApplication

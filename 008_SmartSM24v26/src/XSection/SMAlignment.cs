@@ -582,7 +582,7 @@ namespace VellaVo.BCTools
                         }
                         else
                         {
-                            ed.WriteMessage("\nError: Object is not a Vertical Alignment. ");
+                            ed.WriteMessage("\nError: Object is not a Horizontal Alignment. ");
                             
                             return correct;
                         }

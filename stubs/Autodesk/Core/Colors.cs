@@ -14,6 +14,13 @@ namespace Autodesk.AutoCAD.Colors
         public static Color FromColorIndex(ColorMethod method, short index) => new Color(index);
         public override string ToString() => ColorIndex.ToString();
     }
+
+    public struct EntityColor
+    {
+        public EntityColor(ColorMethod method, short index) { ColorMethod = method; ColorIndex = index; }
+        public ColorMethod ColorMethod { get; }
+        public short ColorIndex { get; }
+    }
 }
 
 #if BRICSCAD

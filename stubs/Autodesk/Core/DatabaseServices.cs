@@ -483,6 +483,20 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer Data { get; set; }
     }
 
+    public struct Extents3d
+    {
+        public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
+        public Point3d MinPoint { get; }
+        public Point3d MaxPoint { get; }
+    }
+
+    public class ViewTableRecord : SymbolTableRecord
+    {
+        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
+        public Point3d Target { get; set; }
+        public double ViewTwist { get; set; }
+    }
+
     public class HostApplicationServices
     {
         internal static Database Working;

@@ -158,12 +158,19 @@ namespace Autodesk.AutoCAD.EditorInput
         public Point3d Value { get; }
     }
 
-    public class SelectionSet
+    public class SelectionSet : System.Collections.IEnumerable
     {
         private readonly ObjectId[] ids;
         internal SelectionSet(ObjectId[] ids) { this.ids = ids; }
         public ObjectId[] GetObjectIds() => ids;
         public int Count => ids.Length;
+        public System.Collections.IEnumerator GetEnumerator() => ids.Select(i => new SelectedObject(i)).GetEnumerator();
+    }
+
+    public class SelectedObject
+    {
+        internal SelectedObject(ObjectId id) { ObjectId = id; }
+        public ObjectId ObjectId { get; }
     }
 
     public class PromptSelectionResult

@@ -135,6 +135,13 @@ namespace Autodesk.AutoCAD.Geometry
         }
         internal Point3d Apply(Point3d p) { double[] a = M; return new Point3d(a[0] * p.X + a[1] * p.Y + a[2] * p.Z + a[3], a[4] * p.X + a[5] * p.Y + a[6] * p.Z + a[7], a[8] * p.X + a[9] * p.Y + a[10] * p.Z + a[11]); }
         internal Vector3d ApplyVector(Vector3d p) { double[] a = M; return new Vector3d(a[0] * p.X + a[1] * p.Y + a[2] * p.Z, a[4] * p.X + a[5] * p.Y + a[6] * p.Z, a[8] * p.X + a[9] * p.Y + a[10] * p.Z); }
+        /// <summary>a * b: b applied first, then a.</summary>
+        public static Matrix3d operator *(Matrix3d a, Matrix3d b)
+        {
+            Point3d o = a.Apply(b.Apply(Point3d.Origin));
+            Vector3d x = a.ApplyVector(b.ApplyVector(Vector3d.XAxis)), y = a.ApplyVector(b.ApplyVector(Vector3d.YAxis)), z = a.ApplyVector(b.ApplyVector(Vector3d.ZAxis));
+            return new Matrix3d(new[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z });
+        }
         public Matrix3d Inverse()
         {
             double[] a = M;

@@ -13,6 +13,9 @@ namespace Autodesk.AutoCAD.Runtime
         None = 5000, Double = 5001, Point2d = 5002, Int16 = 5003, Angle = 5004, Text = 5005, ObjectId = 5006,
         SelectionSet = 5007, Orientation = 5008, Point3d = 5009, Int32 = 5010, Void = 5014, ListBegin = 5016,
         ListEnd = 5017, DottedPair = 5018, Nil = 5019, DxfName = 5020, T_atom = 5021
+#if BRICSCAD
+        , Boolean = 5022 // written with false by the BricsCAD Civil code; prints as nil
+#endif
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]

@@ -420,7 +420,7 @@ namespace VellaVo.BCTools
             }
 
             //param[1] == Base Elevation
-            if (param[1].TypeCode != (int)LispDataType.Int16)
+            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Int16)
             {
                 if (param[1].TypeCode != (int)LispDataType.Double)
                 {
@@ -456,7 +456,7 @@ namespace VellaVo.BCTools
             double? newBase = null;
             double? newHeight = null;
 
-            if (param[1].TypeCode != (int)LispDataType.Nil)
+            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Nil)
             { newBase = Convert.ToDouble(((TypedValue)array.GetValue(1)).Value); }
 
             if (array.Length > 2)

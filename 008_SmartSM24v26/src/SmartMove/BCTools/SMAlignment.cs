@@ -9,7 +9,7 @@ using Teigha.Geometry;
 using BCApp = Bricscad.ApplicationServices.Application;
 namespace VellaVo.BCTools
 {
-    public class SMAlignment
+    public partial class SMAlignment
     {
 
         [LispFunction("smGetAlignmentDataWithIds")]

@@ -128,7 +128,7 @@ namespace VellaVo.BCTools
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.ListEnd));
 
                         } else {
-                            ed.WriteMessage("\nError: Object is not a Vertical Alignment. ");
+                            ed.WriteMessage("\nError: Object is not a Horizontal Alignment. ");
                             return _AlignmentProperties;                            
                         }
                         // committing changes on the database
@@ -511,7 +511,7 @@ namespace VellaVo.BCTools
                                     AlignmentHorizontalSpiral _spiral = (AlignmentHorizontalSpiral)_ehe;
                                     _cl = _spiral.Length;
                                     _cs = _spiral.StartStation;
-                                    _ce = _cs - (_cl / 2);
+                                    _ce = _cs + (_cl / 2);
                                     Point2d _pt = _AlignH.GetPointAtStation(_ce);
                                     _data.Add(new TypedValue((int)LispDataType.ListBegin));
                                     _data.Add(new TypedValue((int)LispDataType.Double, _spiral.StartStation));
