@@ -123,10 +123,22 @@ namespace Bricscad.Civil
         public double StartingStation => RefRawStartingStation - RefStartingLength;
     }
 
-    public partial class AlignmentHorizontal : Entity
+    /// <summary>What horizontal and vertical alignments share: name, description, element colours.</summary>
+    public abstract partial class AlignmentBase : Entity
     {
         public string Name { get; set; } = "";
         public string Description { get; set; } = "";
+        public short CurveColor { get; set; } = 256;
+        public short LineColor { get; set; } = 256;
+        public short TangentExtColor { get; set; } = 256;
+        public EntityColor CurveElementColor { get => new EntityColor(ColorMethod.ByAci, CurveColor); set => CurveColor = value.ColorIndex; }
+        public EntityColor LineElementColor { get => new EntityColor(ColorMethod.ByAci, LineColor); set => LineColor = value.ColorIndex; }
+        public EntityColor TangentExtensionColor { get => new EntityColor(ColorMethod.ByAci, TangentExtColor); set => TangentExtColor = value.ColorIndex; }
+        public void Update(bool updateDependencies) { }
+    }
+
+    public partial class AlignmentHorizontal : AlignmentBase
+    {
         /// <summary>Start point and start direction (radians from the X axis) of the first element.</summary>
         public Point2d Origin { get; set; }
         public double Direction { get; set; }
@@ -135,14 +147,7 @@ namespace Bricscad.Civil
         public double RefRawStartingStation { get; set; }
         public List<StationEquation> Equations { get; set; } = new List<StationEquation>();
         public HAVisualStyle Style { get; set; }
-        public short CurveColor { get; set; } = 256;
-        public short LineColor { get; set; } = 256;
-        public short TangentExtColor { get; set; } = 256;
         public short ElementExtColor { get; set; } = 256;
-
-        public EntityColor CurveElementColor { get => new EntityColor(ColorMethod.ByAci, CurveColor); set => CurveColor = value.ColorIndex; }
-        public EntityColor LineElementColor { get => new EntityColor(ColorMethod.ByAci, LineColor); set => LineColor = value.ColorIndex; }
-        public EntityColor TangentExtensionColor { get => new EntityColor(ColorMethod.ByAci, TangentExtColor); set => TangentExtColor = value.ColorIndex; }
         public EntityColor ElementExtensionColor { get => new EntityColor(ColorMethod.ByAci, ElementExtColor); set => ElementExtColor = value.ColorIndex; }
 
         public StationEquationCollection StationEquations
@@ -204,7 +209,6 @@ namespace Bricscad.Civil
         public uint Alignment3dCount => (uint)CivilDb.Linked<Alignment3d>(this, v => v.BaseHorizontalAlignment).Count;
         public ObjectId get_Alignment3d(uint i) => CivilDb.At(CivilDb.Linked<Alignment3d>(this, v => v.BaseHorizontalAlignment), i);
         public ObjectId this[uint i] => get_Alignment3d(i);
-        public void Update(bool updateDependencies) { }
     }
 
     public abstract partial class AlignmentVerticalElement
@@ -265,21 +269,13 @@ namespace Bricscad.Civil
         public VAElementType CurveType { get; set; } = VAElementType.Parabola;
     }
 
-    public partial class AlignmentVertical : Entity
+    public partial class AlignmentVertical : AlignmentBase
     {
-        public string Name { get; set; } = "";
-        public string Description { get; set; } = "";
         public ObjectId BaseHorizontalAlignment { get; set; }
         public ObjectId BaseSurface { get; set; }
         public VAType Type { get; set; }
         public List<AlignmentVerticalPVI> PVIs { get; set; } = new List<AlignmentVerticalPVI>();
         public VAVisualStyle Style { get; set; } = VAVisualStyle.DetailLineOfCircularCurve;
-        public short CurveColor { get; set; } = 256;
-        public short LineColor { get; set; } = 256;
-        public short TangentExtColor { get; set; } = 256;
-        public EntityColor CurveElementColor { get => new EntityColor(ColorMethod.ByAci, CurveColor); set => CurveColor = value.ColorIndex; }
-        public EntityColor LineElementColor { get => new EntityColor(ColorMethod.ByAci, LineColor); set => LineColor = value.ColorIndex; }
-        public EntityColor TangentExtensionColor { get => new EntityColor(ColorMethod.ByAci, TangentExtColor); set => TangentExtColor = value.ColorIndex; }
 
         /// <summary>The elements from the PVIs: tangents between the vertical curves of the inner PVIs.</summary>
         internal List<AlignmentVerticalElement> Layout()
@@ -348,7 +344,6 @@ namespace Bricscad.Civil
         }
         public double MaximumElevation => Elevations().DefaultIfEmpty().Max();
         public double MinimumElevation => Elevations().DefaultIfEmpty().Min();
-        public void Update(bool updateDependencies) { }
     }
 
     public partial class Alignment3d : Entity
