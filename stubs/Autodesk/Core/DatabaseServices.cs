@@ -671,11 +671,4 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public DBObjectCollection() { }
     }
-
-    public struct Extents3d
-    {
-        public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
-        public Point3d MinPoint { get; }
-        public Point3d MaxPoint { get; }
-    }
 }
