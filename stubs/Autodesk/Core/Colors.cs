@@ -18,6 +18,13 @@ namespace Autodesk.AutoCAD.Colors
             new Color((short)(1 + System.Array.IndexOf(Rgb7, System.Linq.Enumerable.First(System.Linq.Enumerable.OrderBy(Rgb7, c => System.Math.Abs(c[0] - red) + System.Math.Abs(c[1] - green) + System.Math.Abs(c[2] - blue))))));
         private static readonly int[][] Rgb7 = { new[] { 255, 0, 0 }, new[] { 255, 255, 0 }, new[] { 0, 255, 0 }, new[] { 0, 255, 255 }, new[] { 0, 0, 255 }, new[] { 255, 0, 255 }, new[] { 255, 255, 255 } };
     }
+
+    public struct EntityColor
+    {
+        public EntityColor(ColorMethod method, short index) { ColorMethod = method; ColorIndex = index; }
+        public ColorMethod ColorMethod { get; }
+        public short ColorIndex { get; }
+    }
 }
 
 #if BRICSCAD
