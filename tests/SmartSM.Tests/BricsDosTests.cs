@@ -8,7 +8,7 @@ using Xunit;
 namespace SmartSM.Tests
 {
     /// <summary>SmartSMStyleBC26 in the BricsCAD host: the SMDOS_* functions (B4-B8). Paths are written the
-    /// Windows way ("\" between folders), as the LISP side does; Mono maps them (MONO_IOMAP, mono.runsettings).</summary>
+    /// Windows way ("\" between folders), as the LISP side does; Mono maps them (MONO_IOMAP, test.runsettings).</summary>
     public class BricsDosTests
     {
         const string Plugin = "SmartSMStyleBC26.dll";
