@@ -14,7 +14,7 @@ namespace SmartSM.Tests
         static string Run(string input) => CadHost.Acad(input, "SmartSMStyle26.dll");
 
         /// <summary>A temporary folder with a.txt, b.dwg, c.txt (written at whole seconds) and sub1/subA, sub2.</summary>
-        static string Folder()
+        internal static string Folder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "smartsm-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "sub1", "subA"));
@@ -58,10 +58,10 @@ namespace SmartSM.Tests
 
         internal static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
-        static void Click(Form f, string button) => All(f).OfType<Button>().First(b => b.Text == button).PerformClick();
+        internal static void Click(Form f, string button) => All(f).OfType<Button>().First(b => b.Text == button).PerformClick();
 
         /// <summary>The "File name:" box of Mono's file dialog (the file-type box is a drop-down list).</summary>
-        static ComboBox FileName(Form f) => All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+        internal static ComboBox FileName(Form f) => All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
 
         static string Buttons(Form f) => f.Text + ": " + string.Join(",", All(f).OfType<Button>().Select(b => b.Text));
 

@@ -4,75 +4,37 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
+using static SmartSM.Tests.AcadDosTests;
 
 namespace SmartSM.Tests
 {
-    /// <summary>SmartSMStyleBC26 in the BricsCAD host: the SMDOS_* functions (B4-B8). Paths are written the
-    /// Windows way ("\" between folders), as the LISP side does; Mono maps them (MONO_IOMAP, test.runsettings).</summary>
+    /// <summary>SmartSMStyleBC26 in the BricsCAD host: the SMDOS_* functions (B4-B8), on the folders and with the
+    /// dialog answers of the AutoCAD side's tests. Paths are written the Windows way ("\" between folders), as the
+    /// LISP side does; Mono maps them (MONO_IOMAP, test.runsettings).</summary>
     public class BricsDosTests
     {
-        const string Plugin = "SmartSMStyleBC26.dll";
-
-        /// <summary>Runs the host; each dialog that opens is answered by the next of the answers.</summary>
-        static string Run(string input, params Action<Form>[] answers)
-        {
-            int next = 0;
-            Form last = null;
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                Form f = Application.OpenForms.Cast<Form>().LastOrDefault();
-                if (f == null || f == last || next >= answers.Length) return;
-                last = f;
-                answers[next++](f);
-            };
-            timer.Start();
-            try { return CadHost.Brics(input, Plugin); } finally { timer.Dispose(); }
-        }
-
-        static Action<Form> Click(string button) => f => f.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
-
-        /// <summary>Types the file name(s) into a file dialog and clicks Open.</summary>
-        static Action<Form> Open(string names) => f =>
-        {
-            f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = names;
-            Click("Open")(f);
-        };
-
-        /// <summary>A new folder holding a.txt, b.txt, c.dwg and the folders s1, s1/deep and s2. The files are
-        /// dated in whole seconds: Mono sets file times to the microsecond, SMDOS_COPY compares them to the tick.</summary>
-        static string Folder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "smdos-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(dir, "s1", "deep"));
-            Directory.CreateDirectory(Path.Combine(dir, "s2"));
-            foreach (string f in new[] { "a.txt", "b.txt", "c.dwg" })
-            {
-                File.WriteAllText(Path.Combine(dir, f), f);
-                File.SetLastWriteTime(Path.Combine(dir, f), new DateTime(2020, 5, 1, 12, 0, 0));
-            }
-            return dir;
-        }
+        static string Run(string input) => CadHost.Brics(input, "SmartSMStyleBC26.dll");
 
         [Fact]
         public void B4_ListsFilesFoldersAndAttributes()
         {
             string dir = Folder();
             string output = Run($"(SMDOS_DIR \"{dir}\\\\*.txt\")\n(SMDOS_DIRTREE \"{dir}\")\n(SMDOS_ATTRIB \"{dir}\\\\*.txt\" 1)\n(SMDOS_ATTRIB \"{dir}\\\\*.*\")\n" +
-                $"(SMDOS_DIRATTRIB \"{dir}\\\\s*\")\n(SMDOS_DIRATTRIB \"{dir}\\\\s1\\\\\")\n");
-            Assert.Equal("(\"a.txt\" \"b.txt\")", CadHost.Result(output, 1));
-            Assert.Equal($"(\"{dir}\\\\\" \"{dir}/s1\\\\\" \"{dir}/s1/deep\\\\\" \"{dir}/s2\\\\\")", CadHost.Result(output, 2));
-            Assert.Equal("((\"a.txt\" . 1) (\"b.txt\" . 1))", CadHost.Result(output, 3));
-            Assert.Equal(FileAttributes.ReadOnly, File.GetAttributes(Path.Combine(dir, "b.txt")) & FileAttributes.ReadOnly);
-            Assert.Equal("((\"a.txt\" . 1) (\"b.txt\" . 1) (\"c.dwg\" . 0))", CadHost.Result(output, 4));
-            Assert.Equal("((\"s1\" . 0) (\"s2\" . 0))", CadHost.Result(output, 5));
-            Assert.Equal("((\"s1\" . 0))", CadHost.Result(output, 6));
+                $"(SMDOS_DIRATTRIB \"{dir}\\\\sub*\")\n(SMDOS_DIRATTRIB \"{dir}\\\\sub1\\\\\")\n");
+            Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(output, 1));
+            Assert.Equal($"(\"{dir}\\\\\" \"{dir}/sub1\\\\\" \"{dir}/sub1/subA\\\\\" \"{dir}/sub2\\\\\")", CadHost.Result(output, 2));
+            Assert.Equal("((\"a.txt\" . 1) (\"c.txt\" . 1))", CadHost.Result(output, 3));
+            Assert.True(File.GetAttributes(Path.Combine(dir, "c.txt")).HasFlag(FileAttributes.ReadOnly));
+            Assert.Equal("((\"a.txt\" . 1) (\"b.dwg\" . 0) (\"c.txt\" . 1))", CadHost.Result(output, 4));
+            Assert.Equal("((\"sub1\" . 0) (\"sub2\" . 0))", CadHost.Result(output, 5));
+            Assert.Equal("((\"sub1\" . 0))", CadHost.Result(output, 6));
         }
+
         [Fact]
         public void B4_ArgumentErrorsAndEmptyResults()
         {
             string dir = Folder();
-            string output = Run($"(SMDOS_DIR)\n(SMDOS_DIR \"a\" \"b\")\n(SMDOS_DIR 1)\n(SMDOS_DIR \"{dir}\\\\*.none\")\n(SMDOS_DIRTREE \"{dir}\\\\s2\")\n" +
+            string output = Run($"(SMDOS_DIR)\n(SMDOS_DIR \"a\" \"b\")\n(SMDOS_DIR 1)\n(SMDOS_DIR \"{dir}\\\\*.none\")\n(SMDOS_DIRTREE \"{dir}\\\\sub2\")\n" +
                 $"(SMDOS_ATTRIB \"{dir}\\\\*.txt\" \"1\")\n(SMDOS_ATTRIB \"{dir}\\\\*.txt\" 16)\n(SMDOS_DIRATTRIB \"{dir}\\\\s*\" 1 2)\n");
             Assert.All(Enumerable.Range(1, 8), i => Assert.Equal("nil", CadHost.Result(output, i)));
             Assert.Contains("; error: too few arguments ", output);
@@ -80,7 +42,7 @@ namespace SmartSM.Tests
             Assert.Contains("; error: bad argument type: stringp 1 ", output);
             Assert.Contains("; error: bad argument type: fixnump: \"1\" ", output);
             Assert.Contains("; error: bad argument value: bit mode: \"16\" ", output);
-            Assert.Equal(0, (int)(File.GetAttributes(Path.Combine(dir, "a.txt")) & FileAttributes.ReadOnly));
+            Assert.False(File.GetAttributes(Path.Combine(dir, "a.txt")).HasFlag(FileAttributes.ReadOnly));
         }
 
         [Fact]
@@ -92,22 +54,16 @@ namespace SmartSM.Tests
             Assert.Equal("T", CadHost.Result(output, 1));
             Assert.Equal("T", CadHost.Result(output, 2));
             Assert.Equal("nil", CadHost.Result(output, 3));
-            Assert.Equal("(\"a.txt\" \"b.txt\" \"renamed.txt\")", CadHost.Result(output, 4));
+            Assert.Equal("(\"a.txt\" \"c.txt\" \"renamed.txt\")", CadHost.Result(output, 4));
             Assert.Equal("T", CadHost.Result(output, 5));
             Assert.Empty(Directory.GetFiles(dst));
-        }
-
-        /// <summary>Sets or clears the immutable flag of a file (then not even root can delete it).</summary>
-        static void Chattr(string flag, string path)
-        {
-            using (Process p = Process.Start(new ProcessStartInfo("chattr", flag + " \"" + path + "\"") { UseShellExecute = false })) p.WaitForExit();
         }
 
         [Fact]
         public void B5_FileInUseMissingFileFailedDeletionAndArgumentErrors()
         {
             string dir = Folder(), a = Path.Combine(dir, "a.txt");
-            Chattr("+i", a);
+            Process.Start("chattr", "+i " + a).WaitForExit(); // a.txt cannot be deleted, even by root
             try
             {
                 string output;
@@ -119,40 +75,40 @@ namespace SmartSM.Tests
                 Assert.Equal("T", CadHost.Result(output, 1));
                 Assert.Equal("nil", CadHost.Result(output, 2));
                 Assert.Equal("nil", CadHost.Result(output, 3));
-                // a.txt could not be deleted: reported although b.txt, deleted after it, went
+                // a.txt could not be deleted: reported although c.txt, deleted after it, went
                 Assert.Equal("nil", CadHost.Result(output, 4));
                 Assert.True(File.Exists(a));
-                Assert.False(File.Exists(Path.Combine(dir, "b.txt")));
+                Assert.False(File.Exists(Path.Combine(dir, "c.txt")));
                 Assert.All(Enumerable.Range(5, 6), i => Assert.Equal("nil", CadHost.Result(output, i)));
                 Assert.Contains("; error: too few arguments ", output);
                 Assert.Contains("; error: too many arguments ", output);
                 Assert.Contains("; error: bad argument type: stringp 2 ", output);
                 Assert.Contains("; error: bad argument type: stringp 1 ", output);
             }
-            finally { Chattr("-i", a); }
+            finally { Process.Start("chattr", "-i " + a).WaitForExit(); }
         }
 
         [Fact]
         public void B6_PicksFoldersAndFiles()
         {
-            string dir = Folder(), a = Path.Combine(dir, "a.txt");
-            string output = Run($"(SMDOS_GETDIR \"Folder\" \"{dir}\" \"Pick a folder\")\n(SMDOS_GETFILED \"Pick\" \"{dir}\" \"Text|*.txt\")\n" +
-                $"(SMDOS_GETFILEM \"Pick\" \"{dir}\")\n(SMDOS_GETFILEDE \"Open\" \"{dir}\" \"Text|*.txt\")\n{a}\n(SMDOS_GETFILEDN \"Save\" \"{dir}\")\n{dir}/new.txt\n",
-                Click("OK"), Open(a), Open("\"b.txt\" \"a.txt\""));
+            string dir = Folder(), b = Path.Combine(dir, "b.dwg");
+            Answer(f => Click(f, "OK"), f => { FileName(f).Text = b; Click(f, "Open"); }, f => { FileName(f).Text = "\"c.txt\" \"a.txt\""; Click(f, "Open"); });
+            string output = Run($"(SMDOS_GETDIR \"Folder\" \"{dir}\" \"Pick a folder\")\n(SMDOS_GETFILED \"Pick\" \"{dir}\" \"Drawings|*.dwg\")\n" +
+                $"(SMDOS_GETFILEM \"Pick\" \"{dir}\")\n(SMDOS_GETFILEDE \"Open\" \"{dir}\" \"Drawings|*.dwg\")\n{b}\n(SMDOS_GETFILEDN \"Save\" \"{dir}\")\n{dir}/new.dwg\n");
             Assert.Equal($"\"{dir}\"", CadHost.Result(output, 1));
-            Assert.Equal($"\"{a}\"", CadHost.Result(output, 2));
-            Assert.Equal($"(\"{dir}\\\\\" \"a.txt\" \"b.txt\")", CadHost.Result(output, 3));
+            Assert.Equal($"\"{b}\"", CadHost.Result(output, 2));
+            Assert.Equal($"(\"{dir}\\\\\" \"a.txt\" \"c.txt\")", CadHost.Result(output, 3));
             Assert.Contains("Browse to file: ", output);
-            Assert.Equal($"\"{a}\"", CadHost.Result(output, 4));
-            Assert.Equal($"\"{dir}/new.txt\"", CadHost.Result(output, 5));
+            Assert.Equal($"\"{b}\"", CadHost.Result(output, 4));
+            Assert.Equal($"\"{dir}/new.dwg\"", CadHost.Result(output, 5));
         }
 
         [Fact]
         public void B6_CancelAndArgumentErrors()
         {
+            Answer(f => Click(f, "Cancel"), f => Click(f, "Cancel"), f => Click(f, "Cancel"));
             string output = Run("(SMDOS_GETDIR)\n(SMDOS_GETFILED)\n(SMDOS_GETFILEM)\n(SMDOS_GETFILEDE)\n\n(SMDOS_GETFILEDN \"Save\")\n\n" +
-                "(SMDOS_GETDIR 1)\n(SMDOS_GETDIR \"a\" \"b\" \"c\" \"d\" \"e\")\n(SMDOS_GETFILED \"a\" 2)\n(SMDOS_GETFILEM \"a\" \"b\" \"c\" \"d\")\n(SMDOS_GETFILEDE \"a\" \"b\" 3)\n(SMDOS_GETFILEDN 4)\n",
-                Click("Cancel"), Click("Cancel"), Click("Cancel"));
+                "(SMDOS_GETDIR 1)\n(SMDOS_GETDIR \"a\" \"b\" \"c\" \"d\" \"e\")\n(SMDOS_GETFILED \"a\" 2)\n(SMDOS_GETFILEM \"a\" \"b\" \"c\" \"d\")\n(SMDOS_GETFILEDE \"a\" \"b\" 3)\n(SMDOS_GETFILEDN 4)\n");
             Assert.All(Enumerable.Range(1, 11), i => Assert.Equal("nil", CadHost.Result(output, i)));
             Assert.Contains("Select a file", output);
             Assert.Contains("; error: too many arguments ", output);
@@ -165,9 +121,9 @@ namespace SmartSM.Tests
         public void B7_ShowsMessageBoxes()
         {
             string title = null, text = null;
-            Action<Form> seeAndSayNo = f => { title = f.Text; text = string.Join("|", f.Controls.OfType<Button>().Select(b => b.Text)); Click("No")(f); };
-            string output = Run("(SMDOS_MSGBOX \"Overwrite?\" \"Copy\" 5 4 2)\n(SMDOS_MSGBOX \"Done\" \"Copy\" 1 0)\n(SMDOS_MSGBOXEX \"Go on?\" \"Run\" 2 1 0)\n",
-                seeAndSayNo, Click("OK"), Click("Yes"));
+            Answer(f => { title = f.Text; text = string.Join("|", All(f).OfType<Button>().Select(b => b.Text)); Click(f, "No"); },
+                f => Click(f, "OK"), f => Click(f, "Yes"));
+            string output = Run("(SMDOS_MSGBOX \"Overwrite?\" \"Copy\" 5 4 2)\n(SMDOS_MSGBOX \"Done\" \"Copy\" 1 0)\n(SMDOS_MSGBOXEX \"Go on?\" \"Run\" 2 1 0)\n");
             Assert.Equal("Copy", title);
             Assert.Equal("Yes|No|Cancel", text);
             Assert.Equal("3", CadHost.Result(output, 1));
