@@ -76,7 +76,7 @@ namespace SmartSM.Tests
             Assert.Contains("; error: bad argument type: stringp 11 ", output);
             Assert.Contains("; error: bad argument type: numberp 1 ", output);
             Assert.Contains("; error: too many arguments ", output);
-            Assert.Contains("Handle=\"2B\" SampleLineId=\"0\" Location=\"0.0,-600.0,0.0\" ElevationMax=\"40.5\" ElevationMin=\"20.0\" IsElevationRangeAutomatic=\"False\"", File.ReadAllText(drawing));
+            Assert.Contains("Handle=\"2B\" Location=\"0.0,-600.0,0.0\" ElevationMax=\"40.5\" ElevationMin=\"20.0\" IsElevationRangeAutomatic=\"False\"", File.ReadAllText(drawing));
         }
 
         [Fact]

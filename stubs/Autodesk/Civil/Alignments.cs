@@ -304,7 +304,6 @@ namespace Autodesk.Civil.DatabaseServices
         public ObjectId AlignmentId { get; set; }
         public double Offset { get; set; }
         public ProfileType ProfileType { get; set; } = ProfileType.FG;
-        public ObjectId LabelSetId { get; set; }
         /// <summary>The PVIs in station order.</summary>
         public List<ProfilePVI> Points { get; set; } = new List<ProfilePVI>();
         public ProfilePVICollection PVIs => new ProfilePVICollection(this);
@@ -403,7 +402,6 @@ namespace Autodesk.Civil.DatabaseServices
     /// minimum above the maximum, setting ElevationMin / ElevationMax throws.</summary>
     public partial class SectionView : Entity
     {
-        public ObjectId SampleLineId { get; set; }
         public Point3d Location { get; set; }
         private double min, max = 10;
         private bool? automatic;
@@ -425,8 +423,6 @@ namespace Autodesk.Civil.DatabaseServices
     public partial class SampleLineGroup : Entity
     {
         public ObjectId ParentAlignmentId { get; set; }
-        public ObjectIdCollection GetSampleLineIds() =>
-            CivilModelSpace.Ids(CivilModelSpace.Live<SampleLine>(Db).Where(s => s.GroupId == ObjectId));
     }
 
     public partial class SampleLine : Entity

@@ -49,12 +49,6 @@ namespace Autodesk.Civil.DatabaseServices
         public string Name { get; set; } = "";
         /// <summary>The point numbers the group includes: "*" (all) or ranges such as "1-5,9".</summary>
         public string IncludeNumbers { get; set; } = "";
-        public uint[] GetPointNumbers()
-        {
-            var numbers = new Autodesk.Civil.ApplicationServices.CivilDocument(Db).All<CogoPoint>().Select(p => p.PointNumber);
-            var ranges = IncludeNumbers.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim().Split('-')).ToList();
-            return numbers.Where(n => ranges.Any(r => r[0] == "*" || n >= uint.Parse(r[0]) && n <= uint.Parse(r[r.Length - 1]))).OrderBy(n => n).ToArray();
-        }
     }
 
     /// <summary>The drawing's point groups, kept in draw order.</summary>

@@ -25,14 +25,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Editor Editor { get; }
         public string Name => string.IsNullOrEmpty(Database.Filename) ? "Drawing1.dwg" : Database.Filename;
         public DocumentLock LockDocument() => new DocumentLock();
-        public bool IsActive => true;
     }
 
     public class DocumentCollection : IEnumerable
     {
         internal readonly List<Document> Docs = new List<Document>();
         public Document MdiActiveDocument => Docs.LastOrDefault();
-        public Document CurrentDocument => MdiActiveDocument;
         public int Count => Docs.Count;
         /// <summary>Opens a drawing file and makes it the active document.</summary>
         public Document Open(string fileName, bool forReadOnly)
@@ -99,7 +97,6 @@ namespace Autodesk.AutoCAD.ApplicationServices
     {
         internal static readonly ConfigurationSection Global = new ConfigurationSection();
         public IConfigurationSection OpenGlobalSection() => Global;
-        public IConfigurationSection OpenCurrentProfileSection() => Global;
     }
 
     public static partial class Application

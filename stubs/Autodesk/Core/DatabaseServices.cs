@@ -48,10 +48,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsNull => Db == null || H == 0;
         public bool IsValid => !IsNull && Db.Objects.ContainsKey(H);
         public bool IsErased => IsValid && Db.Objects[H].IsErased;
-        public bool IsEffectivelyErased => IsErased;
         public Handle Handle => new Handle(H);
         public Database Database => Db;
-        public long OldIdPtr => H;
         public RXClass ObjectClass => IsValid ? RXClass.GetClass(Db.Objects[H].GetType()) : null;
         public DBObject GetObject(OpenMode mode) => Db.Resolve(this);
         public DBObject Open(OpenMode mode) => Db.Resolve(this);
@@ -121,19 +119,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => Db;
         public ObjectId OwnerId { get; set; }
         public bool IsErased { get; set; }
-        public bool IsWriteEnabled => true;
-        public bool IsReadEnabled => true;
-        public bool IsNewObject => Db == null;
-        public ObjectId ExtensionDictionary { get; set; }
-        public void CreateExtensionDictionary()
-        {
-            if (!ExtensionDictionary.IsNull) return;
-            var d = new DBDictionary();
-            Db.AddObject(d, ObjectId);
-            ExtensionDictionary = d.ObjectId;
-        }
         public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
         public virtual void Erase() { IsErased = true; }
         public void Erase(bool erasing) { IsErased = erasing; }
         public override void Dispose() { }
@@ -157,9 +143,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 #else
         public Autodesk.AutoCAD.Colors.Color Color { get => Autodesk.AutoCAD.Colors.Color.FromColorIndex(Autodesk.AutoCAD.Colors.ColorMethod.ByAci, (short)ColorIndex); set => ColorIndex = value.ColorIndex; }
 #endif
-        public string Linetype { get; set; } = "ByLayer";
         public bool Visible { get; set; } = true;
-        public ObjectId BlockId => OwnerId;
         /// <summary>The DXF entity name that selection filters (code 0) compare.</summary>
         public virtual string DxfName => GetType().Name.ToUpperInvariant();
         public void SetDatabaseDefaults() { }
@@ -224,7 +208,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public virtual bool Closed { get; set; }
         public virtual double Length2d => Pieces().Sum(p => p.Length);
         public double GetDistanceAtParameter(double param) { var ps = Pieces(); double d = 0; for (int i = 0; i < ps.Count; i++) { double s = ParamAt(i, 0), e = ParamAt(i, 1); if (param <= e || i == ps.Count - 1) return d + ps[i].Length * (e == s ? 0 : (param - s) / (e - s)); d += ps[i].Length; } return d; }
-        public double GetParameterAtDistance(double dist) { var ps = Pieces(); double d = 0; for (int i = 0; i < ps.Count; i++) { double l = ps[i].Length; if (dist <= d + l || i == ps.Count - 1) return ParamAt(i, l == 0 ? 0 : (dist - d) / l); d += l; } return 0; }
         public Point3d GetPointAtParameter(double param) => GetPointAtDist(GetDistanceAtParameter(param));
         public Point3d GetPointAtDist(double dist) { var ps = Pieces(); double d = 0; for (int i = 0; i < ps.Count; i++) { double l = ps[i].Length; if (dist <= d + l || i == ps.Count - 1) return ps[i].At(l == 0 ? 0 : (dist - d) / l); d += l; } return StartPoint; }
         public double GetDistAtPoint(Point3d p) => GetDistanceAtParameter(GetParameterAtPoint(p));
@@ -287,16 +270,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         protected override double ParamAt(int piece, double f) => StartAngle + f * TotalAngle;
     }
 
-    public class Circle : Curve
-    {
-        public Circle() { }
-        public Circle(Point3d center, Vector3d normal, double radius) { Center = center; Radius = radius; }
-        public Point3d Center { get; set; }
-        public double Radius { get; set; }
-        protected internal override List<Piece> Pieces() => new List<Piece> { Piece.Arc(Center, Radius, 0, 2 * Math.PI, Center.Z, Center.Z) };
-        protected override double ParamAt(int piece, double f) => f * 2 * Math.PI;
-    }
-
     public class PolylineVertex
     {
         public Point2d Point { get; set; }
@@ -308,13 +281,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public List<PolylineVertex> Vertices { get; set; } = new List<PolylineVertex>();
         public double Elevation { get; set; }
         public override string DxfName => "LWPOLYLINE";
-        public int NumberOfVertices => Vertices.Count;
         public void AddVertexAt(int index, Point2d pt, double bulge, double startWidth, double endWidth) => Vertices.Insert(index, new PolylineVertex { Point = pt, Bulge = bulge });
-        public void RemoveVertexAt(int index) => Vertices.RemoveAt(index);
-        public Point2d GetPoint2dAt(int i) => Vertices[i].Point;
         public Point3d GetPoint3dAt(int i) => new Point3d(Vertices[i].Point.X, Vertices[i].Point.Y, Elevation);
-        public double GetBulgeAt(int i) => Vertices[i].Bulge;
-        public void SetBulgeAt(int i, double b) => Vertices[i].Bulge = b;
         public double Length => Length2d;
         protected internal override List<Piece> Pieces()
         {
@@ -339,15 +307,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum Poly3dType { SimplePoly = 0, QuadSplinePoly = 1, CubicSplinePoly = 2 }
 
-    public class PolylineVertex3d : Entity
-    {
-        public PolylineVertex3d() { }
-        public PolylineVertex3d(Point3d p) { Position = p; }
-        public Point3d Position { get; set; }
-        public override string DxfName => "VERTEX";
-    }
-
-    public class Polyline3d : Curve, IEnumerable
+    public class Polyline3d : Curve
     {
         public Polyline3d() { }
         public Polyline3d(Poly3dType type, Point3dCollection vertices, bool closed)
@@ -359,7 +319,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public List<Point3d> Points { get; set; } = new List<Point3d>();
         public override string DxfName => "POLYLINE";
         public double Length => Length2d;
-        public ObjectId AppendVertex(PolylineVertex3d v) { Points.Add(v.Position); return ObjectId.Null; }
         protected internal override List<Piece> Pieces()
         {
             var ps = new List<Piece>();
@@ -368,15 +327,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (ps.Count == 0 && Points.Count > 0) ps.Add(Piece.Line(Points[0], Points[0]));
             return ps;
         }
-        public IEnumerator GetEnumerator() => Points.Select(p => (object)new PolylineVertex3d(p)).GetEnumerator();
-    }
-
-    public class DBPoint : Entity
-    {
-        public DBPoint() { }
-        public DBPoint(Point3d p) { Position = p; }
-        public Point3d Position { get; set; }
-        public override string DxfName => "POINT";
     }
 
     public class DBText : Entity
@@ -385,16 +335,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Point3d Position { get; set; }
         public double Height { get; set; }
         public double Rotation { get; set; }
-        public ObjectId TextStyleId { get; set; }
         public override string DxfName => "TEXT";
-    }
-
-    public class MText : Entity
-    {
-        public string Contents { get; set; } = "";
-        public Point3d Location { get; set; }
-        public double TextHeight { get; set; }
-        public override string DxfName => "MTEXT";
     }
 
     public class AttributeReference : DBText
@@ -407,10 +348,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly List<ObjectId> Ids = new List<ObjectId>();
         public int Count => Ids.Count;
-        public ObjectId AppendAttribute(AttributeReference att)
-        {
-            return ObjectId.Null;
-        }
         public IEnumerator GetEnumerator() => Ids.Select(i => (object)i).GetEnumerator();
     }
 
@@ -465,7 +402,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class TextStyleTableRecord : SymbolTableRecord
     {
         public string FileName { get; set; } = "txt";
-        public string BigFontFileName { get; set; } = "";
         public double TextSize { get; set; }
         public double XScale { get; set; } = 1.0;
         public double ObliquingAngle { get; set; }
@@ -474,9 +410,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class LayerTableRecord : SymbolTableRecord
     {
-        public bool IsOff { get; set; }
-        public bool IsFrozen { get; set; }
-        public bool IsLocked { get; set; }
         public int ColorIndex { get; set; } = 7;
     }
 
@@ -555,15 +488,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal readonly Database Db;
         internal Transaction Top;
         public Transaction StartTransaction() { Top = new Transaction(this); return Top; }
-        public Transaction TopTransaction => Top;
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (add && obj.Db == null) Db.AddObject(obj, ObjectId.Null); }
         public DBObject GetObject(ObjectId id, OpenMode mode) => Db.Resolve(id);
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => Db.Resolve(id);
-    }
-
-    public class OpenCloseTransaction : Transaction
-    {
-        internal OpenCloseTransaction(TransactionManager tm) : base(tm) { }
     }
 
     public class Transaction : IDisposable
@@ -630,20 +557,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId GetObjectId(bool createIfNotFound, Handle handle, int identifier) =>
             Objects.ContainsKey(handle.Value) ? new ObjectId(this, handle.Value) : throw new Runtime.Exception(ErrorStatus.KeyNotFound, handle.ToString());
-        public bool TryGetObjectId(Handle handle, out ObjectId id)
-        {
-            id = Objects.ContainsKey(handle.Value) ? new ObjectId(this, handle.Value) : ObjectId.Null;
-            return !id.IsNull;
-        }
 
         public TransactionManager TransactionManager { get; }
         public string Filename { get; internal set; } = "";
         public ObjectId BlockTableId => BlockTable.ObjectId;
         public ObjectId TextStyleTableId => TextStyles.ObjectId;
-        public ObjectId LayerTableId => LayerTable.ObjectId;
         public ObjectId NamedObjectsDictionaryId => Nod.ObjectId;
         public ObjectId Textstyle { get; set; }
-        public ObjectId Clayer { get => LayerTable["0"]; set { } }
         public bool TileMode { get => Convert.ToInt16(GetVar("TILEMODE")) != 0; set => SysVars["TILEMODE"] = (short)(value ? 1 : 0); }
         public ObjectId ModelSpaceId => BlockTable[BlockTableRecord.ModelSpace];
         public ObjectId PaperSpaceVportId => BlockTable[BlockTableRecord.PaperSpace];

@@ -52,7 +52,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public KeywordCollection Keywords { get; } = new KeywordCollection();
         public bool AppendKeywordsToMessage { get; set; }
         public bool AllowNone { get; set; }
-        public void SetMessageAndKeywords(string message, string keywords) { Message = message; foreach (string k in keywords.Split(' ')) Keywords.Add(k); }
     }
 
     public class PromptStringOptions : PromptOptions
@@ -76,7 +75,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptEntityOptions(string message) : base(message) { }
         public void SetRejectMessage(string message) => Reject = message;
         public void AddAllowedClass(Type type, bool exactMatch) => Allowed.Add(type);
-        public bool AllowObjectOnLockedLayer { get; set; }
     }
 
     public class PromptNumericalOptions : PromptOptions
@@ -93,17 +91,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public double DefaultValue { get; set; }
     }
 
-    public class PromptIntegerOptions : PromptNumericalOptions
-    {
-        public PromptIntegerOptions(string message) : base(message) { }
-        public int DefaultValue { get; set; }
-    }
-
-    public class PromptPointOptions : PromptOptions
-    {
-        public PromptPointOptions(string message) : base(message) { }
-    }
-
     public class PromptSelectionOptions
     {
         public string MessageForAdding { get; set; } = "\nSelect objects: ";
@@ -117,7 +104,6 @@ namespace Autodesk.AutoCAD.EditorInput
         protected PromptFileOptions(string message) : base(message) { }
         public string Filter { get; set; }
         public string InitialDirectory { get; set; }
-        public string InitialFileName { get; set; }
         public string DialogCaption { get; set; }
     }
 
@@ -144,18 +130,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         internal PromptDoubleResult(PromptStatus s, string t, double v) : base(s, t) { Value = v; }
         public double Value { get; }
-    }
-
-    public class PromptIntegerResult : PromptResult
-    {
-        internal PromptIntegerResult(PromptStatus s, string t, int v) : base(s, t) { Value = v; }
-        public int Value { get; }
-    }
-
-    public class PromptPointResult : PromptResult
-    {
-        internal PromptPointResult(PromptStatus s, string t, Point3d v) : base(s, t) { Value = v; }
-        public Point3d Value { get; }
     }
 
     public class SelectionSet : System.Collections.IEnumerable
@@ -198,7 +172,6 @@ namespace Autodesk.AutoCAD.EditorInput
         public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
         public ObjectId CurrentViewportObjectId => doc.Database.TileMode ? ObjectId.Null : doc.Database.PaperSpaceVportId;
         public void Regen() { }
-        public void UpdateScreen() { }
         public Point3d Snap(string mode, Point3d point) => point;
 
         private string Ask(PromptOptions o)
@@ -274,27 +247,6 @@ namespace Autodesk.AutoCAD.EditorInput
         }
         public PromptDoubleResult GetDouble(string message) => GetDouble(new PromptDoubleOptions(message));
 
-        public PromptIntegerResult GetInteger(PromptIntegerOptions o)
-        {
-            while (true)
-            {
-                string a = Ask(o);
-                if (a == null) return new PromptIntegerResult(PromptStatus.Cancel, "", 0);
-                if (a == "") { if (o.UseDefaultValue) return new PromptIntegerResult(PromptStatus.OK, "", o.DefaultValue); if (o.AllowNone) return new PromptIntegerResult(PromptStatus.None, "", 0); continue; }
-                if (int.TryParse(a, out int v)) return new PromptIntegerResult(PromptStatus.OK, "", v);
-                WriteMessage("\nRequires an integer value.");
-            }
-        }
-
-        public PromptPointResult GetPoint(PromptPointOptions o)
-        {
-            string a = Ask(o);
-            if (a == null) return new PromptPointResult(PromptStatus.Cancel, "", Point3d.Origin);
-            if (a == "") return new PromptPointResult(PromptStatus.None, "", Point3d.Origin);
-            double[] v = a.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            return new PromptPointResult(PromptStatus.OK, "", new Point3d(v[0], v[1], v.Length > 2 ? v[2] : 0));
-        }
-        public PromptPointResult GetPoint(string message) => GetPoint(new PromptPointOptions(message));
 
         public PromptFileNameResult GetFileNameForOpen(PromptOpenFileOptions o) => AskFile(o);
         public PromptFileNameResult GetFileNameForSave(PromptSaveFileOptions o) => AskFile(o);

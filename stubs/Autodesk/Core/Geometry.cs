@@ -43,12 +43,10 @@ namespace Autodesk.AutoCAD.Geometry
         public double Z { get; }
         public static Point3d Origin => new Point3d(0, 0, 0);
         public double DistanceTo(Point3d p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y) + (Z - p.Z) * (Z - p.Z));
-        public Point2d Convert2d(Plane plane) => new Point2d(X, Y);
         public Point3d TransformBy(Matrix3d m) => m.Apply(this);
         public Point3d Add(Vector3d v) => this + v;
         public bool IsEqualTo(Point3d p) => DistanceTo(p) < 1e-10;
         public double[] ToArray() => new[] { X, Y, Z };
-        public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Point3d operator +(Point3d a, Vector3d v) => new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z);
         public static Point3d operator -(Point3d a, Vector3d v) => new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
@@ -78,7 +76,6 @@ namespace Autodesk.AutoCAD.Geometry
             double a = Math.Atan2(DotProduct(plane.YAxis), DotProduct(plane.XAxis));
             return a < 0 ? a + 2 * Math.PI : a;
         }
-        public double GetAngleTo(Vector3d v) => Math.Acos(Math.Max(-1, Math.Min(1, GetNormal().DotProduct(v.GetNormal()))));
         public Vector3d TransformBy(Matrix3d m) => m.ApplyVector(this);
         public static Vector3d operator *(Vector3d v, double f) => new Vector3d(v.X * f, v.Y * f, v.Z * f);
         public static Vector3d operator *(double f, Vector3d v) => v * f;
@@ -103,7 +100,6 @@ namespace Autodesk.AutoCAD.Geometry
         public Point3d Origin { get; }
         public Vector3d Xaxis { get; }
         public Vector3d Yaxis { get; }
-        public Vector3d Zaxis => Xaxis.CrossProduct(Yaxis);
     }
 
     /// <summary>Affine 3D transform (rotation part m, translation t).</summary>
@@ -128,7 +124,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
         public static Matrix3d WorldToPlane(Vector3d normal) => Identity;
         public static Matrix3d WorldToPlane(Plane plane) => Identity;
-        public static Matrix3d PlaneToWorld(Vector3d normal) => Identity;
         public CoordinateSystem3d CoordinateSystem3d
         {
             get { double[] a = M; return new CoordinateSystem3d(new Point3d(a[3], a[7], a[11]), new Vector3d(a[0], a[4], a[8]), new Vector3d(a[1], a[5], a[9])); }
@@ -141,16 +136,6 @@ namespace Autodesk.AutoCAD.Geometry
             Point3d o = a.Apply(b.Apply(Point3d.Origin));
             Vector3d x = a.ApplyVector(b.ApplyVector(Vector3d.XAxis)), y = a.ApplyVector(b.ApplyVector(Vector3d.YAxis)), z = a.ApplyVector(b.ApplyVector(Vector3d.ZAxis));
             return new Matrix3d(new[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z });
-        }
-        public Matrix3d Inverse()
-        {
-            double[] a = M;
-            // rotation part is orthonormal for the transforms made here: inverse = transpose
-            double[] r = { a[0], a[4], a[8], 0, a[1], a[5], a[9], 0, a[2], a[6], a[10], 0 };
-            Matrix3d inv = new Matrix3d(r);
-            Point3d t = inv.Apply(new Point3d(a[3], a[7], a[11]));
-            r[3] = -t.X; r[7] = -t.Y; r[11] = -t.Z;
-            return new Matrix3d(r);
         }
     }
 

@@ -53,13 +53,6 @@ namespace Autodesk.AutoCAD.Runtime
         public Type Type { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public class CommandClassAttribute : Attribute
-    {
-        public CommandClassAttribute(Type type) { Type = type; }
-        public Type Type { get; }
-    }
-
     public enum ErrorStatus { OK = 0, KeyNotFound = 1, InvalidInput = 2, NotApplicable = 3, NullObjectId = 4, WasErased = 5, NotOpenForWrite = 6, FilerError = 7 }
 
     public class Exception : System.Exception
