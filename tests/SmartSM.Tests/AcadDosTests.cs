@@ -70,13 +70,15 @@ namespace SmartSM.Tests
         {
             string d = Folder();
             string output = Run($"(SMDOS_DIR \"{d}/*.txt\")\n(SMDOS_DIRTREE \"{d}\")\n(SMDOS_ATTRIB \"{d}/a.txt\" 1)\n" +
-                $"SETVAR STARTINFOLDER {d}\n(SMDOS_ATTRIB)\n(SMDOS_DIRATTRIB \"{d}/sub1\\\\\" 1)\n(SMDOS_DIRATTRIB \"{d}/sub*\")\n");
+                $"SETVAR STARTINFOLDER {d}\n(SMDOS_ATTRIB)\n(SMDOS_DIRATTRIB \"{d}/sub1\\\\\" 1)\n(SMDOS_DIRATTRIB \"{d}/sub*\")\n" +
+                $"SETVAR STARTINFOLDER {d}/sub2\n(SMDOS_DIRATTRIB)\n");
             Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(output, 1));
             Assert.Equal($"(\"{d}\\\\\" \"{d}/sub1\\\\\" \"{d}/sub1/subA\\\\\" \"{d}/sub2\\\\\")", CadHost.Result(output, 2));
             Assert.Equal("((\"a.txt\" . 1))", CadHost.Result(output, 3));
             Assert.Equal("((\"a.txt\" . 1) (\"b.dwg\" . 0) (\"c.txt\" . 0))", CadHost.Result(output, 5));
             Assert.Equal("((\"sub1\" . 1))", CadHost.Result(output, 6));
             Assert.Equal("((\"sub1\" . 1) (\"sub2\" . 0))", CadHost.Result(output, 7));
+            Assert.Equal("((\"sub2\" . 0))", CadHost.Result(output, 9)); // the start-in folder itself, not its parent
             Assert.True(File.GetAttributes(Path.Combine(d, "a.txt")).HasFlag(FileAttributes.ReadOnly));
             Assert.Equal("nil", CadHost.Result(Run($"(SMDOS_DIRTREE \"{d}/sub2\")\n(SMDOS_DIR \"{d}/*.pdf\")\n"), 1));
         }

@@ -97,7 +97,7 @@ namespace SmartSM.Tests
             string output = CadHost.Acad($"(smSetSurveyWorkingFolder \"{other}\" \"/survey/old\")\n(smSetSurveyWorkingFolder \"{other}\" \"/survey/job 12\")\n", "SmartSMStyle26.dll");
             Assert.Equal("T", CadHost.Result(output, 2));
             Assert.Equal("SurveyWorkingFolder (1 . \"/survey/job 12\")", Setup(other));
-            Assert.Equal(6, XDocument.Load(other).Descendants("AttributeReference").Count()); // the rest of the drawing stays
+            Assert.Equal(7, XDocument.Load(other).Descendants("AttributeReference").Count()); // the rest of the drawing stays
         }
 
         [Fact]

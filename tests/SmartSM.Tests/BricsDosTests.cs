@@ -20,7 +20,8 @@ namespace SmartSM.Tests
         {
             string dir = Folder();
             string output = Run($"(SMDOS_DIR \"{dir}\\\\*.txt\")\n(SMDOS_DIRTREE \"{dir}\")\n(SMDOS_ATTRIB \"{dir}\\\\*.txt\" 1)\n(SMDOS_ATTRIB \"{dir}\\\\*.*\")\n" +
-                $"(SMDOS_DIRATTRIB \"{dir}\\\\sub*\")\n(SMDOS_DIRATTRIB \"{dir}\\\\sub1\\\\\")\n");
+                $"(SMDOS_DIRATTRIB \"{dir}\\\\sub*\")\n(SMDOS_DIRATTRIB \"{dir}\\\\sub1\\\\\")\n" +
+                "(SMDOS_DIRATTRIB)\n");
             Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(output, 1));
             Assert.Equal($"(\"{dir}\\\\\" \"{dir}/sub1\\\\\" \"{dir}/sub1/subA\\\\\" \"{dir}/sub2\\\\\")", CadHost.Result(output, 2));
             Assert.Equal("((\"a.txt\" . 1) (\"c.txt\" . 1))", CadHost.Result(output, 3));
@@ -28,6 +29,7 @@ namespace SmartSM.Tests
             Assert.Equal("((\"a.txt\" . 1) (\"b.dwg\" . 0) (\"c.txt\" . 1))", CadHost.Result(output, 4));
             Assert.Equal("((\"sub1\" . 0) (\"sub2\" . 0))", CadHost.Result(output, 5));
             Assert.Equal("((\"sub1\" . 0))", CadHost.Result(output, 6));
+            Assert.Equal($"((\"{Path.GetFileName(Environment.CurrentDirectory)}\" . 0))", CadHost.Result(output, 7)); // the current folder itself, not its parent
         }
 
         [Fact]

@@ -106,10 +106,11 @@ namespace SmartSM.Tests
         [Fact]
         public void B3_ReadsPointBlocks()
         {
-            string output = CadHost.Brics("(smGetSMPointNumbers)\n(smGetSMPointCount)\n(smGetSMCivilPoint 101)\n", Plugin, CadHost.Data("points.dwg"));
-            Assert.Equal("(101 102)", CadHost.Result(output, 1));
-            Assert.Equal("2", CadHost.Result(output, 2));
+            string output = CadHost.Brics("(smGetSMPointNumbers)\n(smGetSMPointCount)\n(smGetSMCivilPoint 101)\n(smGetSMCivilPoint 103)\n", Plugin, CadHost.Data("points.dwg"));
+            Assert.Equal("(101 102 103)", CadHost.Result(output, 1));
+            Assert.Equal("3", CadHost.Result(output, 2));
             Assert.Equal("(101 100.0 200.0 12.5 \"MH\" \"MH\" \"\" 0.5 \"\" \"\")", CadHost.Result(output, 3));
+            Assert.Equal("(103 120.0 220.0 0.0 \"\" \"\" \"\" 0.0 \"\" \"\")", CadHost.Result(output, 4)); // no ELEV or DESC: not 102's
         }
 
         [Fact]

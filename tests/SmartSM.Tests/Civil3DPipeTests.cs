@@ -11,7 +11,8 @@ namespace SmartSM.Tests
     /// curved pipe P-2 24), a lone structure MH-9 25 of Sanitary, and the pressure network Water (fittings 30, 31;
     /// straight pipe W-1 32, curved pipe W-2 33; W-1 shown in a profile view by 34); the alignment Storm CL 40
     /// (reference of MH-1 and P-1) with the profile views PV-Storm 41 (showing P-1 by 43, P-2 by 44, MH-2 by 45)
-    /// and PV-Storm-2 42 (P-1 by 46), both from elevation 90 at 10 times, 200 and 400 below the plan.</summary>
+    /// and PV-Storm-2 42 (P-1 by 46), both from elevation 90 at 10 times, 200 and 400 below the plan, and PV-Storm-3 47
+    /// (P-1 by 48) from station 100, at x 200.</summary>
     public class Civil3DPipeTests
     {
         static string Run(string input, string drawing = null) => CadHost.Acad(input, "SmartSMStyle26.dll", "SmartSMCivil3D26.dll", drawing ?? CadHost.Data("pipes.dwg"));
@@ -149,6 +150,7 @@ namespace SmartSM.Tests
             string output = Run("(smGetPipeNear \"23\" (45.0 1.0))\n(smGetPipeNear \"43\" (12.0 -151.0))\n(smGetPipeNear \"43\" '(58.0 -150.0 0.0))\n(smGetPipeNear \"43\" (500.0 0.0))\n" +
                 "(smGetPartProfielViewName \"43\" (12.0 -151.0))\n(smGetPartProfielViewName \"43\" (12.0 -351.0))\n(smGetPartProfielViewName \"43\" (12.0 -10.0))\n(smGetPartProfielViewName \"23\" (12.0 -151.0))\n");
             Assert.Equal(new[] { "\"end\"", "\"start\"", "\"end\"", "nil", "\"PV-Storm\"", "\"PV-Storm-2\"", "nil", "nil" }, Enumerable.Range(1, 8).Select(i => CadHost.Result(output, i)));
+            Assert.DoesNotContain("Exception Message", output); // PV-Storm-3, which starts past the point's station, also shows P-1
         }
 
         [Fact]

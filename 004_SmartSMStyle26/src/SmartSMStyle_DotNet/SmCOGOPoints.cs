@@ -202,6 +202,8 @@ namespace VellaVo.COGO_Points
                                 rot = br.Rotation;
                                 x = br.Position.X;
                                 y = br.Position.Y;
+                                z = 0.0;
+                                desc = "";
                                 foreach (ObjectId attOid in br.AttributeCollection) {
                                     AttributeReference att = (AttributeReference)tr.GetObject(attOid, OpenMode.ForRead);
                                     string attTag = att.Tag.ToString();

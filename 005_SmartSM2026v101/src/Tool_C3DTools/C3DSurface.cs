@@ -341,7 +341,7 @@ namespace VellaVo.C3DTools
 
                     using (Transaction acTrans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                     {
-                        var surface = surfaceId.GetObject(OpenMode.ForRead) as TinVolumeSurface;
+                        var surface = surfaceId.GetObject(OpenMode.ForWrite) as TinVolumeSurface;
                         surface.Description = description;
                         surface.Layer = layer;
                         acTrans.Commit();

@@ -375,7 +375,7 @@ namespace Autodesk.Civil.DatabaseServices
         }
 
         private double DatumAt(double station) =>
-            SplitDataLines.Cast<ProfileViewSplitData>().Last(s => s == SplitDataLines[0] || s.SplitStation <= station).AdjustedDatum;
+            SplitDataLines.Cast<ProfileViewSplitData>().Where((s, i) => i == 0 || s.SplitStation <= station).Last().AdjustedDatum;
 
         public bool FindXYAtStationAndElevation(double station, double elevation, ref double x, ref double y)
         {

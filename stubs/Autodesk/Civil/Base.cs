@@ -35,7 +35,8 @@ namespace Autodesk.Civil.DatabaseServices
     public partial class Entity : Autodesk.AutoCAD.DatabaseServices.Curve
     {
         public string Name { get; set; } = "";
-        public string Description { get; set; } = "";
+        private string description = "";
+        public string Description { get => description; set => description = ReadOnly ? throw new Autodesk.AutoCAD.Runtime.Exception(Autodesk.AutoCAD.Runtime.ErrorStatus.NotOpenForWrite) : value; }
         public ObjectId StyleId { get; set; }
         public string StyleName { get; set; } = "";
         public override string DxfName => "AECC_" + GetType().Name.ToUpperInvariant();

@@ -51,8 +51,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Handle Handle => new Handle(H);
         public Database Database => Db;
         public RXClass ObjectClass => IsValid ? RXClass.GetClass(Db.Objects[H].GetType()) : null;
-        public DBObject GetObject(OpenMode mode) => Db.Resolve(this);
-        public DBObject Open(OpenMode mode) => Db.Resolve(this);
+        public DBObject GetObject(OpenMode mode) => Db.Open(this, mode);
+        public DBObject Open(OpenMode mode) => Db.Open(this, mode);
         public static bool operator ==(ObjectId a, ObjectId b) => a.H == b.H && (a.H == 0 || a.Db == b.Db);
         public static bool operator !=(ObjectId a, ObjectId b) => !(a == b);
         public override bool Equals(object o) => o is ObjectId i && i == this;
@@ -119,7 +119,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Database => Db;
         public ObjectId OwnerId { get; set; }
         public bool IsErased { get; set; }
-        public void UpgradeOpen() { }
+        internal bool ReadOnly;
+        public void UpgradeOpen() { ReadOnly = false; }
         public virtual void Erase() { IsErased = true; }
         public void Erase(bool erasing) { IsErased = erasing; }
         public override void Dispose() { }
@@ -489,15 +490,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal Transaction Top;
         public Transaction StartTransaction() { Top = new Transaction(this); return Top; }
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) { if (add && obj.Db == null) Db.AddObject(obj, ObjectId.Null); }
-        public DBObject GetObject(ObjectId id, OpenMode mode) => Db.Resolve(id);
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => Db.Resolve(id);
+        public DBObject GetObject(ObjectId id, OpenMode mode) => Db.Open(id, mode);
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => Db.Open(id, mode);
     }
 
     public class Transaction : IDisposable
     {
         internal Transaction(TransactionManager tm) { TransactionManager = tm; }
         public TransactionManager TransactionManager { get; }
-        public DBObject GetObject(ObjectId id, OpenMode mode) => id.Db == null ? throw new Runtime.Exception(ErrorStatus.NullObjectId) : id.Db.Resolve(id);
+        public DBObject GetObject(ObjectId id, OpenMode mode) => id.Db == null ? throw new Runtime.Exception(ErrorStatus.NullObjectId) : id.Db.Open(id, mode);
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode);
         public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) => GetObject(id, mode);
         public void AddNewlyCreatedDBObject(DBObject obj, bool add) => TransactionManager.AddNewlyCreatedDBObject(obj, add);
@@ -552,6 +553,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (id.Db == null || id.H == 0) throw new Runtime.Exception(ErrorStatus.NullObjectId);
             if (!id.Db.Objects.TryGetValue(id.H, out DBObject o)) throw new Runtime.Exception(ErrorStatus.InvalidInput, "Invalid object id " + id.H);
+            return o;
+        }
+
+        /// <summary>Resolves an id as a transaction opens it: an object opened for read refuses changes until opened for write.</summary>
+        internal DBObject Open(ObjectId id, OpenMode mode)
+        {
+            DBObject o = Resolve(id);
+            o.ReadOnly = mode == OpenMode.ForRead;
             return o;
         }
 

@@ -228,6 +228,8 @@ namespace VellaVo.COGO_Points
                                 faunRot = acBlockRef.Rotation;
                                 faunX = acBlockRef.Position.X;
                                 faunY = acBlockRef.Position.Y;
+                                faunZ = 0.0;
+                                straunDesc = "";
                                 foreach (ObjectId objAttId in acBlockRef.AttributeCollection)
                                 {
                                     // Open the attribute for read

@@ -243,7 +243,9 @@ namespace VellaVo.BCTools
                 return null;
             }
             TypedValue[] tVArray = resBuf.AsArray();
-            if (tVArray[0].TypeCode != (int)LispDataType.Int16)
+            if ((tVArray[0].TypeCode != (int)LispDataType.Int16) &&
+               (tVArray[0].TypeCode != (int)LispDataType.Int32) &&
+               (tVArray[0].TypeCode != (int)LispDataType.Double))
             {
                 string iStr = System.Convert.ToString(((TypedValue)(dataArray.GetValue(0))).Value);
                 ed.WriteMessage('\n' + "; error: bad argument type: numberp " + iStr + " ");

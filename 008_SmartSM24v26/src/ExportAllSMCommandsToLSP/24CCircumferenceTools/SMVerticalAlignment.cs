@@ -435,7 +435,7 @@ namespace VellaVo.BCTools
             //param[2]== Height
             if (array.Length > 2)
             {
-                if (param[2].TypeCode != (int)LispDataType.Int32)
+                if (param[2].TypeCode != (int)LispDataType.Int32 && param[2].TypeCode != (int)LispDataType.Int16)
                 {
                     if (param[2].TypeCode != (int)LispDataType.Double)
                     {

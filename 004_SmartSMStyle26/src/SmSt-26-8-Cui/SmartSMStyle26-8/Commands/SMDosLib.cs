@@ -987,7 +987,7 @@ namespace VellaVo.ACADTools
                     }
 
 
-                    string nameOnly = Path.GetFileName(Path.GetDirectoryName(entry));
+                    string nameOnly = Path.GetFileName(entry.TrimEnd('\\', '/'));
 
                     resBufAttribs.Add(new TypedValue((int)LispDataType.ListBegin));
                     resBufAttribs.Add(new TypedValue((int)LispDataType.ListBegin));

@@ -1020,7 +1020,7 @@ namespace VellaVo.CADTool
                         }
                     }
                     // Build our returned directory name
-                    string strDir1 = Path.GetFileName(Path.GetDirectoryName(path));
+                    string strDir1 = Path.GetFileName(path.TrimEnd('\\', '/'));
                     acResult.Add(new TypedValue((int)LispDataType.ListBegin));
                     acResult.Add(new TypedValue((int)LispDataType.ListBegin));
                     acResult.Add(new TypedValue((int)LispDataType.Text, strDir1));
