@@ -13,8 +13,8 @@ namespace SmartSM.Tests
             Assert.Equal("(101 102 103)", CadHost.Result(output, 1));
             Assert.Equal("3", CadHost.Result(output, 2));
             Assert.Equal("(102 110.0 210.0 13.0 \"TREE\" \"TREE\" \"\" 0.0 \"\" \"\" \"24\")", CadHost.Result(output, 3));
-            Assert.Equal("(103 120.0 220.0 0.0 \"\" \"\" \"\" 0.0 \"\" \"\" \"29\")", CadHost.Result(output, 5)); // no ELEV or DESC: not 102's
             Assert.Equal("((101 (100.0 200.0 0.0) 12.5 \"MH\" 0.5) (102 (110.0 210.0 0.0) 13.0 \"TREE\" 0.0) (103 (120.0 220.0 0.0) 0.0 \"\" 0.0))", CadHost.Result(output, 4));
+            Assert.Equal("(103 120.0 220.0 0.0 \"\" \"\" \"\" 0.0 \"\" \"\" \"29\")", CadHost.Result(output, 5)); // no ELEV or DESC: not 102's
         }
 
         [Fact]

@@ -556,7 +556,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return o;
         }
 
-        /// <summary>Resolves an id as a transaction opens it: an object opened for read refuses changes until opened for write.</summary>
+        /// <summary>Resolves an id as a transaction opens it: an object opened for read is marked so until opened for write (a Civil description then refuses a change).</summary>
         internal DBObject Open(ObjectId id, OpenMode mode)
         {
             DBObject o = Resolve(id);
