@@ -71,7 +71,7 @@ namespace SmartSM.Tests
             string d = Folder();
             string output = Run($"(SMDOS_DIR \"{d}/*.txt\")\n(SMDOS_DIRTREE \"{d}\")\n(SMDOS_ATTRIB \"{d}/a.txt\" 1)\n" +
                 $"SETVAR STARTINFOLDER {d}\n(SMDOS_ATTRIB)\n(SMDOS_DIRATTRIB \"{d}/sub1\\\\\" 1)\n(SMDOS_DIRATTRIB \"{d}/sub*\")\n" +
-                $"SETVAR STARTINFOLDER {d}/sub2\n(SMDOS_DIRATTRIB)\n");
+                $"SETVAR STARTINFOLDER {d}/sub2\n(SMDOS_DIRATTRIB)\nSETVAR STARTINFOLDER {d}\n(SMDOS_DIR \"*.txt\")\n");
             Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(output, 1));
             Assert.Equal($"(\"{d}\\\\\" \"{d}/sub1\\\\\" \"{d}/sub1/subA\\\\\" \"{d}/sub2\\\\\")", CadHost.Result(output, 2));
             Assert.Equal("((\"a.txt\" . 1))", CadHost.Result(output, 3));
@@ -79,6 +79,7 @@ namespace SmartSM.Tests
             Assert.Equal("((\"sub1\" . 1))", CadHost.Result(output, 6));
             Assert.Equal("((\"sub1\" . 1) (\"sub2\" . 0))", CadHost.Result(output, 7));
             Assert.Equal("((\"sub2\" . 0))", CadHost.Result(output, 9)); // the start-in folder itself, not its parent
+            Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(output, 11)); // a bare pattern: in the start-in folder
             Assert.True(File.GetAttributes(Path.Combine(d, "a.txt")).HasFlag(FileAttributes.ReadOnly));
             Assert.Equal("nil", CadHost.Result(Run($"(SMDOS_DIRTREE \"{d}/sub2\")\n(SMDOS_DIR \"{d}/*.pdf\")\n"), 1));
         }

@@ -92,6 +92,11 @@ namespace SmartSM.Tests
             Assert.Equal("True Value must be positive and nonzero.", Check("0", 7));
             Assert.Equal("False ", Check("0", 5));
             Assert.Equal("False ", Check(" 2.5 ", 7));
+            // Enter in a box wired with no error label
+            var box = new System.Windows.Forms.TextBox { Text = "2.5" };
+            Assembly.LoadFrom(Dll("SmartSMStyle26.dll")).GetType("VellaVo.ACADTools.SDTools").GetMethod("textboxIsNumber")
+                .Invoke(null, new object[] { box, new System.Windows.Forms.KeyPressEventArgs('\r'), null, null, 0.0, 5.0, 2 });
+            Assert.Equal("2.50", box.Text);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace SmartSM.Tests
         {
             string dwg = CadHost.Copy("setup.dwg");
             Assert.Equal("\"S125\"", Style(dwg, "(SMStyle \"StyleSmall\")"));
-            Assert.Equal("*S125 ROMANS 6.0 0.75 0.523599 True", Styles(dwg));
+            Assert.Equal("*S125 ROMANS 6.0 0.75 0.523599 False", Styles(dwg));
             Assert.Equal("HorizScale (40 . 48.0)\nUnitType (1 . \"Feet\")\nStyleSmall " + SmallRecord + "\nAnnotativeStyles (90 . 0)", Setup(dwg));
         }
 
@@ -53,10 +53,10 @@ namespace SmartSM.Tests
         {
             string dwg = Drawing();
             Assert.Equal("\"F400\"", Style(dwg, "(SMStyle \"StyleFilled\")\n(SMStyle \"NoSuchRole\")\n(SMStyle \"StyleFilled\")"));
-            Assert.Equal("*F400 FIL1 16.0 1.0 0.0 True\nL100 MONOPLEX 4.0 1.0 0.0 True", Styles(dwg));
+            Assert.Equal("*F400 FIL1 16.0 1.0 0.0 False\nL100 MONOPLEX 4.0 1.0 0.0 False", Styles(dwg));
             dwg = Drawing("UnitType", "(1 . \"Meters\")", "AnnotativeStyles", "(90 . 1)");
             Assert.Equal("\"F400\"", Style(dwg, "(SMStyle \"StyleFilled\")"));
-            Assert.Equal("*F400 FIL1 0.01016 1.0 0.0 False", Styles(dwg)); // annotative: paper height, in metres
+            Assert.Equal("*F400 FIL1 0.01016 1.0 0.0 True", Styles(dwg)); // annotative: paper height, in metres
         }
 
         [Fact]
@@ -65,7 +65,7 @@ namespace SmartSM.Tests
             string dwg = Drawing("HorizScale", "(1 . \"forty\")", "AnnotativeStyles", "(90 . 7)",
                 "StyleLarge", "(1 . \"L250\") (1 . \"ROMAND\") (40 . -1.0) (40 . 9.0) (40 . 90.0)");
             Assert.Equal("\"L250\"", Style(dwg, "(SMStyle \"StyleLarge\")"));
-            Assert.Equal("*L250 ROMAND 8.0 1.0 0.0 True", Styles(dwg));
+            Assert.Equal("*L250 ROMAND 8.0 1.0 0.0 False", Styles(dwg));
             Assert.Equal("HorizScale (1 . \"forty\")\nAnnotativeStyles (90 . 0)\nStyleLarge (1 . \"L250\") (1 . \"ROMAND\") (40 . 0.2) (40 . 1.0) (40 . 0.0)", Setup(dwg));
         }
 
@@ -74,10 +74,10 @@ namespace SmartSM.Tests
         {
             string dwg = Drawing(Small, SmallRecord);
             Assert.Equal("\"S125\"", Style(dwg, "SETVAR TILEMODE 0\nSETVAR CVPORT 1\n(SMStyle \"StyleSmall\")"));
-            Assert.Equal("S125 ROMANS 5.0 0.75 0.523599 True\n*S125-PS ROMANS 0.125 0.75 0.523599 True", Styles(dwg));
+            Assert.Equal("S125 ROMANS 5.0 0.75 0.523599 False\n*S125-PS ROMANS 0.125 0.75 0.523599 False", Styles(dwg));
             dwg = Drawing("AnnotativeStyles", "(90 . 1)", Small, SmallRecord);
             Assert.Equal("\"S125\"", Style(dwg, "SETVAR TILEMODE 0\nSETVAR CVPORT 1\n(SMStyle \"StyleSmall\")\n(SMStyle \"StyleSmall\")"));
-            Assert.Equal("*S125 ROMANS 0.125 0.75 0.523599 False\nS125-PS ROMANS 0.125 0.75 0.523599 False", Styles(dwg));
+            Assert.Equal("*S125 ROMANS 0.125 0.75 0.523599 True\nS125-PS ROMANS 0.125 0.75 0.523599 True", Styles(dwg));
         }
 
         [Fact]

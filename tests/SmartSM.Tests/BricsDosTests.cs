@@ -30,6 +30,10 @@ namespace SmartSM.Tests
             Assert.Equal("((\"sub1\" . 0) (\"sub2\" . 0))", CadHost.Result(output, 5));
             Assert.Equal("((\"sub1\" . 0))", CadHost.Result(output, 6));
             Assert.Equal($"((\"{Path.GetFileName(Environment.CurrentDirectory)}\" . 0))", CadHost.Result(output, 7)); // the current folder itself, not its parent
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir; // a bare pattern: in the current folder
+            try { Assert.Equal("(\"a.txt\" \"c.txt\")", CadHost.Result(Run("(SMDOS_DIR \"*.txt\")\n"), 1)); }
+            finally { Environment.CurrentDirectory = cwd; }
         }
 
         [Fact]

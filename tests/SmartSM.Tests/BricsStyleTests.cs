@@ -28,6 +28,7 @@ namespace SmartSM.Tests
             Assert.Equal(0.12 * 20, (double)s.Attribute("TextSize"), 9);
             Assert.Equal(1.0, (double)s.Attribute("XScale"));
             Assert.Equal(0.0, (double)s.Attribute("ObliquingAngle"));
+            Assert.Equal("False", (string)s.Attribute("Annotative")); // not annotative: model height
             Assert.Equal((string)s.Attribute("Handle"), (string)d.Root.Attribute("Textstyle"));
             // the out-of-range width and oblique angle are repaired in the stored settings too
             Assert.Equal("(1 . \"S100\") (1 . \"ROMANS\") (40 . 0.12) (40 . 1.0) (40 . 0.0)", Setting(d, "StyleSmall"));
@@ -51,14 +52,14 @@ namespace SmartSM.Tests
             Assert.Equal((string)ps.Attribute("Handle"), (string)d.Root.Attribute("Textstyle"));
 
             // annotative settings in meters: paper height in meters; the style (checked by its name,
-            // not by the role key) already exists non-annotative, so no "-PS" style is made
+            // not by the role key) already exists annotative, so no "-PS" style is made
             dwg = CadHost.Copy("style-annotative.dwg");
             output = CadHost.Brics("(SMStyle \"StyleSmall\")\nSETVAR TILEMODE 0\nSETVAR CVPORT 1\n(SMStyle \"StyleSmall\")\nSAVE " + dwg + "\n", Plugin, dwg);
             Assert.Equal("\"L100\"", CadHost.Result(output, 4));
             d = XDocument.Load(dwg);
             XElement l100 = Style(d, "L100");
             Assert.Equal(0.1 * 0.0254, (double)l100.Attribute("TextSize"), 9);
-            Assert.Equal("False", (string)l100.Attribute("Annotative"));
+            Assert.Equal("True", (string)l100.Attribute("Annotative"));
             Assert.Null(Style(d, "L100-PS"));
             Assert.Equal((string)l100.Attribute("Handle"), (string)d.Root.Attribute("Textstyle"));
         }

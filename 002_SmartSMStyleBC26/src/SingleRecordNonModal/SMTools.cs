@@ -574,7 +574,7 @@ namespace VellaVo.CADTool
 
                         AnnotativeStates Ann = textStyleRecord1.Annotative;
 
-                        if (Ann == AnnotativeStates.False) checkAn = true;
+                        if (Ann == AnnotativeStates.True) checkAn = true;
                     }
 
                     else
@@ -943,7 +943,7 @@ namespace VellaVo.CADTool
 
                         textStyleRecord1.TextSize = dTxtHeight;
 
-                        if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.False; else textStyleRecord1.Annotative = AnnotativeStates.True;
+                        if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
                         textStyleRecord1.ObliquingAngle = SMTools.DTR(txtObliqueAngle);
 
@@ -965,7 +965,7 @@ namespace VellaVo.CADTool
 
                         textStyleRecord1.TextSize = dTxtHeight;
 
-                        if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.False; else textStyleRecord1.Annotative = AnnotativeStates.True;
+                        if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
                         textStyleRecord1.ObliquingAngle = DTR(txtObliqueAngle);
 
@@ -997,7 +997,7 @@ namespace VellaVo.CADTool
 
                             textStyleRecord1.TextSize = dashTxtHeight;
 
-                            if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.False; else textStyleRecord1.Annotative = AnnotativeStates.True;
+                            if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
                             textStyleRecord1.ObliquingAngle = DTR(txtObliqueAngle);
 
@@ -1021,7 +1021,7 @@ namespace VellaVo.CADTool
 
                             textStyleRecord1.TextSize = dashTxtHeight;
 
-                            if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.False; else textStyleRecord1.Annotative = AnnotativeStates.True;
+                            if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
                             textStyleRecord1.ObliquingAngle = DTR(txtObliqueAngle);
 

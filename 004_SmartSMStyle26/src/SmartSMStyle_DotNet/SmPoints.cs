@@ -61,7 +61,7 @@ namespace VellaVo.ACADTools
             double y1 = epoint.Y - spoint.Y;
 
             //calculate the Angle from the components
-            double angEnd = System.Math.Atan(y1 / x1);
+            double angEnd = x1 == 0 && y1 == 0 ? 0 : System.Math.Atan(y1 / x1);
 
             //did we get an angle in quadrant #2 or #3
             if (x1 < 0 && y1 < 0)
@@ -93,7 +93,7 @@ namespace VellaVo.ACADTools
             double y1 = epoint.Y - spoint.Y;
 
             //calculate the Angle from the components
-            double angEnd = System.Math.Atan(y1 / x1);
+            double angEnd = x1 == 0 && y1 == 0 ? 0 : System.Math.Atan(y1 / x1);
 
             //did we get an angle in quadrant #2 or #3
             if (x1 < 0 && y1 < 0)

@@ -22,6 +22,7 @@ namespace VellaVo.ACADTools
         public static void LorreZoReactorRemove()
         {
             ComponentManager.UIElementActivated -= ApplicationMenu_Opening;
+            Application.BeginQuit -= Application_BeginQuit;
         }
 
         // Remove the ribbon items when quitting with no open documents

@@ -73,10 +73,10 @@ namespace VellaVo.ACADTools
         /// smListAssemblies
         /// </summary>
         [LispFunction("smListAssemblies")]
-        public static List<string> SmListAssemblies(ResultBuffer resBuf)
+        public static ResultBuffer SmListAssemblies(ResultBuffer resBuf)
         {
             List<string> loaded_assemblies = GetLoadedAssemblies();
-            return loaded_assemblies;
+            return new ResultBuffer(loaded_assemblies.Select(n => new TypedValue((int)LispDataType.Text, n)).ToArray());
         }
 
         /// <summary>

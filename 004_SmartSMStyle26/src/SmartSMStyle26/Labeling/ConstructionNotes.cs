@@ -118,6 +118,7 @@ namespace VellaVo.ACADTools
             { 
                returnNote = null;
             }
+            frm_construction_note_add.Dispose();
             return returnNote;
         }
     }

@@ -134,7 +134,7 @@ namespace VellaVo.ACADTools
             else if (e.KeyChar == 8)
             {
                 var tag = tb_tag.Text;
-                if (tag == "")
+                if (tag.Length <= 1)
                 {
                     lbl_error.Text = "Error: Enter a Tag. ";
                     return;                                    

@@ -263,7 +263,7 @@ namespace VellaVo.ACADTools
                 dFuzzy = 0.000000001;
             }
 
-            double dCeiling = Math.Floor(num);
+            double dCeiling = Math.Floor(dReal);
 
             if (SmEqual(dReal, dCeiling, dFuzzy))
             {

@@ -532,7 +532,7 @@ namespace VellaVo.ACADTools
                 {
                     string root1 = Path.GetPathRoot(path);
                     string root2 = Path.GetDirectoryName(path);
-                    txtPath = root2;
+                    txtPath = root2 == "" ? startInDir : root2;
                     justName = Path.GetFileName(path);
                     if (justName == "")
                         txtFileSpec = "*.*";
@@ -593,7 +593,7 @@ namespace VellaVo.ACADTools
 
                     string subchecks = entry;
                     int fct = subchecks.Length;
-                    int fct1 = fct - 1;
+                    int fct1 = Math.Max(fct - 1, 0);
                     string @checks = subchecks.Substring(fct1, fct - fct1);
                     if (@checks == @"\")
                     {
@@ -1430,7 +1430,7 @@ namespace VellaVo.ACADTools
                 return -1;
             }
             string strModeBtn = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
-            btnModeInt = Convert.ToInt16(strModeBtn, 16);
+            btnModeInt = Convert.ToInt16(strModeBtn, 10);
             if (btnModeInt < 0 || btnModeInt > 5)
             {
                 EditorUtils.Write("\n; error: bad argument value: button mode: \"" + strModeBtn + "\" ");
@@ -1469,7 +1469,7 @@ namespace VellaVo.ACADTools
                 return -1;
             }
             string strModeIcon = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
-            iconInt = Convert.ToInt16(strModeIcon, 16);
+            iconInt = Convert.ToInt16(strModeIcon, 10);
             if (iconInt < 0 || iconInt > 5)
             {
                 EditorUtils.Write("\n; error: bad argument value: icon mode: \"" + strModeIcon + "\" ");
@@ -1510,7 +1510,7 @@ namespace VellaVo.ACADTools
                     return -1;
                 }
                 string strModeDefBtn = Convert.ToString(((TypedValue)args.GetValue(4)).Value);
-                defBtnModeInt = Convert.ToInt16(strModeDefBtn, 16);
+                defBtnModeInt = Convert.ToInt16(strModeDefBtn, 10);
                 if (defBtnModeInt < 1 || defBtnModeInt > 3)
                 {
                     EditorUtils.Write("\n; error: bad argument value: default button mode: \"" + strModeDefBtn + "\" ");
@@ -1620,7 +1620,7 @@ namespace VellaVo.ACADTools
             strFirst = filenameNew;
             string strFirstSub = strFirst;
             int strFirstCt = strFirstSub.Length;
-            int strFirstCt1 = strFirstCt - 1;
+            int strFirstCt1 = Math.Max(strFirstCt - 1, 0);
             string @strFirst1 = strFirstSub.Substring(strFirstCt1, strFirstCt - strFirstCt1);
             if (@strFirst1 == @"\")
             {
@@ -1883,7 +1883,7 @@ namespace VellaVo.ACADTools
                 return -1;
             }
             string strModeBtn = Convert.ToString(((TypedValue)args.GetValue(2)).Value);
-            btnModeInt = Convert.ToInt16(strModeBtn, 16);
+            btnModeInt = Convert.ToInt16(strModeBtn, 10);
             if (btnModeInt < 1 || btnModeInt > 3)
             {
                 EditorUtils.Write("\n; error: bad argument value: button count: \"" + strModeBtn + "\" ");
@@ -1910,7 +1910,7 @@ namespace VellaVo.ACADTools
                 return -1;
             }
             string strModeIcon = Convert.ToString(((TypedValue)args.GetValue(3)).Value);
-            iconInt = Convert.ToInt16(strModeIcon, 16);
+            iconInt = Convert.ToInt16(strModeIcon, 10);
             if (iconInt < 0 || iconInt > 5)
             {
                 EditorUtils.Write("\n; error: bad argument value: icon mode: \"" + strModeIcon + "\" ");

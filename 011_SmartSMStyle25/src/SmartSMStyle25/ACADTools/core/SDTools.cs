@@ -139,7 +139,7 @@ namespace VellaVo.ACADTools
                     bool isErr = textBoxFloat(current, error, begin, end);
                     if (cText != "" && !isErr)
                     {
-                        double db = Convert.ToDouble(cText);
+                        double db = Convert.ToDouble(current.Text);
                         current.Text = db.ToString("F" + precision.ToString());
                         if (next != null)
                         {
@@ -173,6 +173,7 @@ namespace VellaVo.ACADTools
         public static bool textBoxFloat(TextBox tBox, Label error, double begin, double end)
         {
             bool hold = false;
+            if (error == null) error = new Label();
 
             string txt = tBox.Text.Trim();
             bool isErr = StrFloat(txt, 1);
@@ -198,12 +199,14 @@ namespace VellaVo.ACADTools
                 if (beginD == valueD && begin != value)
                 {
                     value = begin;
+                    tBox.Text = value.ToString();
                     hold = false;
                     error.Text = "";
                 }
                 else if (endD == valueD && end != value)
                 {
                     value = end;
+                    tBox.Text = value.ToString();
                     hold = false;
                     error.Text = "";
                 }

@@ -559,7 +559,7 @@ namespace VellaVo.CADTool
                     // Get the directory path
                     string dirPath = Path.GetDirectoryName(path);
                     // Set the input path
-                    txtPath = dirPath;
+                    txtPath = "" == dirPath ? CWD : dirPath;
                     // Get the file specification
                     fileSpec = Path.GetFileName(path);
                     // Set the file specification
@@ -624,7 +624,7 @@ namespace VellaVo.CADTool
                     path = Convert.ToString(resBufArr.GetValue(0).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(0), null));
                     ParsePath(path);
                     // Check for ending character "\"
-                    lastChar = path.Substring(path.Length - 1);
+                    lastChar = path.Substring(Math.Max(path.Length - 1, 0));
                     // Single mode
                     if (lastChar == "\\")
                     {
@@ -1486,7 +1486,7 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO1 = Convert.ToString(resBufArr.GetValue(2).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(2), null));
-            int nMode = Convert.ToInt16(strArgO1, 16);
+            int nMode = Convert.ToInt16(strArgO1, 10);
             if (0 > nMode || 5 < nMode)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(2).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(2), null));
@@ -1516,7 +1516,7 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO2 = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
-            int nDefBtnIcon = Convert.ToInt16(strArgO2, 16);
+            int nDefBtnIcon = Convert.ToInt16(strArgO2, 10);
             if (0 > nDefBtnIcon || 5 < nDefBtnIcon)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
@@ -1549,7 +1549,7 @@ namespace VellaVo.CADTool
                     return -1;
                 }
                 string strArgO3 = Convert.ToString(resBufArr.GetValue(4).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(4), null));
-                int nDefBtnIcon1 = Convert.ToInt16(strArgO3, 16);
+                int nDefBtnIcon1 = Convert.ToInt16(strArgO3, 10);
                 if (1 > nDefBtnIcon1 || 3 < nDefBtnIcon1)
                 {
                     string strArgO = Convert.ToString(resBufArr.GetValue(4).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(4), null));
@@ -1665,7 +1665,7 @@ namespace VellaVo.CADTool
             inPathTo = Convert.ToString(resBufArr.GetValue(1).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(1), null));
             ParsePath(inPathTo);
             string lastChar;
-            lastChar = inPathTo.Substring(inPathTo.Length - 1);
+            lastChar = inPathTo.Substring(Math.Max(inPathTo.Length - 1, 0));
             // It is a directory
             if (lastChar == "\\")
             {
@@ -1943,7 +1943,7 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO1 = Convert.ToString(resBufArr.GetValue(2).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(2), null));
-            int nMode = Convert.ToInt16(strArgO1, 16);
+            int nMode = Convert.ToInt16(strArgO1, 10);
             if (1 > nMode || 3 < nMode)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(2).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(2), null));
@@ -1967,7 +1967,7 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO2 = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
-            int nDefBtnIcon = Convert.ToInt16(strArgO2, 16);
+            int nDefBtnIcon = Convert.ToInt16(strArgO2, 10);
             if (0 > nDefBtnIcon || 5 < nDefBtnIcon)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
