@@ -178,6 +178,10 @@ namespace SmartSM.Tests
             // station 1058.54 with the equation 120 → 1000 (raw end station 178.54)
             Assert.Equal(1058.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", true), 2);
             Assert.Equal(178.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", false), 2);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture; // the same on a system with a comma as decimal mark
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Assert.Equal(1058.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", true), 2); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             var args = new object[] { "ML", "*Siteless*", Point(50, -5), "", null };
             Assert.True((bool)Call("C3DAlignment", "SMGetAlgnSOD", args));
             Assert.Equal(new[] { 50.0, 5.0, 0.0, 50.0 }, ((double[])args[4]).Select(v => Math.Round(v, 6)));

@@ -220,15 +220,16 @@ namespace Autodesk.Civil.DatabaseServices
             return Vector3d.XAxis;
         }
 
-        /// <summary>The station as the drawing's alignment settings format it, with the station equations applied.</summary>
+        /// <summary>The station as the drawing's alignment settings format it (a dot as decimal mark, whatever the system's
+        /// culture), with the station equations applied.</summary>
         public string GetStationStringWithEquations(double rawStation)
         {
             double s = WithEquations(rawStation, Equations.OrderBy(q => q.RawStationBack));
             Settings.SettingsAmbient.SettingsStation fmt = ApplicationServices.CivilApplication.GetCivilDocument(Db).Settings.GetSettings<Settings.SettingsAlignment>().Station;
             int prec = Math.Max(0, fmt.Precision.Value);
-            if (fmt.Format.Value == StationFormatType.Decimal) return s.ToString("F" + prec, CultureInfo.CurrentCulture);
+            if (fmt.Format.Value == StationFormatType.Decimal) return s.ToString("F" + prec, CultureInfo.InvariantCulture);
             double a = Math.Abs(s);
-            string dec = (a % 100).ToString((prec == 0 ? "00" : "00." + new string('0', prec)), CultureInfo.CurrentCulture);
+            string dec = (a % 100).ToString((prec == 0 ? "00" : "00." + new string('0', prec)), CultureInfo.InvariantCulture);
             return (s < 0 ? "-" : "") + Math.Floor(a / 100).ToString(CultureInfo.InvariantCulture) + "+" + dec;
         }
 

@@ -542,7 +542,7 @@ namespace VellaVo.C3DTools
                     Alignment algn = (Alignment)trans.GetObject(objId, OpenMode.ForRead);
                     String stastr = algn.GetStationStringWithEquations(station);
 
-                    rtnVal = Convert.ToDouble(stastr);
+                    rtnVal = Convert.ToDouble(stastr, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 { }
@@ -581,7 +581,7 @@ namespace VellaVo.C3DTools
 
             double rtnVal = station;
             String stastr = algn.GetStationStringWithEquations(station);
-            rtnVal = Convert.ToDouble(stastr);
+            rtnVal = Convert.ToDouble(stastr, System.Globalization.CultureInfo.InvariantCulture);
 
             station_.Format.Value = formatval;
             station_.Format.Locked = formatLocked;
