@@ -127,6 +127,9 @@ namespace SmartSM.Tests
             Assert.Equal(new[] { "\"Storm\"", "\"Storm\"", "\"Storm\"", "T", "T" }, Enumerable.Range(5, 5).Select(i => CadHost.Result(output, i)));
             // P-1 raised to 96 at MH-1: its sump follows, 0.5 below the new invert 95.7
             Assert.Equal("(\"MH-1\" \"Inlet\" \"Storm\" \"1200 dia\" \"Concrete\" 1.2 10.0 -2.0 100.0 95.2 0.15 0.1 (0.0 0.0) ((\"P-1\" \"23\" 95.7 0.05 (0.0 0.0))) 1.2 0.25 \"Cylinder\")", CadHost.Result(output, 10));
+            string box = CadHost.Copy("pipes.dwg"); // P-1 as a box 0.6 wide and 0.4 high: crown, centre, bottom from its height
+            File.WriteAllText(box, File.ReadAllText(box).Replace("InnerDiameterOrWidth=\"0.6\" InnerHeight=\"0.6\" WallThickness=\"0.05\" StartStructureId=\"20\"", "InnerDiameterOrWidth=\"0.6\" InnerHeight=\"0.4\" WallThickness=\"0.05\" StartStructureId=\"20\""));
+            Assert.Contains(" 95.25 95.0 94.8 94.75 94.5 94.3 ", CadHost.Result(Run("(smGetPipeData \"23\")\n", box)));
         }
 
         [Fact]

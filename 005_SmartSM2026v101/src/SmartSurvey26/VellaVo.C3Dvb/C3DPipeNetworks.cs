@@ -280,10 +280,10 @@ namespace VellaVo.C3DTools
                     // -----------------------------
                     Point3d stPnt2 = dbPipe.StartPoint;
                     Point3d edPnt2 = dbPipe.EndPoint;
-                    double delta = -(innerDiameterOrWidth / 2.0);
+                    double delta = -(innerHeight / 2.0);
                     double startObEle = stPnt2.Z + delta;
                     double endObEle = edPnt2.Z + delta;
-                    delta = outerDiameterOrWidth / 2.0;
+                    delta = outerHeight / 2.0;
                     double startCrownEle = stPnt2.Z + delta;
                     double endCrownEle = edPnt2.Z + delta;
                     usrRes.Add(new TypedValue((int)LispDataType.ListBegin));                // 0 list of pipe data
