@@ -283,6 +283,9 @@ namespace SmartSM.Tests
             Assert.Equal("V2", List(Call("C3DSurface", "GetVolSurfaceLst")));
             Assert.True((bool)Call("C3DSurface", "ExistsVol", "V2"));
             Assert.Equal(Elevation("FG", 90, 30) - Elevation("EG", 90, 30), Elevation("V2", 90, 30), 9);
+            IList line = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(Point(0, 0).GetType()));
+            foreach (object p in new[] { Point(0, 0), Point(100, 0), Point(100, 100) }) line.Add(p);
+            Assert.Equal(5, ((IList)Call("C3DSurface", "SMGetSurfXS", "FG", line)).Count); // each end and edge crossing of the two legs, their shared point once
             // profile views of an alignment
             Assert.Equal("PV1,PV2", List(Call("C3DProfileViews", "GetProfileViewLst", "ML")));
             Assert.True((bool)Call("C3DProfileViews", "Exists", "ML", "PV2"));

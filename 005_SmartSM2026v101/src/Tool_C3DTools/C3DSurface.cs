@@ -251,7 +251,6 @@ namespace VellaVo.C3DTools
                                                 pointOut = pointCollection[j];
                                                 pointLstOut.Add(pointOut);
                                             }
-                                            j = j + 2;
                                         }
                                     }
                                 }
@@ -285,7 +284,6 @@ namespace VellaVo.C3DTools
                                                 pointOut = pointCollection[j];
                                                 pointLstOut.Add(pointOut);
                                             }
-                                            j = j + 2;
                                         }
                                     }
                                 }
