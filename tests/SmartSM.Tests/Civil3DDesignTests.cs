@@ -215,7 +215,7 @@ namespace SmartSM.Tests
         [Fact]
         public void C15_Profiles()
         {
-            Open(out string drawing);
+            StringWriter messages = Open(out string drawing);
             Assert.Equal("*Siteless*,S1", List(Call("C3DAlignment", "GetSiteProfLst"))); // no empty site name
             Assert.Equal("PL", List(Call("C3DAlignment", "GetProfLst", "ML", "*Siteless*")));
             Assert.Equal("PSA", List(Call("C3DAlignment", "GetProfLst", "SA", "S1")));
@@ -235,6 +235,10 @@ namespace SmartSM.Tests
             Assert.Equal("0:11,80:13,170:12", Pvis("NEW"));
             Call("C3DAlignment", "SMPrfAddPVI", "ML", "*Siteless*", "NEW", "Design", "C-PROF", "Standard", Stations(0, 10, 60, 14, 120, 15));
             Assert.Equal("0:10,60:14,120:15", Pvis("NEW")); // old first PVI takes the new elevation, old last one removed
+            Call("C3DAlignment", "SMPrfAddPVI", "SB", "S2", "NSB", "Design", "C-PROF", "Standard", Stations(500, 11, 520, 12, 550, 13));
+            Assert.Equal("500:11,520:12,550:13", Pvis("NSB", "SB")); // a new profile on an alignment from station 500 keeps all its PVIs
+            Call("C3DAlignment", "SMPrfAddPVI", "XX", "*Siteless*", "NXX", "Design", "C-PROF", "Standard", Stations(0, 10));
+            Assert.Contains("Warning! Could not create profile: NXX", messages.ToString());
             Assert.Contains("Name=\"NEW\"", Save(drawing));
             Assert.True((bool)Call("C3DAlignment", "SMProfDelete", "NEW", "ML", "*Siteless*"));
             Assert.False((bool)Call("C3DAlignment", "ExistProfile", "NEW", "ML"));
@@ -245,7 +249,7 @@ namespace SmartSM.Tests
             Assert.Equal(Elevation("EG", 50, -10), Interpolate(egr, 50), 6);
         }
 
-        static string Pvis(string profile) => string.Join(",", ((IEnumerable)Call("C3DAlignment", "getProfData", "ML", profile)).Cast<object>().Select(p => Field(p, "station") + ":" + Field(p, "elevation")));
+        static string Pvis(string profile, string alignment = "ML") => string.Join(",", ((IEnumerable)Call("C3DAlignment", "getProfData", alignment, profile)).Cast<object>().Select(p => Field(p, "station") + ":" + Field(p, "elevation")));
 
         static double Interpolate(System.Collections.Generic.List<object> pvis, double station)
         {

@@ -291,11 +291,11 @@ namespace Autodesk.Civil.DatabaseServices
             return pvi;
         }
         public void Remove(ProfilePVI pvi) { if (!Items.Remove(pvi)) throw new ArgumentException("The PVI is not in this profile."); }
-        /// <summary>Removes the PVI at that station and elevation; throws when there is none.</summary>
+        /// <summary>Removes the PVI nearest that station and elevation; throws when there is none.</summary>
         public void RemoveAt(double station, double elevation)
         {
-            ProfilePVI pvi = Items.FirstOrDefault(p => Math.Abs(p.Station - station) < 1e-6 && Math.Abs(p.Elevation - elevation) < 1e-6);
-            if (pvi == null) throw new ArgumentException("No PVI at station " + station + ", elevation " + elevation + ".");
+            ProfilePVI pvi = Items.OrderBy(p => Math.Pow(p.Station - station, 2) + Math.Pow(p.Elevation - elevation, 2)).FirstOrDefault();
+            if (pvi == null) throw new ArgumentException("The profile has no PVI.");
             Items.Remove(pvi);
         }
     }

@@ -846,7 +846,7 @@ namespace VellaVo.C3DTools
                                             { }
                                         }
                                     }
-                                    if (staZero < stasta)
+                                    if (lstprf && staZero < stasta)
                                     {
                                         try
                                         {
@@ -867,7 +867,7 @@ namespace VellaVo.C3DTools
                                 }
                                 catch (Exception exx)
                                 {
-                                    String value = exx.Message;
+                                    EditorUtils.Write("\nWarning! Could not create profile: " + prfName + " : " + exx.Message);
                                 }
                             }
                             finally
