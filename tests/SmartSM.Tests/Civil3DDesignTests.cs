@@ -50,6 +50,7 @@ namespace SmartSM.Tests
             Assert.Contains("Invalid handle. ", output);
             Assert.Contains("; error too many arguments: surfaceName, contour handles list ", output);
             Assert.Equal(2, output.Split(new[] { "Error: Surface not found. " }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("Error: ", output.Split(new[] { "\nCommand: " }, StringSplitOptions.None)[3]); // the volume surface of a missing surface
         }
 
         [Fact]

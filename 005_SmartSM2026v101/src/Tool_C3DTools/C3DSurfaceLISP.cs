@@ -101,15 +101,16 @@ namespace VellaVo.C3DTools
                     }
                     catch
                     {
+                        throw;
                     }
 
                     //End transaction.
                     trans.Commit();
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
-                ACADTools.EditorUtils.Write("\nError: ");
+                ACADTools.EditorUtils.Write("\nError: " + ex.Message + " ");
                 oRet = null;
             }
             finally
