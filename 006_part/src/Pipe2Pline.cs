@@ -76,8 +76,8 @@ namespace VellaVo.SMPipe2Pline
                 peo1.SetRejectMessage("\nSelected entity must be of type: Structure, Pipe ");
                 peo1.AddAllowedClass(typeof(Pipe), true);
                 peo1.AddAllowedClass(typeof(Structure), true);
-                peo1.Keywords.Add("Chord length");
-                peo1.Keywords.Add("Elevation type");
+                peo1.Keywords.Add("Chord", "Chord", "Chord length");
+                peo1.Keywords.Add("Elevation", "Elevation", "Elevation type");
                 peo1.AppendKeywordsToMessage = true;
 
                 PromptEntityResult per1 = ed.GetEntity(peo1);

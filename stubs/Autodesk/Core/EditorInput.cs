@@ -32,14 +32,13 @@ namespace Autodesk.AutoCAD.EditorInput
         public void Add(string globalName, string localName) => Add(new Keyword(globalName) { LocalName = localName });
         public void Add(string globalName, string localName, string displayName) => Add(new Keyword(globalName) { LocalName = localName, DisplayName = displayName });
         public string Default { get; set; }
-        /// <summary>The keyword the answer names: its first word, matched by any leading part.</summary>
+        /// <summary>The keyword the answer names (its global name), its local name matched by any leading part.</summary>
         internal string Match(string answer)
         {
             if (string.IsNullOrEmpty(answer)) return null;
             foreach (Keyword k in this)
             {
-                string word = k.GlobalName.Split(' ')[0];
-                if (word.StartsWith(answer, StringComparison.OrdinalIgnoreCase)) return word;
+                if (k.LocalName.StartsWith(answer, StringComparison.OrdinalIgnoreCase)) return k.GlobalName;
             }
             return null;
         }
