@@ -469,6 +469,7 @@ namespace VellaVo.C3DTools
                     {
                         Line line = new Line(stPnt, edPnt);
                         closestPnt = line.GetClosestPointTo(inPnt, vec, false);
+                        line.Dispose();
                     }
                     else
                     {
@@ -498,6 +499,7 @@ namespace VellaVo.C3DTools
                         closestPnt = arc.GetClosestPointTo(inPnt, vec, false);    // this falls below true circle if not careful
                         closestPnt = arc.GetClosestPointTo(inPnt, false);         // can't specify vector for arc
                         double distAtPoint = arc.GetDistAtPoint(closestPnt);
+                        arc.Dispose();
                         double length2d = pipe.Length2DCenterToCenter;
                         double lenToClosestPnt = length2d - distAtPoint;
                         if ((stPnt.X == stpnt1.X) && (stPnt.Y == stpnt1.Y))
