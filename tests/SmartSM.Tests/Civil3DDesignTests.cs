@@ -50,6 +50,7 @@ namespace SmartSM.Tests
             Assert.Contains("Invalid handle. ", output);
             Assert.Contains("; error too many arguments: surfaceName, contour handles list ", output);
             Assert.Equal(2, output.Split(new[] { "Error: Surface not found. " }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("Error: ", output.Split(new[] { "\nCommand: " }, StringSplitOptions.None)[3]); // the volume surface of a missing surface
         }
 
         [Fact]
@@ -178,6 +179,10 @@ namespace SmartSM.Tests
             // station 1058.54 with the equation 120 → 1000 (raw end station 178.54)
             Assert.Equal(1058.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", true), 2);
             Assert.Equal(178.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", false), 2);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture; // the same on a system with a comma as decimal mark
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Assert.Equal(1058.54, (double)Call("C3DAlignment", "GetAlignmentEndStation", "ML", "*Siteless*", true), 2); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             var args = new object[] { "ML", "*Siteless*", Point(50, -5), "", null };
             Assert.True((bool)Call("C3DAlignment", "SMGetAlgnSOD", args));
             Assert.Equal(new[] { 50.0, 5.0, 0.0, 50.0 }, ((double[])args[4]).Select(v => Math.Round(v, 6)));
@@ -211,7 +216,7 @@ namespace SmartSM.Tests
         [Fact]
         public void C15_Profiles()
         {
-            Open(out string drawing);
+            StringWriter messages = Open(out string drawing);
             Assert.Equal("*Siteless*,S1", List(Call("C3DAlignment", "GetSiteProfLst"))); // no empty site name
             Assert.Equal("PL", List(Call("C3DAlignment", "GetProfLst", "ML", "*Siteless*")));
             Assert.Equal("PSA", List(Call("C3DAlignment", "GetProfLst", "SA", "S1")));
@@ -231,6 +236,10 @@ namespace SmartSM.Tests
             Assert.Equal("0:11,80:13,170:12", Pvis("NEW"));
             Call("C3DAlignment", "SMPrfAddPVI", "ML", "*Siteless*", "NEW", "Design", "C-PROF", "Standard", Stations(0, 10, 60, 14, 120, 15));
             Assert.Equal("0:10,60:14,120:15", Pvis("NEW")); // old first PVI takes the new elevation, old last one removed
+            Call("C3DAlignment", "SMPrfAddPVI", "SB", "S2", "NSB", "Design", "C-PROF", "Standard", Stations(500, 11, 520, 12, 550, 13));
+            Assert.Equal("500:11,520:12,550:13", Pvis("NSB", "SB")); // a new profile on an alignment from station 500 keeps all its PVIs
+            Call("C3DAlignment", "SMPrfAddPVI", "XX", "*Siteless*", "NXX", "Design", "C-PROF", "Standard", Stations(0, 10));
+            Assert.Contains("Warning! Could not create profile: NXX", messages.ToString());
             Assert.Contains("Name=\"NEW\"", Save(drawing));
             Assert.True((bool)Call("C3DAlignment", "SMProfDelete", "NEW", "ML", "*Siteless*"));
             Assert.False((bool)Call("C3DAlignment", "ExistProfile", "NEW", "ML"));
@@ -241,7 +250,7 @@ namespace SmartSM.Tests
             Assert.Equal(Elevation("EG", 50, -10), Interpolate(egr, 50), 6);
         }
 
-        static string Pvis(string profile) => string.Join(",", ((IEnumerable)Call("C3DAlignment", "getProfData", "ML", profile)).Cast<object>().Select(p => Field(p, "station") + ":" + Field(p, "elevation")));
+        static string Pvis(string profile, string alignment = "ML") => string.Join(",", ((IEnumerable)Call("C3DAlignment", "getProfData", alignment, profile)).Cast<object>().Select(p => Field(p, "station") + ":" + Field(p, "elevation")));
 
         static double Interpolate(System.Collections.Generic.List<object> pvis, double station)
         {
@@ -279,6 +288,9 @@ namespace SmartSM.Tests
             Assert.Equal("V2", List(Call("C3DSurface", "GetVolSurfaceLst")));
             Assert.True((bool)Call("C3DSurface", "ExistsVol", "V2"));
             Assert.Equal(Elevation("FG", 90, 30) - Elevation("EG", 90, 30), Elevation("V2", 90, 30), 9);
+            IList line = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(Point(0, 0).GetType()));
+            foreach (object p in new[] { Point(0, 0), Point(100, 0), Point(100, 100) }) line.Add(p);
+            Assert.Equal(5, ((IList)Call("C3DSurface", "SMGetSurfXS", "FG", line)).Count); // each end and edge crossing of the two legs, their shared point once
             // profile views of an alignment
             Assert.Equal("PV1,PV2", List(Call("C3DProfileViews", "GetProfileViewLst", "ML")));
             Assert.True((bool)Call("C3DProfileViews", "Exists", "ML", "PV2"));

@@ -280,10 +280,10 @@ namespace VellaVo.C3DTools
                     // -----------------------------
                     Point3d stPnt2 = dbPipe.StartPoint;
                     Point3d edPnt2 = dbPipe.EndPoint;
-                    double delta = -(innerDiameterOrWidth / 2.0);
+                    double delta = -(innerHeight / 2.0);
                     double startObEle = stPnt2.Z + delta;
                     double endObEle = edPnt2.Z + delta;
-                    delta = outerDiameterOrWidth / 2.0;
+                    delta = outerHeight / 2.0;
                     double startCrownEle = stPnt2.Z + delta;
                     double endCrownEle = edPnt2.Z + delta;
                     usrRes.Add(new TypedValue((int)LispDataType.ListBegin));                // 0 list of pipe data
@@ -469,6 +469,7 @@ namespace VellaVo.C3DTools
                     {
                         Line line = new Line(stPnt, edPnt);
                         closestPnt = line.GetClosestPointTo(inPnt, vec, false);
+                        line.Dispose();
                     }
                     else
                     {
@@ -498,6 +499,7 @@ namespace VellaVo.C3DTools
                         closestPnt = arc.GetClosestPointTo(inPnt, vec, false);    // this falls below true circle if not careful
                         closestPnt = arc.GetClosestPointTo(inPnt, false);         // can't specify vector for arc
                         double distAtPoint = arc.GetDistAtPoint(closestPnt);
+                        arc.Dispose();
                         double length2d = pipe.Length2DCenterToCenter;
                         double lenToClosestPnt = length2d - distAtPoint;
                         if ((stPnt.X == stpnt1.X) && (stPnt.Y == stpnt1.Y))
