@@ -515,12 +515,12 @@ namespace VellaVo.C3DTools
                     }
                     double delta = -(defPipeInnerHeight / 2.0);
                     double angle = Math.Asin((edPnt.Z - stPnt.Z) / length);
-                    delta *= Math.Cos(angle);
+                    delta /= Math.Cos(angle);
                     invertElev = closestPnt.Z - delta;
                     bottomElev = closestPnt.Z + delta;
                     centerElev = closestPnt.Z;
                     delta = defPipeOuterHeight / 2.0;                           // height or depth
-                    delta *= Math.Cos(angle);
+                    delta /= Math.Cos(angle);
                     crwElev = closestPnt.Z + delta;
                     topElev = closestPnt.Z - delta;
                     usrRes.Add(new TypedValue((int)LispDataType.ListBegin));
