@@ -44,17 +44,17 @@ namespace VellaVo.BCTools
         #region Overrides IExtensionApplication
         void Teigha.Runtime.IExtensionApplication.Initialize()
         {
-            Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
+            Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor;
            double version = BricsCADVersion();
             Boolean isBricsCAD = IsBricsCAD();
             if (version < 27 || version > 27.9)
             {
-                ed.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. It was written for BricsCAD v27. ");
+                ed?.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. It was written for BricsCAD v27. ");
                 throw new System.Exception();
             }
             if (!isBricsCAD)
             {
-                ed.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. BricsCAD Civil tools not loaded. ");
+                ed?.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. BricsCAD Civil tools not loaded. ");
                 throw new System.Exception();
             }
         }
