@@ -52,14 +52,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -162,14 +162,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -349,14 +349,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return ok;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -428,14 +428,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return ok;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -512,14 +512,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())

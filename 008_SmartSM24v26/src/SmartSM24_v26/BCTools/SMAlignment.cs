@@ -17,12 +17,12 @@ namespace VellaVo.BCTools
             if (args.Length < 2) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (2 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
-            if (arg[1].TypeCode != (int)LispDataType.Double) { string ArgType1 = System.Convert.ToString(args.GetValue(1).Value); ed.WriteMessage("\n; error: bad argument type: numberp " + ArgType1 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[1].TypeCode != (int)LispDataType.Double) { string ArgType1 = System.Convert.ToString(args[1].Value); ed.WriteMessage("\n; error: bad argument type: numberp " + ArgType1 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
-            double Station = System.Convert.ToDouble(args.GetValue(1).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
+            double Station = System.Convert.ToDouble(args[1].Value);
             double Elevation = -9999.9999;
             try
             {
@@ -58,10 +58,10 @@ namespace VellaVo.BCTools
             if (args.Length < 1) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (1 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
             ResultBuffer outRb = new ResultBuffer();
             double MaxElevation = -9999.9999;
             double MinElevation = -9999.9999;
@@ -103,10 +103,10 @@ namespace VellaVo.BCTools
             if (args.Length < 1) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (1 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
             try
             {
                 using (var tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -147,10 +147,10 @@ namespace VellaVo.BCTools
             if (args.Length < 1) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (1 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
             try
             {
                 using (var tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -191,10 +191,10 @@ namespace VellaVo.BCTools
             if (args.Length < 1) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (1 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
             try
             {
                 using (var tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -249,10 +249,10 @@ namespace VellaVo.BCTools
             if (args.Length < 1) { ed.WriteMessage("\n; error: too few arguments "); return null; }
             if (1 < args.Length) { ed.WriteMessage("\n; error: too many arguments "); return null; }
             var arg = resBuf.AsArray();
-            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args.GetValue(0).Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
+            if (arg[0].TypeCode != (int)LispDataType.Text) { string ArgType0 = System.Convert.ToString(args[0].Value); ed.WriteMessage("\n; error: bad argument type: stringp " + ArgType0 + " "); return null; }
             var docs = Application.DocumentManager.MdiActiveDocument;
             var db = docs.Database;
-            string VAlignment = System.Convert.ToString(args.GetValue(0).Value);
+            string VAlignment = System.Convert.ToString(args[0].Value);
             try
             {
                 using (var tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
