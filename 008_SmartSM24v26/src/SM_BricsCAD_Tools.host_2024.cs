@@ -20,7 +20,7 @@ namespace VellaVo.BCTools
     public partial class SMAlignment
     {
         /// <summary>
-        /// This method given the alignment handle gets all the vertical alignments for it s horizontal alignment
+        /// This method given the alignment handle gets all the vertical alignment views for it s horizontal alignment
         /// </summary>
         /// <param name="resBuf"></param>
         /// <returns></returns>
@@ -94,11 +94,11 @@ namespace VellaVo.BCTools
 
                         var hAlignment = trans.GetObject(hAlignmentId, OpenMode.ForRead) as AlignmentHorizontal;
 
-                        var NoOfVA = hAlignment.VerticalAlignmentCount;
+                        var NoOfVA = hAlignment.VerticalAlignmentViewCount;
                         for (var q = 0; q < NoOfVA; q++)
                         {
-                            var VAID = hAlignment.get_VerticalAlignment((uint)q);
-                            var VObj = trans.GetObject(VAID, OpenMode.ForRead) as AlignmentVertical;
+                            var VAID = hAlignment.get_VerticalAlignmentView((uint)q);
+                            var VObj = trans.GetObject(VAID, OpenMode.ForRead) as AlignmentViewVertical;
                             var VHandle = VObj.Handle;
                             Vhandles.Add(VHandle);
 

@@ -203,7 +203,6 @@ namespace Bricscad.Civil
         }
 
         public uint VerticalAlignmentCount => (uint)CivilDb.Linked<AlignmentVertical>(this, v => v.BaseHorizontalAlignment).Count;
-        public ObjectId get_VerticalAlignment(uint i) => CivilDb.At(CivilDb.Linked<AlignmentVertical>(this, v => v.BaseHorizontalAlignment), i);
         public uint VerticalAlignmentViewCount => (uint)CivilDb.Linked<AlignmentViewVertical>(this, v => v.BaseHorizontalAlignment).Count;
         public ObjectId get_VerticalAlignmentView(uint i) => CivilDb.At(CivilDb.Linked<AlignmentViewVertical>(this, v => v.BaseHorizontalAlignment), i);
         public uint Alignment3dCount => (uint)CivilDb.Linked<Alignment3d>(this, v => v.BaseHorizontalAlignment).Count;
