@@ -420,7 +420,7 @@ namespace VellaVo.BCTools
             }
 
             //param[1] == Base Elevation
-            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Int16)
+            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Int32 && param[1].TypeCode != (int)LispDataType.Int16)
             {
                 if (param[1].TypeCode != (int)LispDataType.Double)
                 {
