@@ -48,10 +48,12 @@ namespace VellaVo.BCTools
             return list;
         }
         [LispFunction("smListAssemblies")]
-        public List<string> smListAssemblies(ResultBuffer resBuf)
+        public ResultBuffer smListAssemblies(ResultBuffer resBuf)
         {
             List<string> list = GetLoadedAssemblies();
-            return list;
+            ResultBuffer names = new ResultBuffer();
+            foreach (string name in list) names.Add(new TypedValue((int)LispDataType.Text, name));
+            return names;
         }
     }
 }
