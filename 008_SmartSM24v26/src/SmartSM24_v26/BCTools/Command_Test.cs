@@ -29,7 +29,7 @@ namespace VellaVo.BCTools
                 {
                     foreach (SelectedObject so in psr.Value)
                     {
-                        DBObject dbobj = tr.GetObject(so.ObjectId, OpenMode.ForWrite);
+                        DBObject dbobj = tr.GetObject(so.ObjectId, OpenMode.ForRead);
                         message = "not a BricsCAD Civil object";
                         ObjectId ID = dbobj.ObjectId;
                         if (dbobj is TinSurface)
