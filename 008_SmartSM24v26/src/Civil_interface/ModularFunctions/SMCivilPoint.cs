@@ -84,7 +84,7 @@ namespace VellaVo.BCTools
                     if (pnm == 0) return null;
                     ResultBuffer outBuf = new ResultBuffer();
                     outBuf.Add(new TypedValue((int)LispDataType.ListBegin));
-                    outBuf.Add(new TypedValue((int)LispDataType.Double, pnm));
+                    outBuf.Add(new TypedValue((int)LispDataType.Double, (double)pnm));
                     outBuf.Add(new TypedValue((int)LispDataType.Double, pne));
                     outBuf.Add(new TypedValue((int)LispDataType.Double, pnn));
                     outBuf.Add(new TypedValue((int)LispDataType.Double, pnel));

@@ -122,7 +122,7 @@ namespace VellaVo.BCTools
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.Int16, _LineElementColor));
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.Int16, _TangentExtensionColor));
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.Int16, _ElementExtensionColor));
-                            _AlignmentProperties.Add(new TypedValue((int)LispDataType.Int16, _Style));
+                            _AlignmentProperties.Add(new TypedValue((int)LispDataType.Int16, (short)_Style));
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.Text, _Layer));
                             //
                             _AlignmentProperties.Add(new TypedValue((int)LispDataType.ListEnd));
