@@ -208,7 +208,7 @@ namespace VellaVo.BCTools
                         }
                     }
                     acTrans.Commit();
-                    outBool = true;
+                    outBool = acEnt is Bricscad.Civil.Point;
                 }
             }
             catch (System.Exception e)
@@ -629,7 +629,7 @@ namespace VellaVo.BCTools
                         acPoint.LabelRotation = labrot;
                     }
                     acTrans.Commit();
-                    outBool = true;
+                    outBool = acEnt is Bricscad.Civil.Point;
                 }
             }
             catch

@@ -171,7 +171,7 @@ namespace VellaVo.BCTools
 
                     ResultBuffer newRBa = new ResultBuffer();
                     newRBa.Add(new TypedValue((int)LispDataType.Text, newName));
-                    return newRBa;
+                    return ent is Bricscad.Civil.AlignmentViewVertical ? newRBa : null;
                 }
             }
             catch (System.Exception ex)
