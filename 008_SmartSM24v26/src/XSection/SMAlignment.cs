@@ -66,6 +66,7 @@ namespace VellaVo.BCTools
                         AlignmentVertical VA;
                         VA = (AlignmentVertical)tr.GetObject(vaid, OpenMode.ForRead);
                         vaName = VA.Name;
+                        vaDescription = VA.Description;
                     }
 
                     tr.Commit();
