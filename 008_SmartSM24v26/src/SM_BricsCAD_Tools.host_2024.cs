@@ -20,7 +20,7 @@ namespace VellaVo.BCTools
     public partial class SMAlignment
     {
         /// <summary>
-        /// This method given the alignment handle gets all the vertical alignments for it s horizontal alignment
+        /// This method given the alignment handle gets all the vertical alignment views for it s horizontal alignment
         /// </summary>
         /// <param name="resBuf"></param>
         /// <returns></returns>
@@ -52,14 +52,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -94,11 +94,11 @@ namespace VellaVo.BCTools
 
                         var hAlignment = trans.GetObject(hAlignmentId, OpenMode.ForRead) as AlignmentHorizontal;
 
-                        var NoOfVA = hAlignment.VerticalAlignmentCount;
+                        var NoOfVA = hAlignment.VerticalAlignmentViewCount;
                         for (var q = 0; q < NoOfVA; q++)
                         {
-                            var VAID = hAlignment.get_VerticalAlignment((uint)q);
-                            var VObj = trans.GetObject(VAID, OpenMode.ForRead) as AlignmentVertical;
+                            var VAID = hAlignment.get_VerticalAlignmentView((uint)q);
+                            var VObj = trans.GetObject(VAID, OpenMode.ForRead) as AlignmentViewVertical;
                             var VHandle = VObj.Handle;
                             Vhandles.Add(VHandle);
 
@@ -162,14 +162,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -349,14 +349,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return ok;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -428,14 +428,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return ok;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -512,14 +512,14 @@ namespace VellaVo.BCTools
             TypedValue[] resbuff = resBuf.AsArray();
             if (resbuff[0].TypeCode != (int)LispDataType.Text)
             {
-                string Data = Convert.ToString(inputArguments.GetValue(0).Value);
+                string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
                 return null;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            string obh = Convert.ToString(inputArguments.GetValue(0).Value);
+            string obh = Convert.ToString(inputArguments[0].Value);
             try
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())

@@ -171,7 +171,7 @@ namespace VellaVo.BCTools
 
                     ResultBuffer newRBa = new ResultBuffer();
                     newRBa.Add(new TypedValue((int)LispDataType.Text, newName));
-                    return newRBa;
+                    return ent is Bricscad.Civil.AlignmentViewVertical ? newRBa : null;
                 }
             }
             catch (System.Exception ex)
@@ -420,7 +420,7 @@ namespace VellaVo.BCTools
             }
 
             //param[1] == Base Elevation
-            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Int16)
+            if (array.Length > 1 && param[1].TypeCode != (int)LispDataType.Int32 && param[1].TypeCode != (int)LispDataType.Int16)
             {
                 if (param[1].TypeCode != (int)LispDataType.Double)
                 {
