@@ -83,31 +83,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer(params TypedValue[] values) { items.AddRange(values); }
         public void Add(TypedValue value) => items.Add(value);
         public void Add(object value) => items.Add((TypedValue)value);
-#if BRICSCAD
-        public TypedValueArray AsArray() => new TypedValueArray(items.ToArray());
-#else
         public TypedValue[] AsArray() => items.ToArray();
-#endif
         public void Dispose() { }
         public IEnumerator<TypedValue> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
-
-#if BRICSCAD
-    /// <summary>A buffer's values as the BricsCAD code reads them: an array (TypedValue[] or Array) whose GetValue gives a TypedValue.</summary>
-    public class TypedValueArray : IEnumerable<TypedValue>
-    {
-        private readonly TypedValue[] values;
-        internal TypedValueArray(TypedValue[] values) { this.values = values; }
-        public int Length => values.Length;
-        public TypedValue this[int i] => values[i];
-        public TypedValue GetValue(int i) => values[i];
-        public static implicit operator TypedValue[](TypedValueArray a) => a.values;
-        public static implicit operator Array(TypedValueArray a) => a.values;
-        public IEnumerator<TypedValue> GetEnumerator() => ((IEnumerable<TypedValue>)values).GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => values.GetEnumerator();
-    }
-#endif
 
     public class DBObject : RXObject
     {

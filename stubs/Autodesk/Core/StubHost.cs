@@ -223,7 +223,6 @@ namespace StubHost
                 case Point2d p: return "(" + Num(p.X) + " " + Num(p.Y) + ")";
                 case double d: return Num(d);
                 case float f: return Num(f);
-                case IEnumerable e: { var l = e.Cast<object>().Select(Print).ToList(); return l.Count == 0 ? "nil" : "(" + string.Join(" ", l) + ")"; }
                 default: return Convert.ToString(value, Inv);
             }
         }
