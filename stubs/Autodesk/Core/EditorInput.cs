@@ -29,7 +29,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public class KeywordCollection : List<Keyword>
     {
         public void Add(string name) => Add(new Keyword(name));
-        public void Add(string globalName, string localName) => Add(new Keyword(globalName) { LocalName = localName });
         public void Add(string globalName, string localName, string displayName) => Add(new Keyword(globalName) { LocalName = localName, DisplayName = displayName });
         public string Default { get; set; }
         /// <summary>The keyword the answer names (its global name), its local name matched by any leading part.</summary>
