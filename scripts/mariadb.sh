@@ -1,10 +1,10 @@
 # Starts a throw-away MariaDB for smGetAuthorization: on 127.0.0.1 (a free port), its data in a temporary
-# folder, a user with a password, the schema of 004_.../example_authorization.sql loaded.
+# folder, a user with a password, the schema example_authorization.sql (beside MySQL.cs) loaded.
 # Source it (". scripts/mariadb.sh"): it exports SMARTSM_MARIADB_ADDRESS, _PORT, _USER and _PASSWORD, and
 # defines smartsm_mariadb_stop, which stops that server and removes its folder.
 smartsm_db=$(mktemp -d)
 smartsm_me=$(id -un)
-smartsm_sql="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)/004_SmartSMStyle26/src/00-SmartSMCoreEd/26/00-SmartSMStyle26_8/example_authorization.sql"
+smartsm_sql="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)/projects/SmartSMStyle26/VellaVo/ACADTools/example_authorization.sql"
 PATH="$PATH:/usr/sbin"
 export SMARTSM_MARIADB_ADDRESS=127.0.0.1 SMARTSM_MARIADB_USER=smartsm SMARTSM_MARIADB_PASSWORD=smartsm-pw
 export SMARTSM_MARIADB_PORT=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
