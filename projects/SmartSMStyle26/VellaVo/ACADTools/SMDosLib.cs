@@ -240,7 +240,7 @@ namespace VellaVo.ACADTools
             Array args;
             TypedValue[] argsx;
             int newBitMode = -1;
-            bool isGetBit = false;
+            bool isSetBit = false;
 
             if (resBuf == null)                         // file name is missing
             {
@@ -283,7 +283,7 @@ namespace VellaVo.ACADTools
 
                     string strModeBit = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                     newBitMode = Convert.ToInt16(strModeBit, 10);
-                    isGetBit = true;
+                    isSetBit = true;
 
                     if (newBitMode < -1 || newBitMode > 15)
                     {
@@ -314,7 +314,7 @@ namespace VellaVo.ACADTools
                             fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                         }
 
-                        if (isGetBit == false)      // get attrib
+                        if (isSetBit == false)      // get attrib
                         {
                             if (FileAttributes.Normal == fa)
                             {
@@ -562,7 +562,7 @@ namespace VellaVo.ACADTools
             Array args;
             TypedValue[] argsx;
             int newBitMode = -1;
-            bool isGetBit = false;
+            bool isSetBit = false;
 
             if (resBuf == null)                         // folder name is missing
             {
@@ -617,7 +617,7 @@ namespace VellaVo.ACADTools
 
                     string strModeBit = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                     newBitMode = Convert.ToInt16(strModeBit, 10);
-                    isGetBit = true;
+                    isSetBit = true;
 
                     if (newBitMode < -1 || newBitMode > 15)
                     {
@@ -648,7 +648,7 @@ namespace VellaVo.ACADTools
                                 fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                             }
 
-                            if (isGetBit == false)      // get attrib
+                            if (isSetBit == false)      // get attrib
                             {
                                 if (FileAttributes.Directory == fa)      // 0
                                 {
@@ -831,7 +831,7 @@ namespace VellaVo.ACADTools
                         fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                     }
 
-                    if (isGetBit == false)      // get attrib
+                    if (isSetBit == false)      // get attrib
                     {
                         if (FileAttributes.Directory == fa)      // 0
                         {
