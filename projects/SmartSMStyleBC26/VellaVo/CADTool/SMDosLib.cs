@@ -1690,7 +1690,7 @@ namespace VellaVo.CADTool
                     // Get the files
                     for (int i = 0; i < nCntr; i++)
                     {
-                        string pathFrom2 = "";
+                        string filePathTo = "";
                         string pathTo2 = "";
                         string strFile = sFiles[i];
                         // Strip the path and get only the file name
@@ -1698,12 +1698,12 @@ namespace VellaVo.CADTool
                         if ("" == inPathTo)
                         {
                             pathTo2 = strFile1;
-                            pathFrom2 = pathTo + "\\" + pathTo2;
+                            filePathTo = pathTo + "\\" + pathTo2;
                         }
                         else
                         {
                             pathTo2 = inPathTo;
-                            pathFrom2 = pathTo + "\\" + pathTo2;
+                            filePathTo = pathTo + "\\" + pathTo2;
                         }
                         // Create the directory in case the layout does not have one
                         Directory.CreateDirectory(pathTo);
@@ -1711,10 +1711,10 @@ namespace VellaVo.CADTool
                         DateTime oCreationTimeStamp = File.GetCreationTime(strFile);
                         DateTime oLastWriteTimeStamp = File.GetLastWriteTime(strFile);
                         // Copy the files from source to destination directory
-                        File.Copy(strFile, pathFrom2, true);
+                        File.Copy(strFile, filePathTo, true);
                         // Set the creation time and last write time stamps
-                        File.SetCreationTime(pathFrom2, oCreationTimeStamp);
-                        File.SetLastWriteTime(pathFrom2, oLastWriteTimeStamp);
+                        File.SetCreationTime(filePathTo, oCreationTimeStamp);
+                        File.SetLastWriteTime(filePathTo, oLastWriteTimeStamp);
                         // Verify if it does now exists in the new destination
                         string[] sFilesCheck = Directory.GetFiles(pathTo, pathTo2, SearchOption.TopDirectoryOnly);
                         // It should now exist so exit if it is not found or return false for fail
