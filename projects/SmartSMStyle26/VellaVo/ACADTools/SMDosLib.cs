@@ -591,11 +591,8 @@ namespace VellaVo.ACADTools
                     entry = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                     ParsePath(entry);
 
-                    string subchecks = entry;
-                    int fct = subchecks.Length;
-                    int fct1 = Math.Max(fct - 1, 0);
-                    string @checks = subchecks.Substring(fct1, fct - fct1);
-                    if (@checks == @"\")
+                    string lastChar = entry.Substring(Math.Max(entry.Length - 1, 0));
+                    if (lastChar == @"\")
                     {
                         filespec = "";
                     }
@@ -1598,7 +1595,6 @@ namespace VellaVo.ACADTools
                 return res;
             }
             TypedValue[] argsx = resBuf.AsArray();
-            string strFirst;
             if (argsx[0].TypeCode != (int)LispDataType.Text)
             {
                 string str1 = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
@@ -1617,12 +1613,8 @@ namespace VellaVo.ACADTools
             }
             filenameNew = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
             ParsePath(filenameNew);
-            strFirst = filenameNew;
-            string strFirstSub = strFirst;
-            int strFirstCt = strFirstSub.Length;
-            int strFirstCt1 = Math.Max(strFirstCt - 1, 0);
-            string @strFirst1 = strFirstSub.Substring(strFirstCt1, strFirstCt - strFirstCt1);
-            if (@strFirst1 == @"\")
+            string lastChar = filenameNew.Substring(Math.Max(filenameNew.Length - 1, 0));
+            if (lastChar == @"\")
             {
                 pathNew = filenameNew;
                 filenameNew = "";
