@@ -1222,7 +1222,7 @@ namespace VellaVo.ACADTools
             string ToPrompt = "Select a file";
             string InDir = null;
             string Filter = "";
-            string Default = "Browse to file";
+            string dialogCaption = "Browse to file";
 
             PromptOpenFileOptions pfo;
 
@@ -1276,7 +1276,7 @@ namespace VellaVo.ACADTools
                 PromptOpenFileOptions pfox = new PromptOpenFileOptions(ToPrompt);
                 pfox.Filter = Filter;
                 pfox.InitialDirectory = InDir;
-                pfox.DialogCaption = Default;
+                pfox.DialogCaption = dialogCaption;
                 pfo = pfox;
             }
 
@@ -1302,7 +1302,7 @@ namespace VellaVo.ACADTools
             string ToPrompt = "Select a file";
             string InDir = null;
             string Filter = "";
-            string Default = "Browse to file";
+            string dialogCaption = "Browse to file";
 
             PromptSaveFileOptions pfo;
 
@@ -1356,7 +1356,7 @@ namespace VellaVo.ACADTools
                 PromptSaveFileOptions pfox = new PromptSaveFileOptions(ToPrompt);
                 pfox.Filter = Filter;
                 pfox.InitialDirectory = InDir;
-                pfox.DialogCaption = Default;
+                pfox.DialogCaption = dialogCaption;
                 pfo = pfox;
             }
 
