@@ -1809,10 +1809,10 @@ namespace VellaVo.ACADTools
                 try
                 {
                     Clipboard.Clear();
-                    string filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                    Clipboard.SetText(filename);
+                    string clipText = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                    Clipboard.SetText(clipText);
 
-                    return filename;
+                    return clipText;
                 }
                 catch
                 {
