@@ -1024,8 +1024,8 @@ namespace VellaVo.ACADTools
             FileStream stream = null;
             try
             {
-                String path2Directory = "" + Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                FileInfo file = new FileInfo(path2Directory);
+                String filePath = "" + Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                FileInfo file = new FileInfo(filePath);
                 if (!file.Exists) return false;
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
@@ -1195,8 +1195,8 @@ namespace VellaVo.ACADTools
 
                     resBufNames.Add(new TypedValue((int)LispDataType.ListBegin));
                     string fileFull = resFileName[0];
-                    string drive = Path.GetDirectoryName(fileFull) + '\\';
-                    resBufNames.Add(new TypedValue((int)LispDataType.Text, drive));
+                    string folder = Path.GetDirectoryName(fileFull) + '\\';
+                    resBufNames.Add(new TypedValue((int)LispDataType.Text, folder));
                     for (i = 0; i < cntFileEntries; i++)
                     {
                         string fname = resFileName[i];
