@@ -1516,8 +1516,8 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO2 = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
-            int nDefBtnIcon = Convert.ToInt16(strArgO2, 10);
-            if (0 > nDefBtnIcon || 5 < nDefBtnIcon)
+            int nIcon = Convert.ToInt16(strArgO2, 10);
+            if (0 > nIcon || 5 < nIcon)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
                 acEd.WriteMessage("\n; error: bad argument value: icon mode: \"" + strArgO + "\" ");
@@ -1525,17 +1525,17 @@ namespace VellaVo.CADTool
                 return -1;
             }
             // Set the icon based on the input
-            if (0 == nDefBtnIcon)
+            if (0 == nIcon)
                 mbIcon = MessageBoxIcon.Information;
-            else if (1 == nDefBtnIcon)
+            else if (1 == nIcon)
                 mbIcon = MessageBoxIcon.Warning;
-            else if (2 == nDefBtnIcon)
+            else if (2 == nIcon)
                 mbIcon = MessageBoxIcon.Error;
-            else if (3 == nDefBtnIcon)
+            else if (3 == nIcon)
                 mbIcon = MessageBoxIcon.Information;
-            else if (4 == nDefBtnIcon)
+            else if (4 == nIcon)
                 mbIcon = MessageBoxIcon.Question;
-            else if (5 == nDefBtnIcon)
+            else if (5 == nIcon)
                 mbIcon = MessageBoxIcon.Error;
             // Check to see if we have a 5 or 6 element
             if (5 == nArrLength || 6 == nArrLength || 7 == nArrLength)
@@ -1549,8 +1549,8 @@ namespace VellaVo.CADTool
                     return -1;
                 }
                 string strArgO3 = Convert.ToString(resBufArr.GetValue(4).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(4), null));
-                int nDefBtnIcon1 = Convert.ToInt16(strArgO3, 10);
-                if (1 > nDefBtnIcon1 || 3 < nDefBtnIcon1)
+                int nDefBtn = Convert.ToInt16(strArgO3, 10);
+                if (1 > nDefBtn || 3 < nDefBtn)
                 {
                     string strArgO = Convert.ToString(resBufArr.GetValue(4).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(4), null));
                     acEd.WriteMessage("\n; error: bad argument value: default button mode: \"" + strArgO + "\" ");
@@ -1558,11 +1558,11 @@ namespace VellaVo.CADTool
                     return -1;
                 }
                 // Direct translation for which button to default to
-                if (nDefBtnIcon1 == 1)
+                if (nDefBtn == 1)
                     mbDefBtn = MessageBoxDefaultButton.Button1;
-                else if (nDefBtnIcon1 == 2)
+                else if (nDefBtn == 2)
                     mbDefBtn = MessageBoxDefaultButton.Button2;
-                else if (nDefBtnIcon1 == 3)
+                else if (nDefBtn == 3)
                     mbDefBtn = MessageBoxDefaultButton.Button3;
             }   // Function call based on the number of arguments
             if (4 == nArrLength)
@@ -1967,8 +1967,8 @@ namespace VellaVo.CADTool
                 return -1;
             }
             string strArgO2 = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
-            int nDefBtnIcon = Convert.ToInt16(strArgO2, 10);
-            if (0 > nDefBtnIcon || 5 < nDefBtnIcon)
+            int nIcon = Convert.ToInt16(strArgO2, 10);
+            if (0 > nIcon || 5 < nIcon)
             {
                 string strArgO = Convert.ToString(resBufArr.GetValue(3).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(3), null));
                 EditorUtils.Write("\n; error: bad argument value: icon mode: \"" + strArgO + "\" ");
@@ -1976,17 +1976,17 @@ namespace VellaVo.CADTool
                 return -1;
             }
             // Set the icon based on the input
-            if (0 == nDefBtnIcon)
+            if (0 == nIcon)
                 mbIcon = MessageBoxIcon.Information;
-            else if (1 == nDefBtnIcon)
+            else if (1 == nIcon)
                 mbIcon = MessageBoxIcon.Warning;
-            else if (2 == nDefBtnIcon)
+            else if (2 == nIcon)
                 mbIcon = MessageBoxIcon.Error;
-            else if (3 == nDefBtnIcon)
+            else if (3 == nIcon)
                 mbIcon = MessageBoxIcon.Information;
-            else if (4 == nDefBtnIcon)
+            else if (4 == nIcon)
                 mbIcon = MessageBoxIcon.Question;
-            else if (5 == nDefBtnIcon)
+            else if (5 == nIcon)
                 mbIcon = MessageBoxIcon.Error;
             result = System.Windows.Forms.MessageBox.Show(strMsg, strTitle, mbButtons, mbIcon, mbDefBtn);
             // ABORT
