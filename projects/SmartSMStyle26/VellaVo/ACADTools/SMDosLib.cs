@@ -93,7 +93,7 @@ namespace VellaVo.ACADTools
         public static ResultBuffer SMDOS_DIR(ResultBuffer resBuf)
         {
             ResultBuffer resBufNames = new ResultBuffer();
-            string filename;
+            string path;
             string filespec;
 
             if (resBuf == null)
@@ -120,15 +120,15 @@ namespace VellaVo.ACADTools
                 EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                 return null;
             }
-            filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-            ParsePath(filename);
+            path = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+            ParsePath(path);
 
-            filename = txtPath;
+            path = txtPath;
             filespec = txtFileSpec;
 
             try
             {
-                string[] fileEntries = Directory.GetFiles(filename, filespec);
+                string[] fileEntries = Directory.GetFiles(path, filespec);
                 if (fileEntries.Length > 0)
                 {
                     Array.Sort(fileEntries);
@@ -235,7 +235,7 @@ namespace VellaVo.ACADTools
         {
             ResultBuffer resBufAttribs = new ResultBuffer();
 
-            string filename = "*.*";
+            string filespec = "*.*";
             string entry = "";
             Array args;
             TypedValue[] argsx;
@@ -246,7 +246,7 @@ namespace VellaVo.ACADTools
             {
                 ParsePath("");
                 entry = txtPath;
-                filename = txtFileSpec;
+                filespec = txtFileSpec;
             }
             else
             {
@@ -266,10 +266,10 @@ namespace VellaVo.ACADTools
                         EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                         return null;
                     }
-                    filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                    ParsePath(filename);
+                    filespec = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                    ParsePath(filespec);
                     entry = txtPath;
-                    filename = txtFileSpec;
+                    filespec = txtFileSpec;
                 }
 
                 if (ArgNum == 2)                        // bit mode
@@ -296,7 +296,7 @@ namespace VellaVo.ACADTools
 
             try
             {
-                string[] fileEntries = Directory.GetFiles(entry, filename, SearchOption.TopDirectoryOnly);
+                string[] fileEntries = Directory.GetFiles(entry, filespec, SearchOption.TopDirectoryOnly);
                 if (fileEntries.Length > 0)
                 {
                     Array.Sort(fileEntries);
@@ -1700,7 +1700,7 @@ namespace VellaVo.ACADTools
         public static bool SMDOS_DELETE(ResultBuffer resBuf)
         {
             bool res = false;
-            string filename;
+            string path;
             string[] fileEntries; 
 
             if (resBuf == null)
@@ -1727,15 +1727,15 @@ namespace VellaVo.ACADTools
                 EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                 return res;
             }
-            filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+            path = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
             
-            ParsePath(filename);
-            filename = txtPath;
+            ParsePath(path);
+            path = txtPath;
             string filespec = txtFileSpec;
 
             try
             {
-                 fileEntries = Directory.GetFiles(filename, filespec);
+                 fileEntries = Directory.GetFiles(path, filespec);
                  if (fileEntries.Length == 1 || fileEntries.Length > 1)
                  {
                      Array.Sort(fileEntries);
