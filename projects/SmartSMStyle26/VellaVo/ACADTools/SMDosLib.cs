@@ -1386,7 +1386,7 @@ namespace VellaVo.ACADTools
             int iconInt;         // icon mode - Symbol := Information | Question | Warning | Error | Stop | Hand
             MessageBoxIcon iconMode = MessageBoxIcon.None;
             int defBtnModeInt;   // default button mode
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (resBuf == null)
             {
@@ -1515,11 +1515,11 @@ namespace VellaVo.ACADTools
                 }
 
                 if (1 == defBtnModeInt)             // default button 1
-                    defButtonModeInt = MessageBoxDefaultButton.Button1;
+                    defButton = MessageBoxDefaultButton.Button1;
                 else if (2 == defBtnModeInt)        // default button 2
-                    defButtonModeInt = MessageBoxDefaultButton.Button2;
+                    defButton = MessageBoxDefaultButton.Button2;
                 else if (3 == defBtnModeInt)        // default button 3
-                    defButtonModeInt = MessageBoxDefaultButton.Button3;
+                    defButton = MessageBoxDefaultButton.Button3;
             }
 
             if (ArgNum == 4)
@@ -1528,7 +1528,7 @@ namespace VellaVo.ACADTools
             }
             else if (ArgNum == 5)
             {
-                result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButtonModeInt);
+                result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButton);
             }
 
             if (result == DialogResult.Abort)
@@ -1834,7 +1834,7 @@ namespace VellaVo.ACADTools
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
             int iconInt;         // icon mode - Symbol := Information | Question | Warning | Error | Stop | Hand
             MessageBoxIcon iconMode = MessageBoxIcon.None;
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (resBuf == null)
             {
@@ -1934,9 +1934,9 @@ namespace VellaVo.ACADTools
                 iconMode = MessageBoxIcon.Stop;
             }
  
-            defButtonModeInt = MessageBoxDefaultButton.Button1;
+            defButton = MessageBoxDefaultButton.Button1;
 
-            result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButtonModeInt);
+            result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButton);
 
             if (result == DialogResult.Abort)
             {
@@ -1979,7 +1979,7 @@ namespace VellaVo.ACADTools
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
             MessageBoxIcon iconMode = MessageBoxIcon.None;
 
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (cntButtons == 1)        // one button
             {
@@ -2019,9 +2019,9 @@ namespace VellaVo.ACADTools
                 iconMode = MessageBoxIcon.Stop;
             }
 
-            defButtonModeInt = MessageBoxDefaultButton.Button1;
+            defButton = MessageBoxDefaultButton.Button1;
 
-            result = MessageBox.Show(message, caption, buttons, iconMode, defButtonModeInt);
+            result = MessageBox.Show(message, caption, buttons, iconMode, defButton);
 
             if (result == DialogResult.Abort)
             {
