@@ -531,8 +531,8 @@ namespace VellaVo.ACADTools
                 else
                 {
                     string root1 = Path.GetPathRoot(path);
-                    string root2 = Path.GetDirectoryName(path);
-                    txtPath = root2 == "" ? startInDir : root2;
+                    string dirPath = Path.GetDirectoryName(path);
+                    txtPath = dirPath == "" ? startInDir : dirPath;
                     justName = Path.GetFileName(path);
                     if (justName == "")
                         txtFileSpec = "*.*";
