@@ -1064,9 +1064,9 @@ namespace VellaVo.CADTool
             try
             {
                 string file = Convert.ToString(resBufArr.GetValue(0).GetType().InvokeMember("Value", BindingFlags.GetProperty, null, resBufArr.GetValue(0), null));
-                FileInfo auditFile = new FileInfo(file);
-                if (!auditFile.Exists) return false;
-                fs = auditFile.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+                FileInfo fileInfo = new FileInfo(file);
+                if (!fileInfo.Exists) return false;
+                fs = fileInfo.Open(System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
             }
             catch (IOException)
             {
