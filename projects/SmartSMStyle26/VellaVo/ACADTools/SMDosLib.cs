@@ -93,7 +93,7 @@ namespace VellaVo.ACADTools
         public static ResultBuffer SMDOS_DIR(ResultBuffer resBuf)
         {
             ResultBuffer resBufNames = new ResultBuffer();
-            string filename;
+            string path;
             string filespec;
 
             if (resBuf == null)
@@ -120,15 +120,15 @@ namespace VellaVo.ACADTools
                 EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                 return null;
             }
-            filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-            ParsePath(filename);
+            path = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+            ParsePath(path);
 
-            filename = txtPath;
+            path = txtPath;
             filespec = txtFileSpec;
 
             try
             {
-                string[] fileEntries = Directory.GetFiles(filename, filespec);
+                string[] fileEntries = Directory.GetFiles(path, filespec);
                 if (fileEntries.Length > 0)
                 {
                     Array.Sort(fileEntries);
@@ -235,18 +235,18 @@ namespace VellaVo.ACADTools
         {
             ResultBuffer resBufAttribs = new ResultBuffer();
 
-            string filename = "*.*";
+            string filespec = "*.*";
             string entry = "";
             Array args;
             TypedValue[] argsx;
             int newBitMode = -1;
-            bool isGetBit = false;
+            bool isSetBit = false;
 
             if (resBuf == null)                         // file name is missing
             {
                 ParsePath("");
                 entry = txtPath;
-                filename = txtFileSpec;
+                filespec = txtFileSpec;
             }
             else
             {
@@ -266,10 +266,10 @@ namespace VellaVo.ACADTools
                         EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                         return null;
                     }
-                    filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                    ParsePath(filename);
+                    filespec = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                    ParsePath(filespec);
                     entry = txtPath;
-                    filename = txtFileSpec;
+                    filespec = txtFileSpec;
                 }
 
                 if (ArgNum == 2)                        // bit mode
@@ -283,7 +283,7 @@ namespace VellaVo.ACADTools
 
                     string strModeBit = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                     newBitMode = Convert.ToInt16(strModeBit, 10);
-                    isGetBit = true;
+                    isSetBit = true;
 
                     if (newBitMode < -1 || newBitMode > 15)
                     {
@@ -296,7 +296,7 @@ namespace VellaVo.ACADTools
 
             try
             {
-                string[] fileEntries = Directory.GetFiles(entry, filename, SearchOption.TopDirectoryOnly);
+                string[] fileEntries = Directory.GetFiles(entry, filespec, SearchOption.TopDirectoryOnly);
                 if (fileEntries.Length > 0)
                 {
                     Array.Sort(fileEntries);
@@ -314,7 +314,7 @@ namespace VellaVo.ACADTools
                             fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                         }
 
-                        if (isGetBit == false)      // get attrib
+                        if (isSetBit == false)      // get attrib
                         {
                             if (FileAttributes.Normal == fa)
                             {
@@ -531,8 +531,8 @@ namespace VellaVo.ACADTools
                 else
                 {
                     string root1 = Path.GetPathRoot(path);
-                    string root2 = Path.GetDirectoryName(path);
-                    txtPath = root2 == "" ? startInDir : root2;
+                    string dirPath = Path.GetDirectoryName(path);
+                    txtPath = dirPath == "" ? startInDir : dirPath;
                     justName = Path.GetFileName(path);
                     if (justName == "")
                         txtFileSpec = "*.*";
@@ -562,7 +562,7 @@ namespace VellaVo.ACADTools
             Array args;
             TypedValue[] argsx;
             int newBitMode = -1;
-            bool isGetBit = false;
+            bool isSetBit = false;
 
             if (resBuf == null)                         // folder name is missing
             {
@@ -591,11 +591,8 @@ namespace VellaVo.ACADTools
                     entry = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
                     ParsePath(entry);
 
-                    string subchecks = entry;
-                    int fct = subchecks.Length;
-                    int fct1 = Math.Max(fct - 1, 0);
-                    string @checks = subchecks.Substring(fct1, fct - fct1);
-                    if (@checks == @"\")
+                    string lastChar = entry.Substring(Math.Max(entry.Length - 1, 0));
+                    if (lastChar == @"\")
                     {
                         filespec = "";
                     }
@@ -617,7 +614,7 @@ namespace VellaVo.ACADTools
 
                     string strModeBit = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
                     newBitMode = Convert.ToInt16(strModeBit, 10);
-                    isGetBit = true;
+                    isSetBit = true;
 
                     if (newBitMode < -1 || newBitMode > 15)
                     {
@@ -648,7 +645,7 @@ namespace VellaVo.ACADTools
                                 fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                             }
 
-                            if (isGetBit == false)      // get attrib
+                            if (isSetBit == false)      // get attrib
                             {
                                 if (FileAttributes.Directory == fa)      // 0
                                 {
@@ -831,7 +828,7 @@ namespace VellaVo.ACADTools
                         fa = RemoveAttribute(fa, FileAttributes.NotContentIndexed);
                     }
 
-                    if (isGetBit == false)      // get attrib
+                    if (isSetBit == false)      // get attrib
                     {
                         if (FileAttributes.Directory == fa)      // 0
                         {
@@ -1027,8 +1024,8 @@ namespace VellaVo.ACADTools
             FileStream stream = null;
             try
             {
-                String path2Directory = "" + Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                FileInfo file = new FileInfo(path2Directory);
+                String filePath = "" + Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                FileInfo file = new FileInfo(filePath);
                 if (!file.Exists) return false;
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
@@ -1198,8 +1195,8 @@ namespace VellaVo.ACADTools
 
                     resBufNames.Add(new TypedValue((int)LispDataType.ListBegin));
                     string fileFull = resFileName[0];
-                    string drive = Path.GetDirectoryName(fileFull) + '\\';
-                    resBufNames.Add(new TypedValue((int)LispDataType.Text, drive));
+                    string folder = Path.GetDirectoryName(fileFull) + '\\';
+                    resBufNames.Add(new TypedValue((int)LispDataType.Text, folder));
                     for (i = 0; i < cntFileEntries; i++)
                     {
                         string fname = resFileName[i];
@@ -1225,7 +1222,7 @@ namespace VellaVo.ACADTools
             string ToPrompt = "Select a file";
             string InDir = null;
             string Filter = "";
-            string Default = "Browse to file";
+            string dialogCaption = "Browse to file";
 
             PromptOpenFileOptions pfo;
 
@@ -1279,7 +1276,7 @@ namespace VellaVo.ACADTools
                 PromptOpenFileOptions pfox = new PromptOpenFileOptions(ToPrompt);
                 pfox.Filter = Filter;
                 pfox.InitialDirectory = InDir;
-                pfox.DialogCaption = Default;
+                pfox.DialogCaption = dialogCaption;
                 pfo = pfox;
             }
 
@@ -1305,7 +1302,7 @@ namespace VellaVo.ACADTools
             string ToPrompt = "Select a file";
             string InDir = null;
             string Filter = "";
-            string Default = "Browse to file";
+            string dialogCaption = "Browse to file";
 
             PromptSaveFileOptions pfo;
 
@@ -1359,7 +1356,7 @@ namespace VellaVo.ACADTools
                 PromptSaveFileOptions pfox = new PromptSaveFileOptions(ToPrompt);
                 pfox.Filter = Filter;
                 pfox.InitialDirectory = InDir;
-                pfox.DialogCaption = Default;
+                pfox.DialogCaption = dialogCaption;
                 pfo = pfox;
             }
 
@@ -1389,7 +1386,7 @@ namespace VellaVo.ACADTools
             int iconInt;         // icon mode - Symbol := Information | Question | Warning | Error | Stop | Hand
             MessageBoxIcon iconMode = MessageBoxIcon.None;
             int defBtnModeInt;   // default button mode
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (resBuf == null)
             {
@@ -1518,11 +1515,11 @@ namespace VellaVo.ACADTools
                 }
 
                 if (1 == defBtnModeInt)             // default button 1
-                    defButtonModeInt = MessageBoxDefaultButton.Button1;
+                    defButton = MessageBoxDefaultButton.Button1;
                 else if (2 == defBtnModeInt)        // default button 2
-                    defButtonModeInt = MessageBoxDefaultButton.Button2;
+                    defButton = MessageBoxDefaultButton.Button2;
                 else if (3 == defBtnModeInt)        // default button 3
-                    defButtonModeInt = MessageBoxDefaultButton.Button3;
+                    defButton = MessageBoxDefaultButton.Button3;
             }
 
             if (ArgNum == 4)
@@ -1531,7 +1528,7 @@ namespace VellaVo.ACADTools
             }
             else if (ArgNum == 5)
             {
-                result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButtonModeInt);
+                result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButton);
             }
 
             if (result == DialogResult.Abort)
@@ -1598,7 +1595,6 @@ namespace VellaVo.ACADTools
                 return res;
             }
             TypedValue[] argsx = resBuf.AsArray();
-            string strFirst;
             if (argsx[0].TypeCode != (int)LispDataType.Text)
             {
                 string str1 = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
@@ -1617,12 +1613,8 @@ namespace VellaVo.ACADTools
             }
             filenameNew = Convert.ToString(((TypedValue)args.GetValue(1)).Value);
             ParsePath(filenameNew);
-            strFirst = filenameNew;
-            string strFirstSub = strFirst;
-            int strFirstCt = strFirstSub.Length;
-            int strFirstCt1 = Math.Max(strFirstCt - 1, 0);
-            string @strFirst1 = strFirstSub.Substring(strFirstCt1, strFirstCt - strFirstCt1);
-            if (@strFirst1 == @"\")
+            string lastChar = filenameNew.Substring(Math.Max(filenameNew.Length - 1, 0));
+            if (lastChar == @"\")
             {
                 pathNew = filenameNew;
                 filenameNew = "";
@@ -1708,7 +1700,7 @@ namespace VellaVo.ACADTools
         public static bool SMDOS_DELETE(ResultBuffer resBuf)
         {
             bool res = false;
-            string filename;
+            string path;
             string[] fileEntries; 
 
             if (resBuf == null)
@@ -1735,15 +1727,15 @@ namespace VellaVo.ACADTools
                 EditorUtils.Write("\n; error: bad argument type: stringp " + str1 + " ");
                 return res;
             }
-            filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+            path = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
             
-            ParsePath(filename);
-            filename = txtPath;
+            ParsePath(path);
+            path = txtPath;
             string filespec = txtFileSpec;
 
             try
             {
-                 fileEntries = Directory.GetFiles(filename, filespec);
+                 fileEntries = Directory.GetFiles(path, filespec);
                  if (fileEntries.Length == 1 || fileEntries.Length > 1)
                  {
                      Array.Sort(fileEntries);
@@ -1817,10 +1809,10 @@ namespace VellaVo.ACADTools
                 try
                 {
                     Clipboard.Clear();
-                    string filename = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
-                    Clipboard.SetText(filename);
+                    string clipText = Convert.ToString(((TypedValue)args.GetValue(0)).Value);
+                    Clipboard.SetText(clipText);
 
-                    return filename;
+                    return clipText;
                 }
                 catch
                 {
@@ -1842,7 +1834,7 @@ namespace VellaVo.ACADTools
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
             int iconInt;         // icon mode - Symbol := Information | Question | Warning | Error | Stop | Hand
             MessageBoxIcon iconMode = MessageBoxIcon.None;
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (resBuf == null)
             {
@@ -1942,9 +1934,9 @@ namespace VellaVo.ACADTools
                 iconMode = MessageBoxIcon.Stop;
             }
  
-            defButtonModeInt = MessageBoxDefaultButton.Button1;
+            defButton = MessageBoxDefaultButton.Button1;
 
-            result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButtonModeInt);
+            result = MessageBox.Show(msgStr, capStr, buttons, iconMode, defButton);
 
             if (result == DialogResult.Abort)
             {
@@ -1987,7 +1979,7 @@ namespace VellaVo.ACADTools
             MessageBoxButtons buttons = MessageBoxButtons.YesNo;
             MessageBoxIcon iconMode = MessageBoxIcon.None;
 
-            MessageBoxDefaultButton defButtonModeInt = MessageBoxDefaultButton.Button1;
+            MessageBoxDefaultButton defButton = MessageBoxDefaultButton.Button1;
 
             if (cntButtons == 1)        // one button
             {
@@ -2027,9 +2019,9 @@ namespace VellaVo.ACADTools
                 iconMode = MessageBoxIcon.Stop;
             }
 
-            defButtonModeInt = MessageBoxDefaultButton.Button1;
+            defButton = MessageBoxDefaultButton.Button1;
 
-            result = MessageBox.Show(message, caption, buttons, iconMode, defButtonModeInt);
+            result = MessageBox.Show(message, caption, buttons, iconMode, defButton);
 
             if (result == DialogResult.Abort)
             {
