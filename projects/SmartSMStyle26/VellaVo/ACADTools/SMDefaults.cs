@@ -13,11 +13,11 @@ namespace VellaVo.ACADTools
         {
             get { return "LorreZo26"; }
         }
-        public static string ProfleKeyName //Unique name
+        public static string ProfileKeyName //Unique name
         {
             get { return "FixedProfile\\LorreZo"; }
         }
-        public static string DictioaryKeyName
+        public static string DictionaryKeyName
         {
             get { return "LorreZo_Setup"; }
         }

@@ -130,13 +130,13 @@ namespace VellaVo.ACADTools
                         DBDictionary dict;
                         try
                         {
-                            dict = (DBDictionary)tr.GetObject(NOD.GetAt(SMDefaults.DictioaryKeyName), OpenMode.ForWrite);
+                            dict = (DBDictionary)tr.GetObject(NOD.GetAt(SMDefaults.DictionaryKeyName), OpenMode.ForWrite);
                         }
                         catch
                         {
                             NOD.UpgradeOpen();
                             dict = new DBDictionary();
-                            NOD.SetAt(SMDefaults.DictioaryKeyName, dict);
+                            NOD.SetAt(SMDefaults.DictionaryKeyName, dict);
                             tr.AddNewlyCreatedDBObject(dict, true);
                         }
                         Xrecord xrec;
