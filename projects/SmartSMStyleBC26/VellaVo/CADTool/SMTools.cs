@@ -22,7 +22,7 @@ namespace VellaVo.CADTool
 
         public static frmProgressMeter prgDialog;
 
-        public static string ProfleKeyName
+        public static string ProfileKeyName
         {
             get
             {
@@ -30,7 +30,7 @@ namespace VellaVo.CADTool
             }
         }
 
-        public static string dictioaryKeyName
+        public static string dictionaryKeyName
         {
             get
             {
@@ -51,7 +51,7 @@ namespace VellaVo.CADTool
 
             string wStr;
 
-            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfleKeyName);
+            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfileKeyName);
 
             if (val == null)
                 val = "";
@@ -89,7 +89,7 @@ namespace VellaVo.CADTool
 
         public static string GetEnv(string key)
         {
-            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfleKeyName);
+            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfileKeyName);
 
             bool chk = rKey.Contains(key);
 
@@ -243,7 +243,7 @@ namespace VellaVo.CADTool
                 try
                 {
 
-                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForWrite);
+                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForWrite);
 
                 }
 
@@ -253,7 +253,7 @@ namespace VellaVo.CADTool
 
                     smDict = new DBDictionary();
 
-                    nod.SetAt(dictioaryKeyName, smDict);
+                    nod.SetAt(dictionaryKeyName, smDict);
 
                     tr.AddNewlyCreatedDBObject(smDict, true);
                 }
@@ -336,7 +336,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -387,7 +387,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -427,7 +427,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -465,7 +465,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -503,7 +503,7 @@ namespace VellaVo.CADTool
                 try
                 {
 
-                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForWrite);
+                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForWrite);
 
                 }
 
@@ -514,7 +514,7 @@ namespace VellaVo.CADTool
 
                     smDict = new DBDictionary();
 
-                    nod.SetAt(dictioaryKeyName, smDict);
+                    nod.SetAt(dictionaryKeyName, smDict);
 
                     tr.AddNewlyCreatedDBObject(smDict, true);
 
