@@ -37,10 +37,10 @@ namespace LorreZo
             try
             {
                 var wsName = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("WSCURRENT");
-                var WSName = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("MENUNAME");
-                WSName = WSName + ".cuix";
+                var menuFileName = (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("MENUNAME");
+                menuFileName = menuFileName + ".cuix";
 
-                CustomizationSection cs = new CustomizationSection(WSName);
+                CustomizationSection cs = new CustomizationSection(menuFileName);
                 var cuiFileListToRemove = new List<string>();
 
                 string fileName = "";
