@@ -34,9 +34,9 @@ namespace VellaVo.ACADTools
             try
             {
                 string wsName = (string)Application.GetSystemVariable("WSCURRENT");
-                string docFileName = (string)Application.GetSystemVariable("MENUNAME");
-                docFileName += ".cuix";
-                CustomizationSection cs = new CustomizationSection(docFileName);
+                string menuFileName = (string)Application.GetSystemVariable("MENUNAME");
+                menuFileName += ".cuix";
+                CustomizationSection cs = new CustomizationSection(menuFileName);
                 RibbonRoot ribbonRoot = cs.MenuGroup.RibbonRoot;
                 int workspaceIndex = cs.Workspaces.IndexOfWorkspaceName(wsName);
                 WSRibbonRoot workspaceRoot = cs.Workspaces[workspaceIndex].WorkspaceRibbonRoot;
