@@ -193,11 +193,11 @@ namespace VellaVo.COGO_Points
 
             // select the total station points block
             int intPointNum = 0;
-            double faunX = 0.0f;
-            double faunY = 0.0f;
-            double faunZ = 0.0f;
-            string straunDesc = "";
-            double faunRot = 0.0f;
+            double pointX = 0.0f;
+            double pointY = 0.0f;
+            double pointZ = 0.0f;
+            string pointDesc = "";
+            double pointRotation = 0.0f;
             bool blntPointFound = false;
             try
             {
@@ -225,11 +225,11 @@ namespace VellaVo.COGO_Points
                                 acBlockRef = tr.GetObject(objId,
                                     OpenMode.ForRead) as BlockReference;
 
-                                faunRot = acBlockRef.Rotation;
-                                faunX = acBlockRef.Position.X;
-                                faunY = acBlockRef.Position.Y;
-                                faunZ = 0.0;
-                                straunDesc = "";
+                                pointRotation = acBlockRef.Rotation;
+                                pointX = acBlockRef.Position.X;
+                                pointY = acBlockRef.Position.Y;
+                                pointZ = 0.0;
+                                pointDesc = "";
                                 foreach (ObjectId objAttId in acBlockRef.AttributeCollection)
                                 {
                                     // Open the attribute for read
@@ -257,17 +257,17 @@ namespace VellaVo.COGO_Points
                                         try
                                         {
 
-                                            faunZ = Convert.ToDouble(acAttRef.TextString);
+                                            pointZ = Convert.ToDouble(acAttRef.TextString);
 
                                         }
                                         catch
                                         {
-                                            faunZ = 0.00f;
+                                            pointZ = 0.00f;
                                         }
                                     }
                                     else if (strObjAttRef == "DESC")
                                     {
-                                        straunDesc = acAttRef.TextString;
+                                        pointDesc = acAttRef.TextString;
                                     } // if ele else if
                                 }   // foreach (ObjectId objAttId in objAttIds)
                                 if (blntPointFound)
@@ -286,15 +286,15 @@ namespace VellaVo.COGO_Points
 
                                 rbPoint.Add(new TypedValue((int)LispDataType.ListBegin));
                                 rbPoint.Add(new TypedValue((int)LispDataType.Int32, intPointNumArg));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunX));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunY));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunZ));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Text, straunDesc));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointX));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointY));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointZ));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Text, pointDesc));
                                 // rawDesc
-                                rbPoint.Add(new TypedValue((int)LispDataType.Text, straunDesc));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Text, pointDesc));
                                 rbPoint.Add(new TypedValue((int)LispDataType.Text, ""));
                                 // rot
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunRot));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointRotation));
                                 // style name
                                 rbPoint.Add(new TypedValue((int)LispDataType.Text, ""));
                                 // error string
