@@ -647,7 +647,7 @@ namespace VellaVo.CADTool
 
             string dashStyleName = "";
 
-            double ori_txtPrintSize = GetDwg("HorizScale", 40.0);
+            double horizScale = GetDwg("HorizScale", 40.0);
 
             SMTextStyle cTxtStyle = new SMTextStyle();
 
@@ -878,11 +878,11 @@ namespace VellaVo.CADTool
 
             short getTILEMODE = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("TILEMODE");
 
-            short getMVIEW = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("CVPORT");
+            short getCVPORT = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("CVPORT");
 
             bool sType_An = styleAn(txtName);
 
-            if (getTILEMODE == 0 && getMVIEW == 1 && sType_An == false)
+            if (getTILEMODE == 0 && getCVPORT == 1 && sType_An == false)
 
             {
                 dashStyleName = txtName + "-PS";
@@ -897,7 +897,7 @@ namespace VellaVo.CADTool
 
                 dashTxtHeight = txtHeight;
 
-                if (!loc_An) txtHeight *= ori_txtPrintSize;
+                if (!loc_An) txtHeight *= horizScale;
 
             }
 
@@ -906,7 +906,7 @@ namespace VellaVo.CADTool
             {
                 dashTxtHeight = txtHeight * 0.0254;
 
-                if (!loc_An) txtHeight = txtHeight * ori_txtPrintSize * 0.0254;
+                if (!loc_An) txtHeight = txtHeight * horizScale * 0.0254;
 
                 else txtHeight *= 0.0254;
             }
@@ -1042,7 +1042,7 @@ namespace VellaVo.CADTool
 
                 catch (System.Exception ex)
                 {
-                    string unitLay = ex.Message;
+                    string message = ex.Message;
                 }
 
                 finally
