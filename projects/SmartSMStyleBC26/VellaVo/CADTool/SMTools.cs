@@ -41,9 +41,7 @@ namespace VellaVo.CADTool
         private static double DTR(double angle)
         {
 
-            double degree = (Math.PI * (angle / 180.0));
-
-            return degree;
+            return (Math.PI * (angle / 180.0));
         }
 
         public static string SetEnv(string key, string val, string valid)
@@ -1239,10 +1237,6 @@ namespace VellaVo.CADTool
         {
 
             bool rVal = false;
-
-            bool xe = File.Exists(sFNm);
-
-            bool ye = File.Exists(dFNm);
 
             if (File.Exists(sFNm) && File.Exists(dFNm))
             {
