@@ -13,7 +13,7 @@ namespace VellaVo.ACADTools
         /// Construction Notes - Lisp interface for Construction Note Add Edit returnes tag and note.
         /// </summary>
         [LispFunction("ConstructionNotesAddEdd")]
-        public static ResultBuffer ConstructionNotesAddEdd(ResultBuffer resBuf)
+        public static ResultBuffer ConstructionNotesAddEdit(ResultBuffer resBuf)
         {
             ResultBuffer returnNote = new ResultBuffer();
             List<string> tag_lst = new List<string>();
