@@ -48,13 +48,13 @@ namespace VellaVo.ACADTools
         public static List<string> GetLoadedAssemblies()
         {
             System.Reflection.Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
-            List<string> loadedAssembies = new List<string>();
+            List<string> loadedAssemblies = new List<string>();
             foreach (System.Reflection.Assembly assembly in assemblies)
             {
                 string dllName = assembly.ManifestModule.Name;
-                loadedAssembies.Add(dllName.ToUpper());
+                loadedAssemblies.Add(dllName.ToUpper());
             }
-            return loadedAssembies;
+            return loadedAssemblies;
         }
 
         /// <summary>
