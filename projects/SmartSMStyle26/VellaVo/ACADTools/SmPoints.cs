@@ -204,8 +204,8 @@ namespace VellaVo.ACADTools
 
 
             Point3d offPnt;
-            double testAngle = (double)ACAD2024.GetSystemVariable("VIEWTWIST");
-            double twist = SMMath.NormR(Math.PI / 2 - testAngle);
+            double viewTwist = (double)ACAD2024.GetSystemVariable("VIEWTWIST");
+            double twist = SMMath.NormR(Math.PI / 2 - viewTwist);
 
             offPnt = Polar(basePt, ang, toStation - fromStation);  //use angle which is option passed
             offPnt = Polar(offPnt, twist, ((toElevation - fromElevation) * verticalEx));
