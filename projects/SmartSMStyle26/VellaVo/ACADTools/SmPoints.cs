@@ -44,8 +44,8 @@ namespace VellaVo.ACADTools
 
         public static Point2d Polar(Point2d point, double angle, double distance)
         {
-            return new Point2d(point.X + distance * Math.Cos((double)angle),
-                                point.Y + distance * Math.Sin((double)angle));
+            return new Point2d(point.X + distance * Math.Cos(angle),
+                                point.Y + distance * Math.Sin(angle));
         }
 
         /// <summary>
