@@ -206,7 +206,7 @@ namespace VellaVo.COGO_Points
                                 desc = "";
                                 foreach (ObjectId attOid in br.AttributeCollection) {
                                     AttributeReference att = (AttributeReference)tr.GetObject(attOid, OpenMode.ForRead);
-                                    string attTag = att.Tag.ToString();
+                                    string attTag = att.Tag;
                                     if (attTag == "POINT") {
                                         try {
                                             int pointNumber = int.Parse(((DBText)att).TextString);
