@@ -236,8 +236,8 @@ namespace VellaVo.COGO_Points
                                     AttributeReference acAttRef;
                                     acAttRef = tr.GetObject(objAttId,
                                         OpenMode.ForRead) as AttributeReference;
-                                    string strObjAttRef = acAttRef.Tag.ToString();
-                                    if (strObjAttRef == "POINT")
+                                    string attTag = acAttRef.Tag;
+                                    if (attTag == "POINT")
                                     {
                                         try
                                         {
@@ -252,7 +252,7 @@ namespace VellaVo.COGO_Points
                                         {
                                         }
                                     }
-                                    else if (strObjAttRef == "ELEV")
+                                    else if (attTag == "ELEV")
                                     {
                                         try
                                         {
@@ -265,7 +265,7 @@ namespace VellaVo.COGO_Points
                                             pointZ = 0.00f;
                                         }
                                     }
-                                    else if (strObjAttRef == "DESC")
+                                    else if (attTag == "DESC")
                                     {
                                         pointDesc = acAttRef.TextString;
                                     } // if ele else if
