@@ -1220,14 +1220,14 @@ namespace VellaVo.CADTool
         public bool smProgressMeterOpen(ResultBuffer resbuf)
         {
 
-            bool chkss = false;
+            bool isOpen = false;
 
-            if (prgDialog == null) { chkss = false; }
+            if (prgDialog == null) { isOpen = false; }
             else if (!prgDialog.Loaded)
-            { chkss = false; }
-            else { chkss = true; }
+            { isOpen = false; }
+            else { isOpen = true; }
 
-            return chkss;
+            return isOpen;
         }
 
 
