@@ -910,15 +910,15 @@ namespace VellaVo.CADTool
             }
 
             // Getting Styled for dimension            
-            SMTextStyle rTxt_m2 = new SMTextStyle();
+            SMTextStyle defaultStyle = new SMTextStyle();
 
-            SMTextStyle rTxt = SMTools.GetDwg("StyleSmall", rTxt_m2);
+            SMTextStyle smallStyle = SMTools.GetDwg("StyleSmall", defaultStyle);
 
-            string rTxs = rTxt.Name;
+            string smallStyleName = smallStyle.Name;
 
             double dTxtHeight;
 
-            if (sType == "StyleDimension" && rTxs == txtName)
+            if (sType == "StyleDimension" && smallStyleName == txtName)
             { dTxtHeight = 0; }
             else { dTxtHeight = txtHeight; }
 
