@@ -210,15 +210,15 @@ namespace VellaVo.ACADTools
         {
             // to real deg
             ang = RTD(NormR(ang));
-            double dgSys = Fix(ang, 0);  //real degree
-            double mAng = (ang - dgSys) * 60;
+            double dAng = Fix(ang, 0);  //real degree
+            double mAng = (ang - dAng) * 60;
             double sAng = (mAng - Fix(mAng, 0)) * 60;
             mAng = Fix(mAng, 0);//real minites
             int AngPrec = (short)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("AUPREC"); 
 
             if (AngPrec == 0)
             {
-                return DTR((30 <= mAng) ? dgSys + 1.0 : dgSys);
+                return DTR((30 <= mAng) ? dAng + 1.0 : dAng);
             }
             else if (AngPrec > 2)
             {
@@ -227,7 +227,7 @@ namespace VellaVo.ACADTools
                     // xx.xxx -> xx.xxxx
                     AngPrec = 4;
                 }
-                return DTR(dgSys + (mAng + Round(sAng,AngPrec - 4) / 60.0) / 60.0);
+                return DTR(dAng + (mAng + Round(sAng,AngPrec - 4) / 60.0) / 60.0);
             }
             else
             {
@@ -237,10 +237,10 @@ namespace VellaVo.ACADTools
                 }
                 if (60 == mAng)
                 {
-                    dgSys++;
+                    dAng++;
                     mAng = 0.0;
                 }
-                return DTR(dgSys + mAng / 60.0);
+                return DTR(dAng + mAng / 60.0);
             }
         }
         public static bool SmEqual(double dbl1, double dbl2, double fuzz)
