@@ -37,8 +37,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
@@ -124,8 +124,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
@@ -206,8 +206,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
