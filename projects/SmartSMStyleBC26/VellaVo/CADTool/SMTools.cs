@@ -643,7 +643,7 @@ namespace VellaVo.CADTool
 
             /////////////////
 
-            string dashStyleName = "";
+            string paperStyleName = "";
 
             double horizScale = GetDwg("HorizScale", 40.0);
 
@@ -883,17 +883,17 @@ namespace VellaVo.CADTool
             if (getTILEMODE == 0 && getCVPORT == 1 && sType_An == false)
 
             {
-                dashStyleName = txtName + "-PS";
+                paperStyleName = txtName + "-PS";
             }
 
-            double dashTxtHeight = txtHeight;
+            double paperTxtHeight = txtHeight;
 
             string unitType = GetDwg("UnitType", "Feet");
 
             if (unitType == "Feet")
             {
 
-                dashTxtHeight = txtHeight;
+                paperTxtHeight = txtHeight;
 
                 if (!loc_An) txtHeight *= horizScale;
 
@@ -902,7 +902,7 @@ namespace VellaVo.CADTool
             else
 
             {
-                dashTxtHeight = txtHeight * 0.0254;
+                paperTxtHeight = txtHeight * 0.0254;
 
                 if (!loc_An) txtHeight = txtHeight * horizScale * 0.0254;
 
@@ -979,11 +979,11 @@ namespace VellaVo.CADTool
 
                     }
 
-                    if (dashStyleName != "")
+                    if (paperStyleName != "")
                     {
-                        if (textStyleTable.Has(dashStyleName))
+                        if (textStyleTable.Has(paperStyleName))
                         {
-                            trId = textStyleTable[dashStyleName];
+                            trId = textStyleTable[paperStyleName];
 
                             TextStyleTableRecord textStyleRecord1 = (TextStyleTableRecord)tm.GetObject(trId, OpenMode.ForWrite);
 
@@ -993,7 +993,7 @@ namespace VellaVo.CADTool
 
                             textStyleRecord1.FileName = txtFont;
 
-                            textStyleRecord1.TextSize = dashTxtHeight;
+                            textStyleRecord1.TextSize = paperTxtHeight;
 
                             if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
@@ -1013,11 +1013,11 @@ namespace VellaVo.CADTool
 
                             TextStyleTableRecord textStyleRecord1 = new TextStyleTableRecord();
 
-                            textStyleRecord1.Name = dashStyleName;
+                            textStyleRecord1.Name = paperStyleName;
 
                             textStyleRecord1.FileName = txtFont;
 
-                            textStyleRecord1.TextSize = dashTxtHeight;
+                            textStyleRecord1.TextSize = paperTxtHeight;
 
                             if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
