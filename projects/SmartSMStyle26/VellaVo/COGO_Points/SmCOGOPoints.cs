@@ -337,7 +337,6 @@ namespace VellaVo.COGO_Points
                             }
 
                             if (0 < ptArr.Count) {
-                                int i = 1;
                                 rb.Add(new TypedValue((int)LispDataType.ListBegin));
                                 foreach(PointData bItem in ptArr) {
                                     rb.Add(new TypedValue((int)LispDataType.ListBegin));
@@ -347,7 +346,6 @@ namespace VellaVo.COGO_Points
                                     rb.Add(new TypedValue((int)LispDataType.Text, bItem.description));
                                     rb.Add(new TypedValue((int)LispDataType.Double, bItem.rotationAngle));
                                     rb.Add(new TypedValue((int)LispDataType.ListEnd));
-                                    i++;
                                 }
                                 rb.Add(new TypedValue((int)LispDataType.ListEnd));
                             }
