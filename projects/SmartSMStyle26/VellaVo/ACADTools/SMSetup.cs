@@ -48,13 +48,13 @@ namespace VellaVo.ACADTools
         public static List<string> GetLoadedAssemblies()
         {
             System.Reflection.Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
-            List<string> loadedAssembies = new List<string>();
+            List<string> loadedAssemblies = new List<string>();
             foreach (System.Reflection.Assembly assembly in assemblies)
             {
                 string dllName = assembly.ManifestModule.Name;
-                loadedAssembies.Add(dllName.ToUpper());
+                loadedAssemblies.Add(dllName.ToUpper());
             }
-            return loadedAssembies;
+            return loadedAssemblies;
         }
 
         /// <summary>
@@ -130,13 +130,13 @@ namespace VellaVo.ACADTools
                         DBDictionary dict;
                         try
                         {
-                            dict = (DBDictionary)tr.GetObject(NOD.GetAt(SMDefaults.DictioaryKeyName), OpenMode.ForWrite);
+                            dict = (DBDictionary)tr.GetObject(NOD.GetAt(SMDefaults.DictionaryKeyName), OpenMode.ForWrite);
                         }
                         catch
                         {
                             NOD.UpgradeOpen();
                             dict = new DBDictionary();
-                            NOD.SetAt(SMDefaults.DictioaryKeyName, dict);
+                            NOD.SetAt(SMDefaults.DictionaryKeyName, dict);
                             tr.AddNewlyCreatedDBObject(dict, true);
                         }
                         Xrecord xrec;

@@ -44,8 +44,8 @@ namespace VellaVo.ACADTools
 
         public static Point2d Polar(Point2d point, double angle, double distance)
         {
-            return new Point2d(point.X + distance * Math.Cos((double)angle),
-                                point.Y + distance * Math.Sin((double)angle));
+            return new Point2d(point.X + distance * Math.Cos(angle),
+                                point.Y + distance * Math.Sin(angle));
         }
 
         /// <summary>
@@ -204,8 +204,8 @@ namespace VellaVo.ACADTools
 
 
             Point3d offPnt;
-            double testAngle = (double)ACAD2024.GetSystemVariable("VIEWTWIST");
-            double twist = SMMath.NormR(Math.PI / 2 - testAngle);
+            double viewTwist = (double)ACAD2024.GetSystemVariable("VIEWTWIST");
+            double twist = SMMath.NormR(Math.PI / 2 - viewTwist);
 
             offPnt = Polar(basePt, ang, toStation - fromStation);  //use angle which is option passed
             offPnt = Polar(offPnt, twist, ((toElevation - fromElevation) * verticalEx));

@@ -22,7 +22,7 @@ namespace VellaVo.CADTool
 
         public static frmProgressMeter prgDialog;
 
-        public static string ProfleKeyName
+        public static string ProfileKeyName
         {
             get
             {
@@ -30,7 +30,7 @@ namespace VellaVo.CADTool
             }
         }
 
-        public static string dictioaryKeyName
+        public static string dictionaryKeyName
         {
             get
             {
@@ -41,9 +41,7 @@ namespace VellaVo.CADTool
         private static double DTR(double angle)
         {
 
-            double degree = (Math.PI * (angle / 180.0));
-
-            return degree;
+            return (Math.PI * (angle / 180.0));
         }
 
         public static string SetEnv(string key, string val, string valid)
@@ -51,7 +49,7 @@ namespace VellaVo.CADTool
 
             string wStr;
 
-            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfleKeyName);
+            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfileKeyName);
 
             if (val == null)
                 val = "";
@@ -89,7 +87,7 @@ namespace VellaVo.CADTool
 
         public static string GetEnv(string key)
         {
-            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfleKeyName);
+            Bricscad.ApplicationServices.IConfigurationSection rKey = SMDefaults.RegistryGlobal(SMTools.ProfileKeyName);
 
             bool chk = rKey.Contains(key);
 
@@ -243,7 +241,7 @@ namespace VellaVo.CADTool
                 try
                 {
 
-                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForWrite);
+                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForWrite);
 
                 }
 
@@ -253,7 +251,7 @@ namespace VellaVo.CADTool
 
                     smDict = new DBDictionary();
 
-                    nod.SetAt(dictioaryKeyName, smDict);
+                    nod.SetAt(dictionaryKeyName, smDict);
 
                     tr.AddNewlyCreatedDBObject(smDict, true);
                 }
@@ -336,7 +334,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -387,7 +385,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -427,7 +425,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -465,7 +463,7 @@ namespace VellaVo.CADTool
 
                 try
                 {
-                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForRead);
+                    DBDictionary smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForRead);
 
                     Xrecord xRec = (Xrecord)tr.GetObject(smDict.GetAt(key), OpenMode.ForRead);
 
@@ -503,7 +501,7 @@ namespace VellaVo.CADTool
                 try
                 {
 
-                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictioaryKeyName), OpenMode.ForWrite);
+                    smDict = (DBDictionary)tr.GetObject(nod.GetAt(dictionaryKeyName), OpenMode.ForWrite);
 
                 }
 
@@ -514,7 +512,7 @@ namespace VellaVo.CADTool
 
                     smDict = new DBDictionary();
 
-                    nod.SetAt(dictioaryKeyName, smDict);
+                    nod.SetAt(dictionaryKeyName, smDict);
 
                     tr.AddNewlyCreatedDBObject(smDict, true);
 
@@ -645,9 +643,9 @@ namespace VellaVo.CADTool
 
             /////////////////
 
-            string dashStyleName = "";
+            string paperStyleName = "";
 
-            double ori_txtPrintSize = GetDwg("HorizScale", 40.0);
+            double horizScale = GetDwg("HorizScale", 40.0);
 
             SMTextStyle cTxtStyle = new SMTextStyle();
 
@@ -878,49 +876,49 @@ namespace VellaVo.CADTool
 
             short getTILEMODE = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("TILEMODE");
 
-            short getMVIEW = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("CVPORT");
+            short getCVPORT = (short)Bricscad.ApplicationServices.Application.GetSystemVariable("CVPORT");
 
             bool sType_An = styleAn(txtName);
 
-            if (getTILEMODE == 0 && getMVIEW == 1 && sType_An == false)
+            if (getTILEMODE == 0 && getCVPORT == 1 && sType_An == false)
 
             {
-                dashStyleName = txtName + "-PS";
+                paperStyleName = txtName + "-PS";
             }
 
-            double dashTxtHeight = txtHeight;
+            double paperTxtHeight = txtHeight;
 
             string unitType = GetDwg("UnitType", "Feet");
 
             if (unitType == "Feet")
             {
 
-                dashTxtHeight = txtHeight;
+                paperTxtHeight = txtHeight;
 
-                if (!loc_An) txtHeight *= ori_txtPrintSize;
+                if (!loc_An) txtHeight *= horizScale;
 
             }
 
             else
 
             {
-                dashTxtHeight = txtHeight * 0.0254;
+                paperTxtHeight = txtHeight * 0.0254;
 
-                if (!loc_An) txtHeight = txtHeight * ori_txtPrintSize * 0.0254;
+                if (!loc_An) txtHeight = txtHeight * horizScale * 0.0254;
 
                 else txtHeight *= 0.0254;
             }
 
             // Getting Styled for dimension            
-            SMTextStyle rTxt_m2 = new SMTextStyle();
+            SMTextStyle defaultStyle = new SMTextStyle();
 
-            SMTextStyle rTxt = SMTools.GetDwg("StyleSmall", rTxt_m2);
+            SMTextStyle smallStyle = SMTools.GetDwg("StyleSmall", defaultStyle);
 
-            string rTxs = rTxt.Name;
+            string smallStyleName = smallStyle.Name;
 
             double dTxtHeight;
 
-            if (sType == "StyleDimension" && rTxs == txtName)
+            if (sType == "StyleDimension" && smallStyleName == txtName)
             { dTxtHeight = 0; }
             else { dTxtHeight = txtHeight; }
 
@@ -981,11 +979,11 @@ namespace VellaVo.CADTool
 
                     }
 
-                    if (dashStyleName != "")
+                    if (paperStyleName != "")
                     {
-                        if (textStyleTable.Has(dashStyleName))
+                        if (textStyleTable.Has(paperStyleName))
                         {
-                            trId = textStyleTable[dashStyleName];
+                            trId = textStyleTable[paperStyleName];
 
                             TextStyleTableRecord textStyleRecord1 = (TextStyleTableRecord)tm.GetObject(trId, OpenMode.ForWrite);
 
@@ -995,7 +993,7 @@ namespace VellaVo.CADTool
 
                             textStyleRecord1.FileName = txtFont;
 
-                            textStyleRecord1.TextSize = dashTxtHeight;
+                            textStyleRecord1.TextSize = paperTxtHeight;
 
                             if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
@@ -1015,11 +1013,11 @@ namespace VellaVo.CADTool
 
                             TextStyleTableRecord textStyleRecord1 = new TextStyleTableRecord();
 
-                            textStyleRecord1.Name = dashStyleName;
+                            textStyleRecord1.Name = paperStyleName;
 
                             textStyleRecord1.FileName = txtFont;
 
-                            textStyleRecord1.TextSize = dashTxtHeight;
+                            textStyleRecord1.TextSize = paperTxtHeight;
 
                             if (loc_An) textStyleRecord1.Annotative = AnnotativeStates.True; else textStyleRecord1.Annotative = AnnotativeStates.False;
 
@@ -1042,7 +1040,7 @@ namespace VellaVo.CADTool
 
                 catch (System.Exception ex)
                 {
-                    string unitLay = ex.Message;
+                    string message = ex.Message;
                 }
 
                 finally
@@ -1222,14 +1220,14 @@ namespace VellaVo.CADTool
         public bool smProgressMeterOpen(ResultBuffer resbuf)
         {
 
-            bool chkss = false;
+            bool isOpen = false;
 
-            if (prgDialog == null) { chkss = false; }
+            if (prgDialog == null) { isOpen = false; }
             else if (!prgDialog.Loaded)
-            { chkss = false; }
-            else { chkss = true; }
+            { isOpen = false; }
+            else { isOpen = true; }
 
-            return chkss;
+            return isOpen;
         }
 
 
@@ -1239,10 +1237,6 @@ namespace VellaVo.CADTool
         {
 
             bool rVal = false;
-
-            bool xe = File.Exists(sFNm);
-
-            bool ye = File.Exists(dFNm);
 
             if (File.Exists(sFNm) && File.Exists(dFNm))
             {

@@ -37,8 +37,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
@@ -124,8 +124,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
@@ -193,11 +193,11 @@ namespace VellaVo.COGO_Points
 
             // select the total station points block
             int intPointNum = 0;
-            double faunX = 0.0f;
-            double faunY = 0.0f;
-            double faunZ = 0.0f;
-            string straunDesc = "";
-            double faunRot = 0.0f;
+            double pointX = 0.0f;
+            double pointY = 0.0f;
+            double pointZ = 0.0f;
+            string pointDesc = "";
+            double pointRotation = 0.0f;
             bool blntPointFound = false;
             try
             {
@@ -206,8 +206,8 @@ namespace VellaVo.COGO_Points
                     PromptSelectionResult acSSPrompt;
                     acSSPrompt = ed.SelectAll(new SelectionFilter(new TypedValue[]
                     {
-                    new TypedValue(0, "INSERT"),  // entity type
-                    new TypedValue(2, "POINT")   // block name
+                    new TypedValue((int)DxfCode.Start, "INSERT"),  // entity type
+                    new TypedValue((int)DxfCode.BlockName, "POINT")   // block name
                     }));
 
                     // If the prompt status is OK, objects were selected
@@ -225,19 +225,19 @@ namespace VellaVo.COGO_Points
                                 acBlockRef = tr.GetObject(objId,
                                     OpenMode.ForRead) as BlockReference;
 
-                                faunRot = acBlockRef.Rotation;
-                                faunX = acBlockRef.Position.X;
-                                faunY = acBlockRef.Position.Y;
-                                faunZ = 0.0;
-                                straunDesc = "";
+                                pointRotation = acBlockRef.Rotation;
+                                pointX = acBlockRef.Position.X;
+                                pointY = acBlockRef.Position.Y;
+                                pointZ = 0.0;
+                                pointDesc = "";
                                 foreach (ObjectId objAttId in acBlockRef.AttributeCollection)
                                 {
                                     // Open the attribute for read
                                     AttributeReference acAttRef;
                                     acAttRef = tr.GetObject(objAttId,
                                         OpenMode.ForRead) as AttributeReference;
-                                    string strObjAttRef = acAttRef.Tag.ToString();
-                                    if (strObjAttRef == "POINT")
+                                    string attTag = acAttRef.Tag;
+                                    if (attTag == "POINT")
                                     {
                                         try
                                         {
@@ -252,22 +252,22 @@ namespace VellaVo.COGO_Points
                                         {
                                         }
                                     }
-                                    else if (strObjAttRef == "ELEV")
+                                    else if (attTag == "ELEV")
                                     {
                                         try
                                         {
 
-                                            faunZ = Convert.ToDouble(acAttRef.TextString);
+                                            pointZ = Convert.ToDouble(acAttRef.TextString);
 
                                         }
                                         catch
                                         {
-                                            faunZ = 0.00f;
+                                            pointZ = 0.00f;
                                         }
                                     }
-                                    else if (strObjAttRef == "DESC")
+                                    else if (attTag == "DESC")
                                     {
-                                        straunDesc = acAttRef.TextString;
+                                        pointDesc = acAttRef.TextString;
                                     } // if ele else if
                                 }   // foreach (ObjectId objAttId in objAttIds)
                                 if (blntPointFound)
@@ -286,15 +286,15 @@ namespace VellaVo.COGO_Points
 
                                 rbPoint.Add(new TypedValue((int)LispDataType.ListBegin));
                                 rbPoint.Add(new TypedValue((int)LispDataType.Int32, intPointNumArg));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunX));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunY));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunZ));
-                                rbPoint.Add(new TypedValue((int)LispDataType.Text, straunDesc));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointX));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointY));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointZ));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Text, pointDesc));
                                 // rawDesc
-                                rbPoint.Add(new TypedValue((int)LispDataType.Text, straunDesc));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Text, pointDesc));
                                 rbPoint.Add(new TypedValue((int)LispDataType.Text, ""));
                                 // rot
-                                rbPoint.Add(new TypedValue((int)LispDataType.Double, faunRot));
+                                rbPoint.Add(new TypedValue((int)LispDataType.Double, pointRotation));
                                 // style name
                                 rbPoint.Add(new TypedValue((int)LispDataType.Text, ""));
                                 // error string
