@@ -283,7 +283,7 @@ namespace SmartSM.Tests
             Assert.Contains("Point not within surface area. ", messages.ToString());
             Assert.False((bool)Call("C3DSurface", "GetSurfaceElv", "XX", Point(0, 0), null));
             Assert.Contains("Surface: XX not found. ", messages.ToString());
-            object vol = Call("C3DSurface", "CreateTinVolumeSurfure", "V2", "fill", "EG", "FG", "Standard", "C-VOL");
+            object vol = Call("C3DSurface", "CreateTinVolumeSurface", "V2", "fill", "EG", "FG", "Standard", "C-VOL");
             Assert.Equal("EG,FG", List(Call("C3DSurface", "GetSurfaceLst")));
             Assert.Equal("V2", List(Call("C3DSurface", "GetVolSurfaceLst")));
             Assert.True((bool)Call("C3DSurface", "ExistsVol", "V2"));

@@ -686,7 +686,7 @@ namespace VellaVo.C3DTools
             return res;
         }
         [LispFunction("smGetPartProfielViewName")]                              // returns profile view name
-        public string smGetProfielViewName(ResultBuffer resBuf)
+        public string smGetProfileViewName(ResultBuffer resBuf)
         {                                                                       // returns profile view name at x,y of a part
             string res = null;
             if (resBuf == null)

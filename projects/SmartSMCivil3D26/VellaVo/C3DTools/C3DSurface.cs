@@ -307,7 +307,7 @@ namespace VellaVo.C3DTools
             }
         }
 
-        public ObjectId CreateTinVolumeSurfure(string name, string description, string baseSurf, string comparisonSurf, string style, string layer)
+        public ObjectId CreateTinVolumeSurface(string name, string description, string baseSurf, string comparisonSurf, string style, string layer)
         {
             ObjectId idTinA = ObjectId.Null;
             ObjectId idTinB = ObjectId.Null;
@@ -316,7 +316,7 @@ namespace VellaVo.C3DTools
             ObjectId surfaceId = ObjectId.Null;
             if (!SurfaceStyleManager.Exists(style))
             {
-                string oldPipeStyle = style;
+                string oldStyle = style;
                 List<string> surfStyls = SurfaceStyleManager.GetStyleLst();
                 if (surfStyls.Contains("Standard"))
                 {
@@ -326,7 +326,7 @@ namespace VellaVo.C3DTools
                 {
                     style = surfStyls[0];
                 }
-                ACADTools.EditorUtils.Write("\nWarning: Surface style " + oldPipeStyle + " not found. Setting style to " + style + ". ");
+                ACADTools.EditorUtils.Write("\nWarning: Surface style " + oldStyle + " not found. Setting style to " + style + ". ");
             }
             try
             {

@@ -56,7 +56,7 @@ namespace VellaVo.C3DTools
                 string style = System.Convert.ToString(((TypedValue)args.GetValue(6)).Value);
                 if (!C3DSurface.ExistsSty(style))
                 {
-                    string oldPipeStyle = style;
+                    string oldStyle = style;
                     List<string> surfStyls = C3DSurface.GetSurfStyLst();
                     if (surfStyls.Contains("Standard"))
                     {
@@ -66,7 +66,7 @@ namespace VellaVo.C3DTools
                     {
                         style = surfStyls[0];
                     }
-                    ACADTools.EditorUtils.Write("\nWarning: Surface style " + oldPipeStyle + " not found. Setting style to " + style + ". ");
+                    ACADTools.EditorUtils.Write("\nWarning: Surface style " + oldStyle + " not found. Setting style to " + style + ". ");
                 }
 
                 Document doc;
