@@ -41,7 +41,7 @@ namespace VellaVo.C3DTools
             edPnt = new Point3d(edPnt.X, edPnt.Y, 0.0);
             double chordAngle1 = smAngle(stPnt, midPnt);
             double chordAngle2 = smAngle(midPnt, edPnt);
-            double radius = 0;
+            double endAngle = 0;
             Point3d midpnt1 = smPolar(stPnt, chordAngle1, stPnt.DistanceTo(midPnt) / 2);
             Point3d radpnt1 = smPolar(midpnt1, chordAngle1 + Math.PI / 2.0, 100.0);
             Point3d midpnt2 = smPolar(midPnt, chordAngle2, midPnt.DistanceTo(edPnt) / 2);
@@ -50,10 +50,10 @@ namespace VellaVo.C3DTools
             {
                 chordAngle1 = smAngle(radpnt, stPnt);
                 chordAngle2 = smAngle(radpnt, midPnt);
-                radius = smAngle(radpnt, edPnt);
+                endAngle = smAngle(radpnt, edPnt);
                 double deltaAngle1 = smAATR(chordAngle1, chordAngle2);
-                double deltaAngle2 = smAATR(chordAngle2, radius);
-                double deltaAngle3 = smAATR(chordAngle1, radius);
+                double deltaAngle2 = smAATR(chordAngle2, endAngle);
+                double deltaAngle3 = smAATR(chordAngle1, endAngle);
                 if (smEqual(deltaAngle1 + deltaAngle2, deltaAngle3, Fuzz) == true)
                 {
                     usrRes.stPnt = stPnt;
@@ -196,7 +196,6 @@ namespace VellaVo.C3DTools
                     }
                     catch
                     {
-                        string blah = "";
                     }
                     string material = dbPipe.Material;
                     double innerHeight = dbPipe.InnerHeight;                        // int height depth
@@ -223,9 +222,9 @@ namespace VellaVo.C3DTools
                     { }
                     double slope = dbPipe.Slope;
                     double length2dCenterToCenter = dbPipe.Length2DCenterToCenter;
-                    double length2dLength2dToInsideEdge = dbPipe.Length2DToInsideEdge;
+                    double length2dToInsideEdge = dbPipe.Length2DToInsideEdge;
                     double length3dCenterToCenter = dbPipe.Length3DCenterToCenter;
-                    double length3dLength3dToInsideEdge = dbPipe.Length3DToInsideEdge;
+                    double length3dToInsideEdge = dbPipe.Length3DToInsideEdge;
                     ObjectId startStructureId = dbPipe.StartStructureId;
                     string startStructureName = "";
                     string startStructureHandle = "";
@@ -300,8 +299,8 @@ namespace VellaVo.C3DTools
                     usrRes.Add(new TypedValue((int)LispDataType.Double, wallThickness));                    // 11
                     usrRes.Add(new TypedValue((int)LispDataType.Double, length2dCenterToCenter));           // 12
                     usrRes.Add(new TypedValue((int)LispDataType.Double, length3dCenterToCenter));           // 13
-                    usrRes.Add(new TypedValue((int)LispDataType.Double, length2dLength2dToInsideEdge));     // 14
-                    usrRes.Add(new TypedValue((int)LispDataType.Double, length3dLength3dToInsideEdge));     // 15
+                    usrRes.Add(new TypedValue((int)LispDataType.Double, length2dToInsideEdge));     // 14
+                    usrRes.Add(new TypedValue((int)LispDataType.Double, length3dToInsideEdge));     // 15
                     usrRes.Add(new TypedValue((int)LispDataType.Double, slope));                            // 16
                     usrRes.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(stPnt2.X, stPnt2.Y))); // 17
                     usrRes.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(edPnt2.X, edPnt2.Y))); // 18
@@ -980,8 +979,8 @@ namespace VellaVo.C3DTools
                     List<Point2d> pipeLocations = new List<Point2d>();
                     for (int idx = 0; idx < numberOfPipes; ++idx)
                     {
-                        ObjectId idx1 = structure.get_ConnectedPipe(idx);
-                        Pipe pipe = (Pipe)ts.GetObject(idx1, OpenMode.ForRead);
+                        ObjectId pipeId = structure.get_ConnectedPipe(idx);
+                        Pipe pipe = (Pipe)ts.GetObject(pipeId, OpenMode.ForRead);
 
                         Handle tempHandle = pipe.Handle;                                // get the pipe's handle
                         string tempHandleStr = tempHandle.ToString();                   // convert to string
