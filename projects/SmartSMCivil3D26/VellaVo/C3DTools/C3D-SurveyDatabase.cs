@@ -49,7 +49,7 @@ namespace VellaVo.C3DTools
 
     public class CivilApplicationManager
     {
-        #region Contants
+        #region Constants
         public const string m_sSitelessName = "*Siteless*";
         #endregion
 

@@ -36,8 +36,8 @@ namespace VellaVo.C3DTools
             //STRING Check
             if (args[0].TypeCode != (int)LispDataType.Text)
             {
-                string dxfCodeString = Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
-                EditorUtils.Write("\n; error: bad argument type: stringp " + dxfCodeString + " ");
+                string argValue = Convert.ToString(((TypedValue)resBufArray.GetValue(0)).Value);
+                EditorUtils.Write("\n; error: bad argument type: stringp " + argValue + " ");
                 return selectedFetSiteHandle;
             }
 

@@ -51,8 +51,8 @@ namespace VellaVo.C3DTools
 
             // we can find intersection point of that two radial lines
             Point3d radPnt;
-            bool cfgi = SmInters(spmM, polSpm, pempM, polPme, out radPnt);
-            if (cfgi)
+            bool intersects = SmInters(spmM, polSpm, pempM, polPme, out radPnt);
+            if (intersects)
             {
                 //Check if the points are sequence as for arc
                 angsp = SmAngle(radPnt, stPnt);
@@ -291,15 +291,15 @@ namespace VellaVo.C3DTools
                         // Start Elevations are main points
                         // we take the inner diameter for the lower limits, and the outer diameter for the upper limits.
 
-                        double halfWT, limUT, limDT, limDE;
+                        double halfDia, limUT, limDT, limDE;
                         double limCT;
 
-                        halfWT = -(innDiam / 2.0);
-                        limUT = startElev + halfWT;
-                        limCT = endElev + halfWT;
-                        halfWT = (outDiam / 2.0);
-                        limDT = startElev + halfWT;
-                        limDE = endElev + halfWT;
+                        halfDia = -(innDiam / 2.0);
+                        limUT = startElev + halfDia;
+                        limCT = endElev + halfDia;
+                        halfDia = (outDiam / 2.0);
+                        limDT = startElev + halfDia;
+                        limDE = endElev + halfDia;
 
                         // some strings are even returned empty
                         // name             0
@@ -448,8 +448,8 @@ namespace VellaVo.C3DTools
             // Start a transaction
 
             string strHandle = Convert.ToString(((TypedValue)resArray2.GetValue(0)).Value);
-            double x = (double)((TypedValue)resArray2.GetValue(1)).Value;
-            double y = (double)((TypedValue)resArray2.GetValue(2)).Value;
+            double startElev = (double)((TypedValue)resArray2.GetValue(1)).Value;
+            double endElev = (double)((TypedValue)resArray2.GetValue(2)).Value;
 
             try
             {
@@ -463,8 +463,8 @@ namespace VellaVo.C3DTools
                     Point3d stPoint = pipeDur.StartPoint;
                     Point3d edPoint = pipeDur.EndPoint;
 
-                    stPoint = new Point3d(stPoint.X, stPoint.Y, x);
-                    edPoint = new Point3d(edPoint.X, edPoint.Y, y);
+                    stPoint = new Point3d(stPoint.X, stPoint.Y, startElev);
+                    edPoint = new Point3d(edPoint.X, edPoint.Y, endElev);
 
                     pipeDur.StartPoint = stPoint;
                     pipeDur.EndPoint = edPoint;

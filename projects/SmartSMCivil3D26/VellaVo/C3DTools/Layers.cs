@@ -19,7 +19,7 @@ namespace VellaVo.C3DTools
             using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 SettingsDrawing settingsDraw = doc.Settings.DrawingSettings;
-                string pipeLayerName = settingsDraw.ObjectLayerSettings.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).LayerName.ToString();
+                string pipeLayerName = settingsDraw.ObjectLayerSettings.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).LayerName;
                 EditorUtils.Write("\nDrawing Settings - Object Layers - Pipe Layer Name : " + pipeLayerName);
                 tr.Commit();
             }
