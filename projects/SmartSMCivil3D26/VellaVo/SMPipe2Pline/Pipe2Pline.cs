@@ -413,11 +413,11 @@ namespace VellaVo.SMPipe2Pline
                     Point3d pnt2 = a3p.edPnt;  //end on the arc
                     Point3d pnt0 = a3p.radPnt;  //center of the arc
 
-                    double lengthStart = SMPoints.Angle(pnt0, pnt1);
-                    double lengthEnd = SMPoints.Angle(pnt0, pnt2);
-                    double fromEdges = SMMath.AATR(lengthStart, lengthEnd);
+                    double startAng = SMPoints.Angle(pnt0, pnt1);
+                    double endAng = SMPoints.Angle(pnt0, pnt2);
+                    double arcAngle = SMMath.AATR(startAng, endAng);
 
-                    double arcLength = fromEdges * radius;
+                    double arcLength = arcAngle * radius;
 
                     double chordLength = SMTools.GetDwg("LorreZoPipeLength", 10.0);
 
@@ -427,7 +427,7 @@ namespace VellaVo.SMPipe2Pline
                     double endElev = newEnd.Z;
                     double elevStep = (endElev - startElev) / arcLength;
 
-                    SMMath.Arc2Bulge a2b = SMMath.SmArc2Bulge(lengthStart, lengthEnd, pnt0, radius);
+                    SMMath.Arc2Bulge a2b = SMMath.SmArc2Bulge(startAng, endAng, pnt0, radius);
                     double bulge = a2b.bulge;
 
                     if (!SMMath.SmEqual(newEnd.X, pnt2.X, 1e-6) || !SMMath.SmEqual(newEnd.Y, pnt2.Y, 1e-6))
@@ -441,12 +441,12 @@ namespace VellaVo.SMPipe2Pline
                     if (0.0 < bulge)
                     {
                         deltaAngle = chordLength / radius;
-                        startAngle = lengthStart;
+                        startAngle = startAng;
                     }
                     else
                     {
                         deltaAngle = -1.0 * (chordLength / radius);
-                        startAngle = lengthEnd;
+                        startAngle = endAng;
                     }
 
                     while (prevLength < arcLength)
@@ -513,9 +513,9 @@ namespace VellaVo.SMPipe2Pline
             {
                 foreach (ObjectId id in civPN)
                 {
-                    Network var = (Network)trx.GetObject(id, OpenMode.ForRead);
-                    string varName = var.Name;
-                    civPNNames.Add(varName);
+                    Network network = (Network)trx.GetObject(id, OpenMode.ForRead);
+                    string networkName = network.Name;
+                    civPNNames.Add(networkName);
                 }
                 trx.Commit();
             }
@@ -567,20 +567,20 @@ namespace VellaVo.SMPipe2Pline
             {
                 foreach (ObjectId id in civPN)
                 {
-                    Network var = (Network)trx.GetObject(id, OpenMode.ForRead);
-                    string varName = var.Name;
+                    Network network = (Network)trx.GetObject(id, OpenMode.ForRead);
+                    string networkName = network.Name;
 
-                    if (dialog.NetworkName == varName)
+                    if (dialog.NetworkName == networkName)
                     {
-                        ObjectIdCollection pipes = var.GetPipeIds();
+                        ObjectIdCollection pipes = network.GetPipeIds();
                         try
                         {
                             int counter = 0;
                             ObjectIdCollection objIds = new ObjectIdCollection();
                             foreach (ObjectId pipeId in pipes)
                             {
-                                Pipe var2 = (Pipe)trx.GetObject(pipeId, OpenMode.ForRead);
-                                pipeName = var2.Name;
+                                Pipe pipe = (Pipe)trx.GetObject(pipeId, OpenMode.ForRead);
+                                pipeName = pipe.Name;
 
                                 Pipe2Pline pp = new Pipe2Pline(pipeId, pipeId, vertPos);
 
