@@ -393,7 +393,7 @@ namespace VellaVo.C3DTools
         }
 
         // (smSetPPipeElev "handle" myX myY) 
-        #region setPressurePiperElev
+        #region setPressurePipeElev
         // smSetPPipeElev used to Set Pipe elevations
         [LispFunction("smSetPPipeElev")]
         public static bool SmSetPPipeElev(ResultBuffer resBuf)
@@ -478,11 +478,11 @@ namespace VellaVo.C3DTools
             }
             return stat;
         }
-        #endregion setPressurePiperElev
+        #endregion setPressurePipeElev
 
         // (setq ints (smGetPPipeElevAt "handle" myX myY))
         //Get pipe point elevations
-        #region GetPressurePiperElev
+        #region GetPressurePipeElev
         // This Function has 2 Elevations 1. Inside Diameter of pipe 2. Outside Diameter of the pipe
         [LispFunction("smGetPPipeElevAt")]
         public static ResultBuffer SmGetPPipeElevAt(ResultBuffer resBuf)
@@ -590,7 +590,7 @@ namespace VellaVo.C3DTools
             return rb;
         }
 
-        #endregion GetPressurePiperElev
+        #endregion GetPressurePipeElev
 
         #region setPressurePipeName
         // (smGetPPipeNameDesc "handle" "name" "desc")
