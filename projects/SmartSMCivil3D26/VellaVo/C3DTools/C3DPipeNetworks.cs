@@ -1221,7 +1221,7 @@ namespace VellaVo.C3DTools
                     foreach (ObjectId ID in ptDrawOrder)
                     {
                         PointGroup ptGroup = (PointGroup)ts.GetObject(ID, OpenMode.ForRead);
-                        string newName = ptGroup.Name.ToString();
+                        string newName = ptGroup.Name;
                         temp.Add(newName);
                     }
                     usrRes.Add(new TypedValue((int)LispDataType.ListBegin));
