@@ -10,8 +10,6 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 
 using VellaVo.ACADTools;
-using VellaVo.GeometryTools;
-using VellaVo.UtilityTools;
 
 namespace VellaVo.C3DTools
 {
