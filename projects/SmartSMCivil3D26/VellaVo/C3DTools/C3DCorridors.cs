@@ -100,7 +100,7 @@ namespace VellaVo.C3DTools
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
-                    string neon = "No Name ";
+                    string noNamePrefix = "No Name ";
                     int cnt = 1;
                     List<string> baseLst = new List<string>();
                     //Start get list of corridor baselines 
@@ -112,7 +112,7 @@ namespace VellaVo.C3DTools
                         if (baselineName == "")
                         {
                             string cntStr = cnt.ToString();
-                            baselineName = neon + cntStr;
+                            baselineName = noNamePrefix + cntStr;
                             baseLst.Add(baselineName);
                             cnt = 1 + cnt;
                         }//End if
@@ -144,7 +144,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
@@ -326,7 +326,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
@@ -882,7 +882,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
