@@ -4,8 +4,6 @@ using System.Linq;
 
 
 using static VellaVo.ACADTools.EditorUtils;
-using static VellaVo.ACADTools.TransactionUtils;
-using static VellaVo.ACADTools.DatabaseUtils;
 
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
