@@ -735,8 +735,8 @@ namespace VellaVo.C3DTools
         {
             CivilDocument civDoc = CivilApplicationManager.ActiveCivilDocument;
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Autodesk.AutoCAD.ApplicationServices.DocumentLock lockook = doc.LockDocument();
-            using (lockook)
+            Autodesk.AutoCAD.ApplicationServices.DocumentLock docLock = doc.LockDocument();
+            using (docLock)
             {
                 if (0 < staElvLst.Count)
                 {
