@@ -464,13 +464,13 @@ namespace VellaVo.C3DTools
 
                         stationEquation = SMGetStationEquation(algnId, station);
 
-                        Point3d sta = new Point3d(0.0, 0.0, 0.0);
+                        Point3d origin = new Point3d(0.0, 0.0, 0.0);
                         Point3d closePnt = algn.GetClosestPointTo(point, false);
                         try
                         {
                             double param = algn.GetParameterAtPoint(closePnt);
                             Vector3d dirVec = algn.GetFirstDerivative(param);
-                            Plane bearPlane = new Plane(sta, new Vector3d(0.0, 0.0, 1.0));
+                            Plane bearPlane = new Plane(origin, new Vector3d(0.0, 0.0, 1.0));
                             bearing = SMMath.LATR(dirVec.AngleOnPlane(bearPlane));
                         }
                         catch
