@@ -94,14 +94,14 @@ namespace VellaVo.C3DTools
 
             CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 if (siteName.Equals("*Siteless*"))
                 {
-                    foreach (ObjectId objId in algnIdsSitelss)
+                    foreach (ObjectId objId in algnIdsSiteless)
                     {
                         try
                         {
@@ -229,7 +229,7 @@ namespace VellaVo.C3DTools
             CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
 
             if (ExistAlignment(algnName, siteName))
             {
@@ -237,7 +237,7 @@ namespace VellaVo.C3DTools
                 {
                     if (siteName.Equals("*Siteless*"))
                     {
-                        foreach (ObjectId objId in algnIdsSitelss)
+                        foreach (ObjectId objId in algnIdsSiteless)
                         {
                             try
                             {
@@ -293,7 +293,7 @@ namespace VellaVo.C3DTools
             CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
 
             if (ExistAlignment(algnName))
             {

@@ -139,12 +139,12 @@ namespace VellaVo.C3DTools
             List<string> rtnVal = new List<string>();
 
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                foreach (ObjectId objId in algnIdsSitelss)
+                foreach (ObjectId objId in algnIdsSiteless)
                 {
                     try
                     {
@@ -196,14 +196,14 @@ namespace VellaVo.C3DTools
             List<string> rtnVal = new List<string>();
 
             CivilDocument civDoc = CivilApplication.ActiveDocument;
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 if (siteName.Equals("*Siteless*"))
                 {
-                    foreach (ObjectId objId in algnIdsSitelss)
+                    foreach (ObjectId objId in algnIdsSiteless)
                     {
                         try
                         {
@@ -373,7 +373,7 @@ namespace VellaVo.C3DTools
 
             CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             if (ExistProfile(profName, algnName, siteName))
@@ -382,7 +382,7 @@ namespace VellaVo.C3DTools
                 {
                     if (siteName.Equals("*Siteless*"))
                     {
-                        foreach (ObjectId objId in algnIdsSitelss)
+                        foreach (ObjectId objId in algnIdsSiteless)
                         {
                             try
                             {
@@ -462,7 +462,7 @@ namespace VellaVo.C3DTools
 
             CivilDocument civDoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             if (ExistProfile(profName, algnName))

@@ -22,7 +22,7 @@ namespace VellaVo.C3DTools
 
             CivilDocument civDoc = CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             if (ExistAlignment(algnName, siteName))
@@ -31,7 +31,7 @@ namespace VellaVo.C3DTools
                 {
                     if (siteName.Equals("*Siteless*"))
                     {
-                        foreach (ObjectId objId in algnIdsSitelss)
+                        foreach (ObjectId objId in algnIdsSiteless)
                         {
                             try
                             {
@@ -103,7 +103,7 @@ namespace VellaVo.C3DTools
 
             CivilDocument civDoc = CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             if (ExistAlignment(algnName, siteName))
@@ -112,7 +112,7 @@ namespace VellaVo.C3DTools
                 {
                     if (siteName.Equals("*Siteless*"))
                     {
-                        foreach (ObjectId objId in algnIdsSitelss)
+                        foreach (ObjectId objId in algnIdsSiteless)
                         {
                             try
                             {
@@ -192,7 +192,7 @@ namespace VellaVo.C3DTools
         {
             CivilDocument civDoc = CivilApplication.ActiveDocument;
 
-            ObjectIdCollection algnIdsSitelss = civDoc.GetSitelessAlignmentIds();
+            ObjectIdCollection algnIdsSiteless = civDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civDoc.GetAlignmentIds();
 
             if (ExistAlignment(algnName, siteName))
