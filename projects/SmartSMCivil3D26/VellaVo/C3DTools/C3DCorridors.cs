@@ -87,14 +87,14 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
 
             try
             {
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
@@ -204,7 +204,7 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             string desiredBaselineName = Convert.ToString(((TypedValue)arr.GetValue(1)).Value);
 
             //Wrap a try-catch block to catch the errors with exact line of execution
@@ -213,7 +213,7 @@ namespace VellaVo.C3DTools
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
@@ -743,7 +743,7 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             string desiredBaselineName = Convert.ToString(((TypedValue)arr.GetValue(1)).Value);
             double station = Convert.ToDouble(((TypedValue)arr.GetValue(2)).Value);
 
@@ -761,7 +761,7 @@ namespace VellaVo.C3DTools
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
