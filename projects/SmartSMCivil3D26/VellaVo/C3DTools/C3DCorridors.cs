@@ -4,8 +4,6 @@ using System.Linq;
 
 
 using static VellaVo.ACADTools.EditorUtils;
-using static VellaVo.ACADTools.TransactionUtils;
-using static VellaVo.ACADTools.DatabaseUtils;
 
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -89,18 +87,18 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
 
             try
             {
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
-                    string neon = "No Name ";
+                    string noNamePrefix = "No Name ";
                     int cnt = 1;
                     List<string> baseLst = new List<string>();
                     //Start get list of corridor baselines 
@@ -112,7 +110,7 @@ namespace VellaVo.C3DTools
                         if (baselineName == "")
                         {
                             string cntStr = cnt.ToString();
-                            baselineName = neon + cntStr;
+                            baselineName = noNamePrefix + cntStr;
                             baseLst.Add(baselineName);
                             cnt = 1 + cnt;
                         }//End if
@@ -144,7 +142,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
@@ -206,7 +204,7 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             string desiredBaselineName = Convert.ToString(((TypedValue)arr.GetValue(1)).Value);
 
             //Wrap a try-catch block to catch the errors with exact line of execution
@@ -215,7 +213,7 @@ namespace VellaVo.C3DTools
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
@@ -326,7 +324,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
@@ -745,7 +743,7 @@ namespace VellaVo.C3DTools
             //You will have to open a database in order to access its objects
             Database db = doc.Database;
 
-            string handExist = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
+            string corridorHandle = Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             string desiredBaselineName = Convert.ToString(((TypedValue)arr.GetValue(1)).Value);
             double station = Convert.ToDouble(((TypedValue)arr.GetValue(2)).Value);
 
@@ -763,7 +761,7 @@ namespace VellaVo.C3DTools
                 //We will start a transaction so that if any error happens automatically all operations get rolled back
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    long ln = Convert.ToInt64(handExist, 16);
+                    long ln = Convert.ToInt64(corridorHandle, 16);
                     Handle han = new Handle(ln);
                     ObjectId extObjId = db.GetObjectId(false, han, 0);
 
@@ -882,7 +880,7 @@ namespace VellaVo.C3DTools
             }//End Try Block statement
             catch (System.Exception error)
             {
-                Write("\nException Message is  : " + error.Message.ToString());
+                Write("\nException Message is  : " + error.Message);
                 res = null;
             }
             return res;
