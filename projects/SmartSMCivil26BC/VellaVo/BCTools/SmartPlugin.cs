@@ -16,11 +16,9 @@ namespace VellaVo.BCTools
             double ver = version.Major + (double)version.Minor / 10;
             return ver;
         }
-        public static bool IsBricsCAD()
+        public static bool IsBricsCADCivil()
         {
-            bool iBC = false;
-            iBC = Teigha.Runtime.SystemObjects.DynamicLinker.GetLoadedModules().Contains("civil_db.tx".ToLower());
-            return iBC;
+            return Teigha.Runtime.SystemObjects.DynamicLinker.GetLoadedModules().Contains("civil_db.tx");
         }
         public static List<String> GetLoadedAssemblies()
         {
@@ -46,13 +44,13 @@ namespace VellaVo.BCTools
         {
             Editor ed = Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument?.Editor;
            double version = BricsCADVersion();
-            Boolean isBricsCAD = IsBricsCAD();
+            Boolean isBricsCADCivil = IsBricsCADCivil();
             if (version < 27 || version > 27.9)
             {
                 ed?.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. It was written for BricsCAD v27. ");
                 throw new System.Exception();
             }
-            if (!isBricsCAD)
+            if (!isBricsCADCivil)
             {
                 ed?.WriteMessage("\nWarning: Cannot load SmartSMCivil26BC.dll. BricsCAD Civil tools not loaded. ");
                 throw new System.Exception();
