@@ -20,7 +20,7 @@ namespace VellaVo.BCTools
         
         [LispFunctionAttribute(
          "smGetVAAlignmentViewName")]
-        public ResultBuffer smGetVAAlignmentName(ResultBuffer resBuf)  //give handle -> get view name and description
+        public ResultBuffer smGetVAAlignmentViewName(ResultBuffer resBuf)  //give handle -> get view name and description
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             
@@ -100,7 +100,7 @@ namespace VellaVo.BCTools
 
         [LispFunctionAttribute(
          "smSetVAAlignmentViewName")]
-        public ResultBuffer smSetVAAlignmentName(ResultBuffer resBuf)
+        public ResultBuffer smSetVAAlignmentViewName(ResultBuffer resBuf)
        
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
