@@ -170,8 +170,8 @@ namespace VellaVo.BCTools
                     }
                     if (dbobj_VA is Alignment3d)
                     {
-                        Alignment3d HA_Obj = (Alignment3d)tr.GetObject(ID_VA, OpenMode.ForRead);
-                        ObjectId Alignment = HA_Obj.BaseHorizontalAlignment;
+                        Alignment3d A3d_Obj = (Alignment3d)tr.GetObject(ID_VA, OpenMode.ForRead);
+                        ObjectId Alignment = A3d_Obj.BaseHorizontalAlignment;
                         AlignmentHorizontal HA2_Obj = (AlignmentHorizontal)tr.GetObject(Alignment, OpenMode.ForRead);
                         HAlignment_Handle = HA2_Obj.Handle;
                     }
@@ -264,15 +264,15 @@ namespace VellaVo.BCTools
                     DBObject dbobj_VA = tr.GetObject(ID_VA, OpenMode.ForRead);
                     if (dbobj_VA is Alignment3d)
                     {
-                        Alignment3d VAlignment_Obj = (Alignment3d)tr.GetObject(ID_VA, OpenMode.ForRead);
-                        ObjectId Alignment = VAlignment_Obj.VerticalAlignment;
-                        AlignmentVertical HAlignment_Obj = (AlignmentVertical)tr.GetObject(Alignment, OpenMode.ForRead);
-                        VerticalAlignmentType = HAlignment_Obj.Type.ToString();
+                        Alignment3d A3d_Obj = (Alignment3d)tr.GetObject(ID_VA, OpenMode.ForRead);
+                        ObjectId Alignment = A3d_Obj.VerticalAlignment;
+                        AlignmentVertical VA_Obj = (AlignmentVertical)tr.GetObject(Alignment, OpenMode.ForRead);
+                        VerticalAlignmentType = VA_Obj.Type.ToString();
                     }
                     else if (dbobj_VA is AlignmentVertical)
                     {
-                        AlignmentVertical AlHorizontal_Obj = (AlignmentVertical)tr.GetObject(ID_VA, OpenMode.ForRead);
-                        VerticalAlignmentType = AlHorizontal_Obj.Type.ToString();
+                        AlignmentVertical VA_Obj = (AlignmentVertical)tr.GetObject(ID_VA, OpenMode.ForRead);
+                        VerticalAlignmentType = VA_Obj.Type.ToString();
                     }
                     tr.Commit();
                     if (VerticalAlignmentType == null || VerticalAlignmentType == "") { return null; }
