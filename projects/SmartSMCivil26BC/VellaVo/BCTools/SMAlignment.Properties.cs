@@ -56,7 +56,7 @@ namespace VellaVo.BCTools
                     Handle ah = new Handle(h64);
                     string vaName = null;
                     string vaDescription = "";
-                    List<string> aperations = new List<string> { };
+                    List<string> operations = new List<string> { };
                     ObjectId aid = db.GetObjectId(false, ah, 0);
                     DBObject dBObject = tr.GetObject(aid, OpenMode.ForRead);
                     if (dBObject is Alignment3d)
@@ -144,7 +144,7 @@ namespace VellaVo.BCTools
                 {
                     Int64 h64 = Convert.ToInt64(alignhandle, 16);
                     Handle aHandle = new Handle(h64);
-                    List<string> aperations = new List<string> { };
+                    List<string> operations = new List<string> { };
                     ObjectId aid = db.GetObjectId(false, aHandle, 0);
                     DBObject dBObject = tr.GetObject(aid, OpenMode.ForRead);
                     if (dBObject is Alignment3d)
@@ -159,20 +159,20 @@ namespace VellaVo.BCTools
                     }
                     else if (dBObject is AlignmentVertical)
                     {
-                        AlignmentVertical align3d = (AlignmentVertical)tr.GetObject(aid, OpenMode.ForWrite);
-                        align3d.Name = vaName;
-                        align3d.Description = vaDesc;
-                        Handle vaHandle = align3d.Handle;
-                        ObjectId haid = align3d.BaseHorizontalAlignment;
+                        AlignmentVertical VA = (AlignmentVertical)tr.GetObject(aid, OpenMode.ForWrite);
+                        VA.Name = vaName;
+                        VA.Description = vaDesc;
+                        Handle vaHandle = VA.Handle;
+                        ObjectId haid = VA.BaseHorizontalAlignment;
                         AlignmentHorizontal ha = (AlignmentHorizontal)tr.GetObject(haid, OpenMode.ForRead);
-                        uint vacounts = ha.Alignment3dCount;
-                        for (uint i = 0; i < vacounts; i++)
+                        uint al3dCount = ha.Alignment3dCount;
+                        for (uint i = 0; i < al3dCount; i++)
                         {
                             ObjectId al3d = ha.get_Alignment3d(i);
                             Alignment3d align = (Alignment3d)tr.GetObject(al3d, OpenMode.ForWrite);                            
                             ObjectId vaid = align.VerticalAlignment;
-                            align3d = (AlignmentVertical)tr.GetObject(vaid, OpenMode.ForRead);
-                            Handle hset = align3d.Handle;
+                            VA = (AlignmentVertical)tr.GetObject(vaid, OpenMode.ForRead);
+                            Handle hset = VA.Handle;
                             if (vaHandle == hset)
                             {
                                 align.Name = vaName;
