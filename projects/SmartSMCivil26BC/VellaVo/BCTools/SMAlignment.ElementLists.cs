@@ -44,8 +44,8 @@ namespace VellaVo.BCTools
                     editor.WriteMessage(String.Concat("\n; error: bad argument type: stringp ", st, " "));
                     return null;
                 }
-                String fname; // filename
-                fname = Convert.ToString(((TypedValue)varArray.GetValue(0)).Value);
+                String handleStr; // alignment handle
+                handleStr = Convert.ToString(((TypedValue)varArray.GetValue(0)).Value);
                 Document doc = BCApp.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
                 try
@@ -54,7 +54,7 @@ namespace VellaVo.BCTools
                     using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                     {
                         // *** Get the alignment from database using the handle
-                        long id = Convert.ToInt64(fname, 16);
+                        long id = Convert.ToInt64(handleStr, 16);
                         Handle h = new Handle(id);
 
                         ResultBuffer retBuffer = new ResultBuffer();
@@ -168,15 +168,15 @@ namespace VellaVo.BCTools
                 /////// Implementation /////       
                 Document doc = BCApp.DocumentManager.MdiActiveDocument;
                 Database db = doc.Database;
-                String fname; // filename
-                fname = Convert.ToString(((TypedValue)varArray.GetValue(0)).Value);
+                String handleStr; // alignment handle
+                handleStr = Convert.ToString(((TypedValue)varArray.GetValue(0)).Value);
                 try
                 {
                         // Start a transaction
                         using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                         {
                             // *** Get the alignment from database using the handle
-                            long id = Convert.ToInt64(fname, 16);
+                            long id = Convert.ToInt64(handleStr, 16);
                             Handle h = new Handle(id);
                             ResultBuffer retBuffer = new ResultBuffer();
                             int elmIndex = 0;
