@@ -182,7 +182,7 @@ namespace VellaVo.BCTools
                     long pnb = System.Convert.ToInt64(vpn, 16);
                     double pnel = -9999;
                     string das = "";
-                    string daf = "";
+                    string pns = "";
                     Handle pnh = new Handle(pnb);
                     ObjectId accId = tmpdb.GetObjectId(false, pnh, 0);
                     DBObject acEnt = acTrans.GetObject(accId, OpenMode.ForRead);
@@ -203,8 +203,8 @@ namespace VellaVo.BCTools
                             }
                         if (3 < DataArrayLength)
                         {
-                            daf = System.Convert.ToString(((TypedValue)(dataArray.GetValue(3))).Value);
-                            acPoint.Name = daf;
+                            pns = System.Convert.ToString(((TypedValue)(dataArray.GetValue(3))).Value);
+                            acPoint.Name = pns;
                         }
                     }
                     acTrans.Commit();
