@@ -10,9 +10,9 @@ namespace VellaVo.BCTools
         [LispFunction("smGetAssemblies")]
         public static ResultBuffer GetLoadedAssemblies(ResultBuffer rb)
         {
-            Assembly[] assemblys = System.AppDomain.CurrentDomain.GetAssemblies();
+            Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
             ResultBuffer list = new ResultBuffer();
-            foreach (Assembly pluginAssembly in assemblys)
+            foreach (Assembly pluginAssembly in assemblies)
             {
                 string mname = pluginAssembly.ManifestModule.Name;
                 string fname = pluginAssembly.FullName;
@@ -31,9 +31,9 @@ namespace VellaVo.BCTools
         }
         public static List<string> GetLoadedAssemblies()
         {
-            Assembly[] assemblys = System.AppDomain.CurrentDomain.GetAssemblies();
+            Assembly[] assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
             List<string> list = new List<string>();
-            foreach (Assembly pluginAssembly in assemblys)
+            foreach (Assembly pluginAssembly in assemblies)
             {
                 string mname = pluginAssembly.ManifestModule.Name;
                 string fname = pluginAssembly.FullName;
