@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-// Bricskad Open Api 
+// BricsCAD Open API
 using Bricscad.Runtime;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;

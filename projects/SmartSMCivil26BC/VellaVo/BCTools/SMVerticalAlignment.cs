@@ -340,9 +340,9 @@ namespace VellaVo.BCTools
                         hHandle = ava.BaseHorizontalAlignment.Handle.ToString();
 
                         Extents3d? exts =  ava.Bounds;
-                        Extents3d estxs = exts.Value;
-                        minPoints = estxs.MinPoint;
-                        maxPoints = estxs.MaxPoint;
+                        Extents3d extents = exts.Value;
+                        minPoints = extents.MinPoint;
+                        maxPoints = extents.MaxPoint;
                         gPos = 0;
 
                         viewObjId = vobjId;
