@@ -325,12 +325,12 @@ namespace VellaVo.BCTools
         public int smIsVAlignmentReadOnly(ResultBuffer resBuf)
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
-            int ok = 3;
+            int typeCode = 3;
 
             if (resBuf == null)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
-                return ok;
+                return typeCode;
             }
 
             var inputArguments = resBuf.AsArray();
@@ -338,12 +338,12 @@ namespace VellaVo.BCTools
             if (inputArguments.Length < 1)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
-                return ok;
+                return typeCode;
             }
             if (inputArguments.Length > 1)
             {
                 ed.WriteMessage("\n; error: too many arguments ");
-                return ok;
+                return typeCode;
             }
 
             TypedValue[] resbuff = resBuf.AsArray();
@@ -351,7 +351,7 @@ namespace VellaVo.BCTools
             {
                 string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
-                return ok;
+                return typeCode;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
@@ -372,30 +372,30 @@ namespace VellaVo.BCTools
 
                         if (VAlignment.Type == VAType.Simple)
                         {
-                            ok = 1;
+                            typeCode = 1;
                         }
                         else if (VAlignment.Type == VAType.Compound || VAlignment.Type == VAType.Reversed)
                         {
-                            ok = 2;
+                            typeCode = 2;
                         }
                         else
                         {
-                            ok = 0;
+                            typeCode = 0;
                         }
                     }
                     else
                     {
                         ed.WriteMessage("\nError: Object is not a Vertical Alignment. ");
-                        return ok;                       
+                        return typeCode;                       
                     }
                     trans.Commit();
-                    return ok;
+                    return typeCode;
                 }
             }
             catch (System.Exception e)
             {
                 ed.WriteMessage("\nException Message is  : " + e.Message.ToString());
-                return ok;
+                return typeCode;
             }
          
         }
