@@ -547,9 +547,9 @@ namespace VellaVo.BCTools
                         double StartX;
                         double StartY;
                         double Length;
-                        UInt64 EKey;
+                        UInt64 CurveId;
 
-                        UInt64 EleId;
+                        UInt64 TangentId;
 
                         for (uint i = 0; i < ccount; i++)
                         {
@@ -564,10 +564,10 @@ namespace VellaVo.BCTools
                                  StartY = vTan.ThroughPoint1.Y;
                                 double EndX = vTan.ThroughPoint2.X;
                                 double EndY = vTan.ThroughPoint2.Y;
-                                 EleId = vTan.ElementId;
+                                 TangentId = vTan.ElementId;
 
                                  Length = 0.0;
-                                 EKey = 0;
+                                 CurveId = 0;
 
                                 ElementId = vTan.NextElementId;
 
@@ -583,7 +583,7 @@ namespace VellaVo.BCTools
 
                                     Length = endX - startX;
 
-                                     EKey = vArc.ElementId;
+                                     CurveId = vArc.ElementId;
 
                                     i += 1;
                                     ElementId = vArc.NextElementId;
@@ -598,7 +598,7 @@ namespace VellaVo.BCTools
 
                                     Length = endX - startX;
 
-                                     EKey = vPara.ElementId;
+                                     CurveId = vPara.ElementId;
 
                                     i += 1;
                                     ElementId = vPara.NextElementId;
@@ -612,8 +612,8 @@ namespace VellaVo.BCTools
                                 outvars.Add(new TypedValue((int)LispDataType.Double, EndX));
                                 outvars.Add(new TypedValue((int)LispDataType.Double, EndY));
                                 outvars.Add(new TypedValue((int)LispDataType.Double, Length));
-                                outvars.Add(new TypedValue((int)LispDataType.Double, EleId));
-                                outvars.Add(new TypedValue((int)LispDataType.Double, EKey));
+                                outvars.Add(new TypedValue((int)LispDataType.Double, TangentId));
+                                outvars.Add(new TypedValue((int)LispDataType.Double, CurveId));
                                 outvars.Add(new TypedValue((int)LispDataType.ListEnd));
 
                             }
