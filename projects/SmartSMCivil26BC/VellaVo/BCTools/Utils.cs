@@ -43,14 +43,14 @@ namespace VellaVo.BCTools
 
         public static Teigha.Colors.Color GetColor(short colorIndex)
         {
-            Teigha.Colors.Color currentColor = Teigha.Colors.Color.FromColorIndex(Teigha.Colors.ColorMethod.ByAci,256);
+            Teigha.Colors.Color byLayerColor = Teigha.Colors.Color.FromColorIndex(Teigha.Colors.ColorMethod.ByAci,256);
             if (colorIndex >= 0 && colorIndex <= 256)
             {
                return Teigha.Colors.Color.FromColorIndex(Teigha.Colors.ColorMethod.ByAci, colorIndex);
             }
             else
             {
-                return currentColor;
+                return byLayerColor;
             }
          }
         public static double CalcVCRadius(double iStation, double iElevation, double PVIStation,double PVIElevation, double oStation, double oElevation, double vcLength)
