@@ -207,7 +207,7 @@ namespace VellaVo.BCTools
             short c2 = -1;
             int vastyle = -1;
             string layer = "";
-            string unuse = "";
+            string argStr = "";
             if (resBuf == null)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
@@ -250,7 +250,7 @@ namespace VellaVo.BCTools
                         }
                     }
                     else
-                    { unuse = Convert.ToString(((TypedValue)arg.GetValue(2)).Value); c0 = Convert.ToInt16(unuse); }
+                    { argStr = Convert.ToString(((TypedValue)arg.GetValue(2)).Value); c0 = Convert.ToInt16(argStr); }
 
                     if (((TypedValue)argt[3]).TypeCode != (short)LispDataType.Int16)
                     {
@@ -263,7 +263,7 @@ namespace VellaVo.BCTools
                         }
                     }
                     else
-                    { unuse = Convert.ToString(((TypedValue)arg.GetValue(3)).Value); c1 = Convert.ToInt16(unuse); }
+                    { argStr = Convert.ToString(((TypedValue)arg.GetValue(3)).Value); c1 = Convert.ToInt16(argStr); }
 
                     if (((TypedValue)argt[4]).TypeCode != (short)LispDataType.Int16)
                     {
@@ -276,7 +276,7 @@ namespace VellaVo.BCTools
                         }
                     }
                     else
-                    { unuse = Convert.ToString(((TypedValue)arg.GetValue(4)).Value); c2 = Convert.ToInt16(unuse); }
+                    { argStr = Convert.ToString(((TypedValue)arg.GetValue(4)).Value); c2 = Convert.ToInt16(argStr); }
 
                     if (((TypedValue)argt[5]).TypeCode != (short)LispDataType.Int16)
                     {
@@ -290,7 +290,7 @@ namespace VellaVo.BCTools
                     }
                     else
                     {
-                        unuse = Convert.ToString(((TypedValue)arg.GetValue(5)).Value); vastyle = Convert.ToInt16(unuse);
+                        argStr = Convert.ToString(((TypedValue)arg.GetValue(5)).Value); vastyle = Convert.ToInt16(argStr);
                     }
                     if (((TypedValue)argt[6]).TypeCode != (short)LispDataType.Text)
                     {
@@ -397,7 +397,7 @@ namespace VellaVo.BCTools
             short c3 = -1;
             int vastyle = -1;
             string layer = "";
-            string unuse = "";
+            string argStr = "";
             if (resBuf == null)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
@@ -441,7 +441,7 @@ namespace VellaVo.BCTools
                             }
                         }
                         else
-                        { unuse = Convert.ToString(((TypedValue)arg.GetValue(2)).Value); c0 = Convert.ToInt16(unuse); }
+                        { argStr = Convert.ToString(((TypedValue)arg.GetValue(2)).Value); c0 = Convert.ToInt16(argStr); }
 
                         if (((TypedValue)argt[3]).TypeCode != (short)LispDataType.Int16)
                         {
@@ -454,7 +454,7 @@ namespace VellaVo.BCTools
                             }
                         }
                         else
-                        { unuse = Convert.ToString(((TypedValue)arg.GetValue(3)).Value); c1 = Convert.ToInt16(unuse); }
+                        { argStr = Convert.ToString(((TypedValue)arg.GetValue(3)).Value); c1 = Convert.ToInt16(argStr); }
 
                         if (((TypedValue)argt[4]).TypeCode != (short)LispDataType.Int16)
                         {
@@ -467,7 +467,7 @@ namespace VellaVo.BCTools
                             }
                         }
                         else
-                        { unuse = Convert.ToString(((TypedValue)arg.GetValue(4)).Value); c2 = Convert.ToInt16(unuse); }
+                        { argStr = Convert.ToString(((TypedValue)arg.GetValue(4)).Value); c2 = Convert.ToInt16(argStr); }
 
                         if (((TypedValue)argt[5]).TypeCode != (short)LispDataType.Int16)
                         {
@@ -480,7 +480,7 @@ namespace VellaVo.BCTools
                             }
                         }
                         else
-                        { unuse = Convert.ToString(((TypedValue)arg.GetValue(5)).Value); c3 = Convert.ToInt16(unuse); }
+                        { argStr = Convert.ToString(((TypedValue)arg.GetValue(5)).Value); c3 = Convert.ToInt16(argStr); }
 
                         if (((TypedValue)argt[6]).TypeCode != (short)LispDataType.Int16)
                         {
@@ -494,7 +494,7 @@ namespace VellaVo.BCTools
                         }
                         else
                         {
-                            unuse = Convert.ToString(((TypedValue)arg.GetValue(6)).Value); vastyle = Convert.ToInt16(unuse);
+                            argStr = Convert.ToString(((TypedValue)arg.GetValue(6)).Value); vastyle = Convert.ToInt16(argStr);
                         }
                         if (((TypedValue)argt[7]).TypeCode != (short)LispDataType.Text)
                         {
