@@ -82,16 +82,16 @@ namespace VellaVo.BCTools
                         if (_AlignmentH is AlignmentHorizontal) {
                             AlignmentHorizontal _myAlign = (AlignmentHorizontal)(DBObject)trans.GetObject(objId, OpenMode.ForRead);
                             // get CurveElement Color
-                            _EC = (EntityColor)_myAlign.CurveElementColor;
+                            _EC = _myAlign.CurveElementColor;
                             _CurveElementColor = _EC.ColorIndex;
                             // get LineElement Color
-                            _EC = (EntityColor)_myAlign.LineElementColor;
+                            _EC = _myAlign.LineElementColor;
                             _LineElementColor = _EC.ColorIndex;
                             // get TangentExtension Color
-                            _EC = (EntityColor)_myAlign.TangentExtensionColor;
+                            _EC = _myAlign.TangentExtensionColor;
                             _TangentExtensionColor = _EC.ColorIndex;
                             // get ElementExtension Color
-                            _EC = (EntityColor)_myAlign.ElementExtensionColor;
+                            _EC = _myAlign.ElementExtensionColor;
                             _ElementExtensionColor = _EC.ColorIndex;
                             // get Style
                             HAVisualStyle _hav;

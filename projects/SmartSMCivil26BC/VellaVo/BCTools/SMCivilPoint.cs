@@ -1096,7 +1096,7 @@ namespace VellaVo.BCTools
             Document tmpdoc = BricscadApp.DocumentManager.MdiActiveDocument;
             Database tmpdb = tmpdoc.Database;
             uint pnb = 1;
-            double outValue = (long)pnb;
+            double outValue = pnb;
             if (resBuf == null)
             {
                 ed.WriteMessage('\n' + "; error: too few arguments " + "");
@@ -1132,7 +1132,7 @@ namespace VellaVo.BCTools
                        OpenMode.ForWrite);
                     pnb = System.Convert.ToUInt32(((TypedValue)(dataArray.GetValue(0))).Value);
                     pMgr.NextPointNumber = pnb;
-                    outValue = (long)pnb;                    
+                    outValue = pnb;                    
                     acTrans.Commit();
                 }
                 return outValue;
