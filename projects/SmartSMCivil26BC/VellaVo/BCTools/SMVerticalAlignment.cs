@@ -62,7 +62,7 @@ namespace VellaVo.BCTools
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     long nHandle = Convert.ToInt64(handleStr, 16);
-                    string nameID="";
+                    string viewName="";
                     string description="";
                     Handle handle = new Handle(nHandle);
                     ObjectId objId = db.GetObjectId(false, handle, 0);
@@ -70,17 +70,17 @@ namespace VellaVo.BCTools
                     if (ent is Bricscad.Civil.AlignmentViewVertical)
                     {
                         Bricscad.Civil.AlignmentViewVertical alg = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForRead);
-                        nameID = alg.Name;
+                        viewName = alg.Name;
                         description = alg.Description;
                     }
                     trans.Commit();
 
-                    if (nameID == "" || nameID == null)
+                    if (viewName == "" || viewName == null)
                         return null;
 
                     ResultBuffer newRBa = new ResultBuffer();
                     newRBa.Add(new TypedValue((int)LispDataType.ListBegin));
-                    newRBa.Add(new TypedValue((int)LispDataType.Text, nameID));
+                    newRBa.Add(new TypedValue((int)LispDataType.Text, viewName));
                     newRBa.Add(new TypedValue((int)LispDataType.Text, description));
                     newRBa.Add(new TypedValue((int)LispDataType.ListEnd));
 
