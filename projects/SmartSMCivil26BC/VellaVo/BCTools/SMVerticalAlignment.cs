@@ -69,9 +69,9 @@ namespace VellaVo.BCTools
                     DBObject ent = trans.GetObject(objId, OpenMode.ForRead);
                     if (ent is Bricscad.Civil.AlignmentViewVertical)
                     {
-                        Bricscad.Civil.AlignmentViewVertical alg = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForRead);
-                        viewName = alg.Name;
-                        description = alg.Description;
+                        Bricscad.Civil.AlignmentViewVertical ava = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForRead);
+                        viewName = ava.Name;
+                        description = ava.Description;
                     }
                     trans.Commit();
 
@@ -160,11 +160,11 @@ namespace VellaVo.BCTools
                     DBObject ent = trans.GetObject(objId, OpenMode.ForRead);
                     if (ent is Bricscad.Civil.AlignmentViewVertical)
                     {
-                        Bricscad.Civil.AlignmentViewVertical alg = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForWrite);
-                        alg.Name = newName;
+                        Bricscad.Civil.AlignmentViewVertical ava = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForWrite);
+                        ava.Name = newName;
                         if (newDescription != null)
                         {
-                            alg.Description = newDescription;
+                            ava.Description = newDescription;
                         }
                     }
                     trans.Commit();
