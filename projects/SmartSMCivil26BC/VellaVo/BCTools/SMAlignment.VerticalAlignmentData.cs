@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-// Bricskad Open Api 
+// BricsCAD Open API
 using Bricscad.Runtime;
 using Bricscad.ApplicationServices;
 using Bricscad.EditorInput;
@@ -325,12 +325,12 @@ namespace VellaVo.BCTools
         public int smIsVAlignmentReadOnly(ResultBuffer resBuf)
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
-            int ok = 3;
+            int typeCode = 3;
 
             if (resBuf == null)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
-                return ok;
+                return typeCode;
             }
 
             var inputArguments = resBuf.AsArray();
@@ -338,12 +338,12 @@ namespace VellaVo.BCTools
             if (inputArguments.Length < 1)
             {
                 ed.WriteMessage("\n; error: too few arguments ");
-                return ok;
+                return typeCode;
             }
             if (inputArguments.Length > 1)
             {
                 ed.WriteMessage("\n; error: too many arguments ");
-                return ok;
+                return typeCode;
             }
 
             TypedValue[] resbuff = resBuf.AsArray();
@@ -351,7 +351,7 @@ namespace VellaVo.BCTools
             {
                 string Data = Convert.ToString(inputArguments[0].Value);
                 ed.WriteMessage("\n; error: bad argument type: stringp " + Data + " ");
-                return ok;
+                return typeCode;
             }
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
@@ -372,30 +372,30 @@ namespace VellaVo.BCTools
 
                         if (VAlignment.Type == VAType.Simple)
                         {
-                            ok = 1;
+                            typeCode = 1;
                         }
                         else if (VAlignment.Type == VAType.Compound || VAlignment.Type == VAType.Reversed)
                         {
-                            ok = 2;
+                            typeCode = 2;
                         }
                         else
                         {
-                            ok = 0;
+                            typeCode = 0;
                         }
                     }
                     else
                     {
                         ed.WriteMessage("\nError: Object is not a Vertical Alignment. ");
-                        return ok;                       
+                        return typeCode;                       
                     }
                     trans.Commit();
-                    return ok;
+                    return typeCode;
                 }
             }
             catch (System.Exception e)
             {
                 ed.WriteMessage("\nException Message is  : " + e.Message.ToString());
-                return ok;
+                return typeCode;
             }
          
         }
@@ -547,9 +547,9 @@ namespace VellaVo.BCTools
                         double StartX;
                         double StartY;
                         double Length;
-                        UInt64 EKey;
+                        UInt64 CurveId;
 
-                        UInt64 EleId;
+                        UInt64 TangentId;
 
                         for (uint i = 0; i < ccount; i++)
                         {
@@ -564,10 +564,10 @@ namespace VellaVo.BCTools
                                  StartY = vTan.ThroughPoint1.Y;
                                 double EndX = vTan.ThroughPoint2.X;
                                 double EndY = vTan.ThroughPoint2.Y;
-                                 EleId = vTan.ElementId;
+                                 TangentId = vTan.ElementId;
 
                                  Length = 0.0;
-                                 EKey = 0;
+                                 CurveId = 0;
 
                                 ElementId = vTan.NextElementId;
 
@@ -583,7 +583,7 @@ namespace VellaVo.BCTools
 
                                     Length = endX - startX;
 
-                                     EKey = vArc.ElementId;
+                                     CurveId = vArc.ElementId;
 
                                     i += 1;
                                     ElementId = vArc.NextElementId;
@@ -598,7 +598,7 @@ namespace VellaVo.BCTools
 
                                     Length = endX - startX;
 
-                                     EKey = vPara.ElementId;
+                                     CurveId = vPara.ElementId;
 
                                     i += 1;
                                     ElementId = vPara.NextElementId;
@@ -612,8 +612,8 @@ namespace VellaVo.BCTools
                                 outvars.Add(new TypedValue((int)LispDataType.Double, EndX));
                                 outvars.Add(new TypedValue((int)LispDataType.Double, EndY));
                                 outvars.Add(new TypedValue((int)LispDataType.Double, Length));
-                                outvars.Add(new TypedValue((int)LispDataType.Double, EleId));
-                                outvars.Add(new TypedValue((int)LispDataType.Double, EKey));
+                                outvars.Add(new TypedValue((int)LispDataType.Double, TangentId));
+                                outvars.Add(new TypedValue((int)LispDataType.Double, CurveId));
                                 outvars.Add(new TypedValue((int)LispDataType.ListEnd));
 
                             }

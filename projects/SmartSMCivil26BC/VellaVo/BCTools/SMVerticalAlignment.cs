@@ -20,7 +20,7 @@ namespace VellaVo.BCTools
         
         [LispFunctionAttribute(
          "smGetVAAlignmentViewName")]
-        public ResultBuffer smGetVAAlignmentName(ResultBuffer resBuf)  //give handle -> get view name and description
+        public ResultBuffer smGetVAAlignmentViewName(ResultBuffer resBuf)  //give handle -> get view name and description
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             
@@ -62,25 +62,25 @@ namespace VellaVo.BCTools
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     long nHandle = Convert.ToInt64(handleStr, 16);
-                    string nameID="";
+                    string viewName="";
                     string description="";
                     Handle handle = new Handle(nHandle);
                     ObjectId objId = db.GetObjectId(false, handle, 0);
                     DBObject ent = trans.GetObject(objId, OpenMode.ForRead);
                     if (ent is Bricscad.Civil.AlignmentViewVertical)
                     {
-                        Bricscad.Civil.AlignmentViewVertical alg = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForRead);
-                        nameID = alg.Name;
-                        description = alg.Description;
+                        Bricscad.Civil.AlignmentViewVertical ava = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForRead);
+                        viewName = ava.Name;
+                        description = ava.Description;
                     }
                     trans.Commit();
 
-                    if (nameID == "" || nameID == null)
+                    if (viewName == "" || viewName == null)
                         return null;
 
                     ResultBuffer newRBa = new ResultBuffer();
                     newRBa.Add(new TypedValue((int)LispDataType.ListBegin));
-                    newRBa.Add(new TypedValue((int)LispDataType.Text, nameID));
+                    newRBa.Add(new TypedValue((int)LispDataType.Text, viewName));
                     newRBa.Add(new TypedValue((int)LispDataType.Text, description));
                     newRBa.Add(new TypedValue((int)LispDataType.ListEnd));
 
@@ -100,7 +100,7 @@ namespace VellaVo.BCTools
 
         [LispFunctionAttribute(
          "smSetVAAlignmentViewName")]
-        public ResultBuffer smSetVAAlignmentName(ResultBuffer resBuf)
+        public ResultBuffer smSetVAAlignmentViewName(ResultBuffer resBuf)
        
         {
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
@@ -160,11 +160,11 @@ namespace VellaVo.BCTools
                     DBObject ent = trans.GetObject(objId, OpenMode.ForRead);
                     if (ent is Bricscad.Civil.AlignmentViewVertical)
                     {
-                        Bricscad.Civil.AlignmentViewVertical alg = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForWrite);
-                        alg.Name = newName;
+                        Bricscad.Civil.AlignmentViewVertical ava = (Bricscad.Civil.AlignmentViewVertical)trans.GetObject(objId, OpenMode.ForWrite);
+                        ava.Name = newName;
                         if (newDescription != null)
                         {
-                            alg.Description = newDescription;
+                            ava.Description = newDescription;
                         }
                     }
                     trans.Commit();
@@ -340,9 +340,9 @@ namespace VellaVo.BCTools
                         hHandle = ava.BaseHorizontalAlignment.Handle.ToString();
 
                         Extents3d? exts =  ava.Bounds;
-                        Extents3d estxs = exts.Value;
-                        minPoints = estxs.MinPoint;
-                        maxPoints = estxs.MaxPoint;
+                        Extents3d extents = exts.Value;
+                        minPoints = extents.MinPoint;
+                        maxPoints = extents.MaxPoint;
                         gPos = 0;
 
                         viewObjId = vobjId;
