@@ -19,8 +19,7 @@ namespace LorreZo.Standard
         {
             DocumentCollection dm = Application.DocumentManager;
 
-            int count = dm.Count;
-            if (count == 0)
+            if (dm.Count == 0)
             {
                 //Remove Tab sep 25
                 ResultBuffer resBuf = new ResultBuffer();
