@@ -30,8 +30,7 @@ namespace VellaVo.ACADTools
         {
             var acDocMgr = Application.DocumentManager;
 
-            var count = acDocMgr.Count;
-            if (count == 0)
+            if (acDocMgr.Count == 0)
             {
                 LorreZo.SMCUI.SmRemoveTab(new ResultBuffer());
             }
