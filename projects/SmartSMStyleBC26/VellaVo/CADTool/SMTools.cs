@@ -40,8 +40,7 @@ namespace VellaVo.CADTool
 
         private static double DTR(double angle)
         {
-
-            return (Math.PI * (angle / 180.0));
+            return Math.PI * (angle / 180.0);
         }
 
         public static string SetEnv(string key, string val, string valid)
